@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using System.ServiceModel;
-using GALDEMEXDataLibrary;
 using System.Data.SqlClient;
 using System.Runtime.Serialization.Json;
 using System.Web.Script.Serialization;
@@ -14,14 +13,12 @@ using Newtonsoft.Json;
 namespace SynoLia
 {
     // NOTE: You can use the "Rename" command on the "Refactor" menu to change the class name "Service1" in both code and config file together.
-    public class Service1 : IService1
+    public partial class Service1 : IService1
     {
-        private String connString;
         /// <summary>
         /// This is the prefix for media URLs. The relative paths appended to it start without a
         /// slash.
         /// </summary>
-        private String sDomainName;
         /// <summary>
         /// Returns the active subcategories of one category as JSON, after checking the employee's
         /// session. It never throws: every failure becomes an error JSON string.

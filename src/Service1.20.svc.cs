@@ -8,27 +8,18 @@ using System.ServiceModel.Web;
 using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Web;
-using DAL;
 using System.Security.Cryptography;
 using Newtonsoft.Json;
 using System.ServiceModel.Channels;
-using ClosedXML.Excel;
 using System.Net.NetworkInformation;
 
 using System.ServiceProcess;
 using System.Net.Mail;
-using System.Web.Helpers;
 using System.Windows.Forms;
 
-using Microsoft.Azure;
-using Microsoft.WindowsAzure;
-using Microsoft.WindowsAzure.Storage;
-using Microsoft.WindowsAzure.Storage.Blob;
 
-using LumenWorks.Framework.IO.Csv;
 
 using System.Globalization;
-using System.Text.Json;
 
 
 using System.Web.Script.Serialization;

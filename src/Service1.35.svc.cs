@@ -12,9 +12,8 @@ using System.Reflection;
 
 namespace SynoLia
 {
-    public class Service1 : IService1
+    public partial class Service1 : IService1
     {
-        private string connString;
 
 
 

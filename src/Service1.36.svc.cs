@@ -1,6 +1,3 @@
-using ServiceReference1;
-using ServiceReference2;
-using ServiceReference3;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -12,7 +12,7 @@ using Newtonsoft.Json;
 
 namespace SynoLia
 {
-    public class Service1 : IService1
+    public partial class Service1 : IService1
     {
         string connString = System.Web.Configuration.WebConfigurationManager.ConnectionStrings["accolades_db_connection"].ConnectionString;
         string sDomainName = Convert.ToString(System.Web.Configuration.WebConfigurationManager.AppSettings["DomainName"]);

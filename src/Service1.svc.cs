@@ -17,7 +17,6 @@ using System.Web;
 using System.Web.Script.Serialization;
 using System.Dynamic;
 using static System.Net.Mime.MediaTypeNames;
-using SynoLia.Models;
 namespace SynoLia
 {
     public partial class Service1 : IService1

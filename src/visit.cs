@@ -763,7 +763,7 @@ namespace SynoLia
 
                                 List<HolidayDetails> lstHolidayDetails = new List<HolidayDetails>();
 
-                                SqlDataReader dr = SqlHelper.ExecuteReader(connString, "Get_Holiday_Details_StateWise_By_EmployeeID", Convert.ToInt64(EmployeeId));
+                                IDataReader dr = SqlHelper.ExecuteReader(connString, "Get_Holiday_Details_StateWise_By_EmployeeID", Convert.ToInt64(EmployeeId));
                                 while (dr.Read())
                                 {
                                     HolidayDetails hld = new HolidayDetails();
