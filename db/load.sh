@@ -13,5 +13,5 @@ GRANT ALL PRIVILEGES ON accolades.* TO 'accolades'@'localhost';
 GRANT ALL PRIVILEGES ON accolades.* TO 'accolades'@'127.0.0.1';
 SQL
 # The procedures take values as SQL Server did: an empty string given for a number is 0.
-cat schema.sql procedures/*.sql | mariadb -uroot --init-command="SET sql_mode = 'NO_ENGINE_SUBSTITUTION'" accolades
+cat schema/*.sql procedures/*.sql | mariadb -uroot --init-command="SET sql_mode = 'NO_ENGINE_SUBSTITUTION'" accolades
 echo "database accolades loaded"

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
@@ -17,8 +16,6 @@ namespace SynoLia
     /// </summary>
     public static class SqlHelper
     {
-        static readonly ConcurrentDictionary<string, string[]> procedureParameters = new ConcurrentDictionary<string, string[]>();
-
         public static List<SqlParameter> Set_SQL_Parameters(string[] names, object[] values)
         {
             List<SqlParameter> parameters = new List<SqlParameter>();
@@ -132,23 +129,20 @@ namespace SynoLia
 
         static string[] Declared_Parameters(MySqlConnection connection, string procedure)
         {
-            return procedureParameters.GetOrAdd(procedure.ToLowerInvariant(), key =>
+            MySqlCommand command = new MySqlCommand("SELECT PARAMETER_NAME FROM information_schema.PARAMETERS WHERE SPECIFIC_SCHEMA = DATABASE() " +
+                "AND SPECIFIC_NAME = @name AND ROUTINE_TYPE = 'PROCEDURE' ORDER BY ORDINAL_POSITION", connection);
+            command.Parameters.AddWithValue("@name", procedure);
+            List<string> names = new List<string>();
+            using (MySqlDataReader reader = command.ExecuteReader())
+                while (reader.Read()) names.Add(reader.GetString(0));
+            if (names.Count == 0)
             {
-                MySqlCommand command = new MySqlCommand("SELECT PARAMETER_NAME FROM information_schema.PARAMETERS WHERE SPECIFIC_SCHEMA = DATABASE() " +
-                    "AND SPECIFIC_NAME = @name AND ROUTINE_TYPE = 'PROCEDURE' ORDER BY ORDINAL_POSITION", connection);
+                command = new MySqlCommand("SELECT COUNT(*) FROM information_schema.ROUTINES WHERE ROUTINE_SCHEMA = DATABASE() AND ROUTINE_NAME = @name AND ROUTINE_TYPE = 'PROCEDURE'", connection);
                 command.Parameters.AddWithValue("@name", procedure);
-                List<string> names = new List<string>();
-                using (MySqlDataReader reader = command.ExecuteReader())
-                    while (reader.Read()) names.Add(reader.GetString(0));
-                if (names.Count == 0)
-                {
-                    command = new MySqlCommand("SELECT COUNT(*) FROM information_schema.ROUTINES WHERE ROUTINE_SCHEMA = DATABASE() AND ROUTINE_NAME = @name AND ROUTINE_TYPE = 'PROCEDURE'", connection);
-                    command.Parameters.AddWithValue("@name", procedure);
-                    if (Convert.ToInt32(command.ExecuteScalar()) == 0)
-                        throw new InvalidOperationException("Could not find stored procedure '" + procedure + "'.");
-                }
-                return names.ToArray();
-            });
+                if (Convert.ToInt32(command.ExecuteScalar()) == 0)
+                    throw new InvalidOperationException("Could not find stored procedure '" + procedure + "'.");
+            }
+            return names.ToArray();
         }
     }
 }

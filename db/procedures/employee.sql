@@ -1,7 +1,7 @@
 -- Employee sign-in, password, hierarchy and headquarters (jobs J01, J02, J04).
 DELIMITER $$
 
-CREATE PROCEDURE Login_Authenticate_Employee_By_EmployeeCode(IN p_EmployeeCode VARCHAR(50))
+CREATE OR REPLACE PROCEDURE Login_Authenticate_Employee_By_EmployeeCode(IN p_EmployeeCode VARCHAR(50))
 BEGIN
     SELECT e.EmployeeId, e.EmployeeCode, e.FirstName, e.LastName, d.DesignationName, e.isGPSEnable, e.ProfilePhoto,
            e.AssetPolicyAgree, e.HeadQuaterId, e.Status, l.LoginId, l.Password, l.IsFirstTimeLogin
@@ -11,27 +11,27 @@ BEGIN
     WHERE e.EmployeeCode = p_EmployeeCode;
 END$$
 
-CREATE PROCEDURE Login_Get_By_EmployeeId_4_App_Authentication(IN p_EmployeeId BIGINT)
+CREATE OR REPLACE PROCEDURE Login_Get_By_EmployeeId_4_App_Authentication(IN p_EmployeeId BIGINT)
 BEGIN
     SELECT CONCAT(l.EmployeeId, '|', l.LoginId) FROM Login l WHERE l.EmployeeId = p_EmployeeId;
 END$$
 
-CREATE PROCEDURE Login_Get_EmployeeId_By_EmployeeCode(IN p_EmployeeCode VARCHAR(50))
+CREATE OR REPLACE PROCEDURE Login_Get_EmployeeId_By_EmployeeCode(IN p_EmployeeCode VARCHAR(50))
 BEGIN
     SELECT l.EmployeeId FROM Login l JOIN EmployeeMaster e ON e.EmployeeId = l.EmployeeId WHERE e.EmployeeCode = p_EmployeeCode;
 END$$
 
-CREATE PROCEDURE Login_Create_Password_4_First_Time(IN p_EmployeeId BIGINT, IN p_Password VARCHAR(200))
+CREATE OR REPLACE PROCEDURE Login_Create_Password_4_First_Time(IN p_EmployeeId BIGINT, IN p_Password VARCHAR(200))
 BEGIN
     UPDATE Login SET Password = p_Password, IsFirstTimeLogin = 0, PasswordChangedDate = NOW() WHERE EmployeeId = p_EmployeeId;
 END$$
 
-CREATE PROCEDURE Login_ChangePassword(IN p_EmployeeId BIGINT, IN p_Password VARCHAR(200))
+CREATE OR REPLACE PROCEDURE Login_ChangePassword(IN p_EmployeeId BIGINT, IN p_Password VARCHAR(200))
 BEGIN
     UPDATE Login SET Password = p_Password, PasswordChangedDate = NOW() WHERE EmployeeId = p_EmployeeId;
 END$$
 
-CREATE PROCEDURE EmployeeMaster_Get_EmployeeId_By_EmployeeCode(IN p_EmployeeCode VARCHAR(50))
+CREATE OR REPLACE PROCEDURE EmployeeMaster_Get_EmployeeId_By_EmployeeCode(IN p_EmployeeCode VARCHAR(50))
 BEGIN
     SELECT e.EmployeeId, CONCAT(e.FirstName, ' ', IFNULL(e.LastName, '')) AS EmployeeName, l.LoginId, l.Password, e.ContactNo
     FROM EmployeeMaster e JOIN Login l ON l.EmployeeId = e.EmployeeId
@@ -39,7 +39,7 @@ BEGIN
 END$$
 
 -- The RM and the ZM above an employee: the nearest parents with those designations.
-CREATE PROCEDURE EmployeeMaster_Get_RMZM_Detail(IN p_EmployeeId BIGINT)
+CREATE OR REPLACE PROCEDURE EmployeeMaster_Get_RMZM_Detail(IN p_EmployeeId BIGINT)
 BEGIN
     WITH RECURSIVE parents AS (
         SELECT p.EmployeeId, p.ParentEmployeeId, p.DesignationId, p.FirstName, p.LastName, 1 AS Level
@@ -60,18 +60,18 @@ BEGIN
                    WHERE d.DesignationName = 'ZM' ORDER BY c.Level LIMIT 1), '') AS ZMName;
 END$$
 
-CREATE PROCEDURE Hqmaster_Get_By_HQNameCode(IN p_HeadQuaterId INT)
+CREATE OR REPLACE PROCEDURE Hqmaster_Get_By_HQNameCode(IN p_HeadQuaterId INT)
 BEGIN
     SELECT HQName FROM HQMaster WHERE HeadQuaterId = p_HeadQuaterId;
 END$$
 
-CREATE PROCEDURE SetHQLocation_Get_4_EmployeeId(IN p_EmployeeId BIGINT)
+CREATE OR REPLACE PROCEDURE SetHQLocation_Get_4_EmployeeId(IN p_EmployeeId BIGINT)
 BEGIN
     SELECT HQLocationId, EmployeeId, Latitude, Longitude FROM SetHQLocation WHERE EmployeeId = p_EmployeeId;
 END$$
 
 -- The active messages that the employee has not yet marked.
-CREATE PROCEDURE Popup_Message_Show_By_EmployeeId(IN p_EmployeeId BIGINT)
+CREATE OR REPLACE PROCEDURE Popup_Message_Show_By_EmployeeId(IN p_EmployeeId BIGINT)
 BEGIN
     SELECT m.MessageId, m.Description FROM PopUpMessage m
     WHERE m.Status = 1

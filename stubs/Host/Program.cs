@@ -3,10 +3,10 @@
 // and Server.MapPath resolves under the site folder, and opens in that domain a WebServiceHost for
 // each of the three services at its .svc address. It also starts the SMTP and SMS stand-ins.
 //
-// Usage: mono src/bin/Host.exe [siteFolder] [port] [smtpPort]
+// Usage: mono src/bin/Host.exe [siteFolder] [port] [smtpPort] [smsPort]
 //   siteFolder defaults to the parent of the folder holding Host.exe (src/), port to 8090,
-//   smtpPort to 2525. MAIL_DIR and SMS_DIR override where mail and SMS messages are stored
-//   (default: run/mail and run/sms beside the site folder).
+//   smtpPort to 2525, smsPort to 8091. MAIL_DIR and SMS_DIR override where mail and SMS
+//   messages are stored (default: run/mail and run/sms beside the site folder).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,13 +31,14 @@ namespace SynoLiaHost
             string site = Path.GetFullPath(args.Length > 0 ? args[0] : Path.Combine(exeDir, ".."));
             int port = args.Length > 1 ? int.Parse(args[1]) : 8090;
             int smtpPort = args.Length > 2 ? int.Parse(args[2]) : 2525;
+            int smsPort = args.Length > 3 ? int.Parse(args[3]) : 8091;
             string run = Path.GetFullPath(Path.Combine(site, "..", "run"));
 
             foreach (string folder in new[] { "profile-photo", "feedback-image", "pobPhotos", "expense-type", "imagestring" })
                 Directory.CreateDirectory(Path.Combine(site, folder));
 
             SmtpStandIn.Start(smtpPort, Environment.GetEnvironmentVariable("MAIL_DIR") ?? Path.Combine(run, "mail"));
-            SmsGatewayStandIn.Start("http://127.0.0.1:8091/", Environment.GetEnvironmentVariable("SMS_DIR") ?? Path.Combine(run, "sms"));
+            SmsGatewayStandIn.Start("http://127.0.0.1:" + smsPort + "/", Environment.GetEnvironmentVariable("SMS_DIR") ?? Path.Combine(run, "sms"));
 
             var app = (Program)ApplicationHost.CreateApplicationHost(typeof(Program), "/", site);
             foreach (string address in app.Open(port))
@@ -64,16 +65,13 @@ namespace SynoLiaHost
             {
                 const int max = 20 * 1024 * 1024;   // a base64 photo of several MB
                 var web = new WebHttpBinding { MaxReceivedMessageSize = max, MaxBufferSize = max, MaxBufferPoolSize = max };
+                web.HostNameComparisonMode = HostNameComparisonMode.Exact;   // listen on 127.0.0.1 only
                 web.ReaderQuotas.MaxStringContentLength = max;
                 web.ReaderQuotas.MaxArrayLength = max;
                 web.ReaderQuotas.MaxBytesPerRead = max;
-                BindingElementCollection elements = web.CreateBindingElements();
-                var encoding = elements.Find<MessageEncodingBindingElement>();
-                elements[elements.IndexOf(encoding)] = new SafeEncodingElement(encoding);
-                var binding = new CustomBinding(elements);
                 string address = "http://127.0.0.1:" + port + "/" + s.Name;
                 var host = new WebServiceHost(s.Type, new Uri(address));
-                host.AddServiceEndpoint(s.Contract, binding, "");
+                host.AddServiceEndpoint(s.Contract, web, "");
                 host.Description.Behaviors.Add(new HttpContextBehavior(s.Name));
                 host.Open();
                 hosts.Add(host);
@@ -123,67 +121,10 @@ namespace SynoLiaHost
         {
             Console.Error.WriteLine(DateTime.Now.ToString("s") + " request failed: " + error.Message);
             return false;   // under Mono, true would mean "no reply at all" and ProvideFault would not be called
-
         }
 
         public void BeforeSendReply(ref Message reply, object correlationState) { }
         public void AddBindingParameters(ServiceDescription description, ServiceHostBase host, System.Collections.ObjectModel.Collection<ServiceEndpoint> endpoints, BindingParameterCollection parameters) { }
         public void Validate(ServiceDescription description, ServiceHostBase host) { }
-    }
-
-    // Mono's JSON message encoder throws on a POST with an empty body, outside WCF's error handling,
-    // and that ends the whole process. This encoder reads a body it cannot read as "{}" instead, so
-    // such a request gets the error reply above.
-    class SafeEncodingElement : MessageEncodingBindingElement
-    {
-        readonly MessageEncodingBindingElement inner;
-        public SafeEncodingElement(MessageEncodingBindingElement inner) { this.inner = inner; }
-        public override MessageVersion MessageVersion { get { return inner.MessageVersion; } set { inner.MessageVersion = value; } }
-        public override BindingElement Clone() { return new SafeEncodingElement((MessageEncodingBindingElement)inner.Clone()); }
-        public override T GetProperty<T>(BindingContext context) { return inner.GetProperty<T>(context); }
-        public override MessageEncoderFactory CreateMessageEncoderFactory() { return new Factory(inner.CreateMessageEncoderFactory()); }
-
-        public override IChannelListener<TChannel> BuildChannelListener<TChannel>(BindingContext context)
-        {
-            context.BindingParameters.Add(this);
-            return context.BuildInnerChannelListener<TChannel>();
-        }
-
-        class Factory : MessageEncoderFactory
-        {
-            readonly MessageEncoderFactory inner;
-            public Factory(MessageEncoderFactory inner) { this.inner = inner; }
-            public override MessageEncoder Encoder { get { return new Encoder(inner.Encoder); } }
-            public override MessageVersion MessageVersion { get { return inner.MessageVersion; } }
-        }
-
-        class Encoder : MessageEncoder
-        {
-            readonly MessageEncoder inner;
-            public Encoder(MessageEncoder inner) { this.inner = inner; }
-            public override string ContentType { get { return inner.ContentType; } }
-            public override string MediaType { get { return inner.MediaType; } }
-            public override MessageVersion MessageVersion { get { return inner.MessageVersion; } }
-            public override bool IsContentTypeSupported(string contentType) { return inner.IsContentTypeSupported(contentType); }
-            public override T GetProperty<T>() { return inner.GetProperty<T>(); }
-
-            public override Message ReadMessage(Stream stream, int maxSizeOfHeaders, string contentType)
-            {
-                try { return inner.ReadMessage(stream, maxSizeOfHeaders, contentType); }
-                catch (Exception) { return inner.ReadMessage(new MemoryStream(new byte[] { (byte)'{', (byte)'}' }), maxSizeOfHeaders, contentType); }
-            }
-
-            public override Message ReadMessage(ArraySegment<byte> buffer, BufferManager bufferManager, string contentType)
-            {
-                return inner.ReadMessage(buffer, bufferManager, contentType);
-            }
-
-            public override void WriteMessage(Message message, Stream stream) { inner.WriteMessage(message, stream); }
-
-            public override ArraySegment<byte> WriteMessage(Message message, int maxMessageSize, BufferManager bufferManager, int messageOffset)
-            {
-                return inner.WriteMessage(message, maxMessageSize, bufferManager, messageOffset);
-            }
-        }
     }
 }

@@ -1,5 +1,4 @@
--- The tables of the database, one table per entity; the procedures under procedures/ use them.
--- Loaded by db/load.sh into a fresh database.
+-- Employees, their designations, headquarters, sign-in and pop-up messages.
 
 CREATE TABLE DesignationMaster (
     DesignationId INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
@@ -27,20 +26,18 @@ CREATE TABLE EmployeeMaster (
     isGPSEnable TINYINT(1) NOT NULL DEFAULT 1,
     AssetPolicyAgree TINYINT(1) NOT NULL DEFAULT 0,
     Status TINYINT(1) NOT NULL DEFAULT 1,
-    CreatedDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    FOREIGN KEY (DesignationId) REFERENCES DesignationMaster (DesignationId),
-    FOREIGN KEY (ParentEmployeeId) REFERENCES EmployeeMaster (EmployeeId),
-    FOREIGN KEY (HeadQuaterId) REFERENCES HQMaster (HeadQuaterId)
+    CreatedDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
 
--- The sign-in of an employee; the password is stored as CryptorEngine.Encrypt(password, true) gives it.
+-- The sign-in of an employee or of a business partner (retailer): one of the two ids is set. The
+-- password is stored as CryptorEngine.Encrypt(password, true) gives it.
 CREATE TABLE Login (
     LoginId BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
-    EmployeeId BIGINT NOT NULL UNIQUE,
+    EmployeeId BIGINT NULL UNIQUE,
+    BusinessPartnerId BIGINT NULL UNIQUE,
     Password VARCHAR(200) NULL,
     IsFirstTimeLogin TINYINT(1) NOT NULL DEFAULT 1,
-    PasswordChangedDate DATETIME NULL,
-    FOREIGN KEY (EmployeeId) REFERENCES EmployeeMaster (EmployeeId)
+    PasswordChangedDate DATETIME NULL
 );
 
 -- The location of an employee's headquarters, set from the app.
@@ -49,8 +46,7 @@ CREATE TABLE SetHQLocation (
     EmployeeId BIGINT NOT NULL UNIQUE,
     Latitude VARCHAR(30) NULL,
     Longitude VARCHAR(30) NULL,
-    CreatedDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    FOREIGN KEY (EmployeeId) REFERENCES EmployeeMaster (EmployeeId)
+    CreatedDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
 
 -- Messages shown to employees once at sign-in, until they mark them.
@@ -65,9 +61,7 @@ CREATE TABLE PopUpMessageEmployeeDetails (
     PopUpMessageEmployeeDetailId BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
     MessageId INT NOT NULL,
     EmployeeId BIGINT NOT NULL,
-    CreatedDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
-    FOREIGN KEY (MessageId) REFERENCES PopUpMessage (MessageId),
-    FOREIGN KEY (EmployeeId) REFERENCES EmployeeMaster (EmployeeId)
+    CreatedDate DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP
 );
 
 INSERT INTO DesignationMaster (DesignationId, DesignationName) VALUES (1, 'BM'), (2, 'RM'), (3, 'ZM'), (4, 'NSM');

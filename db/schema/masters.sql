@@ -1,0 +1,104 @@
+-- The master lists: places, customer types, products, stockists and the options of the employee app.
+
+CREATE TABLE StateMaster (
+    StateId BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    StateName VARCHAR(100) NOT NULL,
+    Status TINYINT(1) NOT NULL DEFAULT 1,
+    CreatedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE CityMaster (
+    CityId BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    StateId BIGINT NOT NULL,
+    CityName VARCHAR(100) NOT NULL,
+    Status TINYINT(1) NOT NULL DEFAULT 1,
+    CreatedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE CityAreaMaster (
+    CityAreaId BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    CityId BIGINT NOT NULL,
+    CityAreaName VARCHAR(100) NOT NULL,
+    Status TINYINT(1) NOT NULL DEFAULT 1,
+    CreatedBy BIGINT NOT NULL DEFAULT 0
+);
+
+CREATE TABLE AreaTerritoryMaster (
+    AreaTerritoryId BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    CityAreaId BIGINT NOT NULL,
+    AreaTerritoryName VARCHAR(100) NOT NULL,
+    Status TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE CustomerTypeMaster (
+    CustomerTypeId INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    CustomerTypeName VARCHAR(100) NOT NULL,
+    Status TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ProductCategory (
+    CategoryId BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    CategoryName VARCHAR(100) NOT NULL,
+    Status TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ProductSubcategory (
+    SubCategoryId BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    CategoryId BIGINT NOT NULL,
+    SubCategoryName VARCHAR(100) NOT NULL,
+    Status TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ProductDivision (
+    DivisionId BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    Product_DivisionName VARCHAR(100) NOT NULL,
+    Status TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ProductBrand (
+    BrandId BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    BrandName VARCHAR(100) NOT NULL,
+    Status TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ProductMaster (
+    ProductId BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ProductName VARCHAR(200) NOT NULL,
+    CategoryId BIGINT NOT NULL,
+    SubCategoryId BIGINT NULL,
+    BrandId BIGINT NULL,
+    DivisionId BIGINT NULL,
+    Status TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ProductImage (
+    ProductImageId BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ProductId BIGINT NOT NULL,
+    ProductImageName VARCHAR(200) NOT NULL
+);
+
+CREATE TABLE StockistMaster (
+    StockistId BIGINT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    StockistCode VARCHAR(50) NULL,
+    StockistName VARCHAR(200) NOT NULL,
+    HeadQuaterId INT NULL,
+    Status TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE TravelType (
+    TravelTypeId INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    TravelTypeName VARCHAR(100) NOT NULL,
+    Status TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE OtherFieldWork (
+    OtherFieldWorkId INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    OtherFieldWorkName VARCHAR(100) NOT NULL,
+    Status TINYINT(1) NOT NULL DEFAULT 1
+);
+
+CREATE TABLE ExpenseTypeMaster (
+    ExpenseTypeId INT NOT NULL AUTO_INCREMENT PRIMARY KEY,
+    ExpenseTypeName VARCHAR(100) NOT NULL,
+    Status TINYINT(1) NOT NULL DEFAULT 1
+);
