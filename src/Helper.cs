@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Device.Location;
 using System.Globalization;
 using System.Linq;
 using System.Net;
@@ -151,9 +150,11 @@ public static class Helper
         return degrees * Math.PI / 180;
     }
 
+    /// <summary>The great-circle distance in kilometres (haversine, on a sphere of radius 6376.5 km).</summary>
     public static double CalculateDistanceInKms(double lat1, double lon1, double lat2, double lon2)
     {
-        return new GeoCoordinate(lat1, lon1).GetDistanceTo(new GeoCoordinate(lat2, lon2)) / 1000;
+        double a = Math.Pow(Math.Sin(Radians(lat2 - lat1) / 2), 2) + Math.Cos(Radians(lat1)) * Math.Cos(Radians(lat2)) * Math.Pow(Math.Sin(Radians(lon2 - lon1) / 2), 2);
+        return 6376.5 * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
     }
 
     /// <summary>A name made fit for a file name: letters and digits stay, the rest become '_'.</summary>

@@ -342,7 +342,7 @@ namespace SynoLia
 
                                     if (TerritoryMarketDetailId > 0)
                                     {
-                                        SqlHelper.ExecuteNonQuery(connString, "Territory_MarketDetail_BusinessPartner_Save", TerritoryMarketDetailId, BusinessPartnerId, Convert.ToInt16(CustomerTypeId), false);
+                                        SqlHelper.ExecuteNonQuery(connString, "Territory_MarketDetail_BusinessPartner_Save", TerritoryMarketDetailId, HeaderId, Convert.ToInt16(CustomerTypeId), false);
                                     }
 
                                     if (SchemeId > 0)

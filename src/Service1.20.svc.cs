@@ -99,8 +99,8 @@ namespace SynoLia
                             if (EmployeetpCount <= 0)
                             {
 
-                                string[] array_TourPlan = new string[] { "@TourPlanId", "@TourPlanName", "@PreferredDay", "@TourPlanDate", "@TourPlanType", "@TerritoryMarketDetailId", "@OtherFieldWorkId", "@OtherFieldWorkRemark" };
-                                object[] instance_TourPlan = new object[] { TourPlanId, TourPlanName, PreferredDay, TPDate, TourPlanType, TerritoryMarketDetailId, OtherFieldWorkId, OtherFieldWorkRemark };
+                                string[] array_TourPlan = new string[] { "@TourPlanId", "@TourPlanName", "@PreferredDay", "@TourPlanDate", "@TourPlanType", "@TerritoryMarketDetailId", "@OtherFieldWorkId", "@OtherFieldWorkRemark", "@WeekOfMonth" };
+                                object[] instance_TourPlan = new object[] { TourPlanId, TourPlanName, PreferredDay, TPDate, TourPlanType, TerritoryMarketDetailId, OtherFieldWorkId, OtherFieldWorkRemark, WeekOfMonth };
                                 SQLParameters = new List<SqlParameter>();
                                 SQLParameters = SqlHelper.Set_SQL_Parameters(array_TourPlan, instance_TourPlan);
                                 TourPlanId = Convert.ToInt64(SqlHelper.ExecuteScalar(connString, CommandType.StoredProcedure, "TourPlan_Save", SQLParameters.ToArray()));

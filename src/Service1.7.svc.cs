@@ -85,8 +85,8 @@ namespace SynoLia
                             int iDuplicate = TourPlan_CheckDuplicate(lTourPlanId, TourPlanName, lEmployeeId, dayName, iTourPlanDate);
                             if (iDuplicate <= 0)
                             {
-                                string[] paramNamesD = { "@TourPlanId", "@TourPlanName", "@EmployeeId", "@PreferredDay", "@TourPlanDate", "@Remark", "@StateId", "@CityId", "@CityAreaId", "@CustomerTypeId", "@RMEmployeeId", "@ZMEmployeeId" };
-                                object[] paramValuesD = { lTourPlanId, TourPlanName, lEmployeeId, dayName, iTourPlanDate, Remark, lStateId, lCityId, lAreaId, lCustomerTypeId, 0, 0 };
+                                string[] paramNamesD = { "@TourPlanId", "@TourPlanName", "@EmployeeId", "@PreferredDay", "@TourPlanDate", "@Remark", "@StateId", "@CityId", "@CityAreaId", "@CustomerTypeId", "@RMEmployeeId", "@ZMEmployeeId", "@WeekOfMonth" };
+                                object[] paramValuesD = { lTourPlanId, TourPlanName, lEmployeeId, dayName, iTourPlanDate, Remark, lStateId, lCityId, lAreaId, lCustomerTypeId, 0, 0, weekCount };
 
                                 paramCollections = new List<SqlParameter>();
                                 paramCollections = SqlHelper.Set_SQL_Parameters(paramNamesD, paramValuesD);

@@ -226,8 +226,8 @@ namespace SynoLia
 
                             if (IfExistingTourPlanId == 0)
                             {
-                                paramName = new string[] { "@TourPlanId", "@TourPlanName", "@EmployeeId", "@PreferredDay", "@TourPlanDate", "@Remark", "@StateId", "@CityId", "@CityAreaId", "@CustomerTypeId", "@RMEmployeeId", "@ZMEmployeeId" };
-                                paramValue = new object[] { TourPlanId, TourPlanName, EmployeeId, preferredDay, tourPlanDateTime, Remark, StateId, CityId, CityAreaId, CustomerTypeId, 0, 0 };
+                                paramName = new string[] { "@TourPlanId", "@TourPlanName", "@EmployeeId", "@PreferredDay", "@TourPlanDate", "@Remark", "@StateId", "@CityId", "@CityAreaId", "@CustomerTypeId", "@RMEmployeeId", "@ZMEmployeeId", "@WeekOfMonth" };
+                                paramValue = new object[] { TourPlanId, TourPlanName, EmployeeId, preferredDay, tourPlanDateTime, Remark, StateId, CityId, CityAreaId, CustomerTypeId, 0, 0, WeekOfMonth };
                                 parameters = new List<SqlParameter>();
                                 parameters = SqlHelper.Set_SQL_Parameters(paramName, paramValue);
                                 TourPlanId = Convert.ToInt64(SqlHelper.ExecuteScalar(connString, CommandType.StoredProcedure, "TourPlan_Save", parameters.ToArray()));

@@ -47,7 +47,7 @@ namespace SynoLia.Tests
             Assert.Equal(rm.ToString(), (string)login["RMEmployeeId"]);
             Assert.Equal(zm.ToString(), (string)login["ZMEmployeeId"]);
             Assert.Equal("Pune", (string)login["HqName"]);
-            Assert.Equal("BM", (string)login["Designation"]);
+            Assert.Equal("Business Manager", (string)login["Designation"]);
 
             JToken changed = service.Call("Service1", "Employee_Change_Password", new
             {

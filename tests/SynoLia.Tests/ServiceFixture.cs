@@ -26,6 +26,8 @@ namespace SynoLia.Tests
 
         public ServiceFixture()
         {
+            for (int i = 0; i < 90 && !Answers() && Host_Running(); i++)
+                System.Threading.Thread.Sleep(1000);
             if (!Answers())
             {
                 Directory.CreateDirectory(Path.Combine(Root, "run"));
@@ -48,6 +50,14 @@ namespace SynoLia.Tests
             string dir = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(dir, "start.sh"))) dir = Path.GetDirectoryName(dir.TrimEnd('/'));
             return dir;
+        }
+
+        /// <summary>A host started by hand may still be starting: wait for it rather than start another.</summary>
+        static bool Host_Running()
+        {
+            Process pgrep = Process.Start(new ProcessStartInfo("pgrep", "-f src/bin/Host.exe") { UseShellExecute = false, RedirectStandardOutput = true });
+            pgrep.WaitForExit();
+            return pgrep.ExitCode == 0;
         }
 
         bool Answers()
@@ -85,8 +95,8 @@ namespace SynoLia.Tests
         public long Add_Employee(string code, string designation, long parentId = 0, long hqId = 0)
         {
             long id = Convert.ToInt64(Sql("INSERT INTO EmployeeMaster (EmployeeCode, FirstName, LastName, DesignationId, ParentEmployeeId, HeadQuaterId, ContactNo, EmailId) " +
-                "SELECT @p0, @p1, 'Test', DesignationId, NULLIF(@p2, 0), NULLIF(@p3, 0), '9000000000', CONCAT(@p0, '@mail.example') FROM DesignationMaster WHERE DesignationName = @p4; " +
-                "SELECT LAST_INSERT_ID();", code, "Name" + code, parentId, hqId, designation));
+                "VALUES (@p0, @p1, 'Test', @p4, NULLIF(@p2, 0), NULLIF(@p3, 0), '9000000000', CONCAT(@p0, '@mail.example')); " +
+                "SELECT LAST_INSERT_ID();", code, "Name" + code, parentId, hqId, Array.IndexOf(new[] { "BM", "RM", "ZM", "NSM" }, designation) + 1));
             Sql("INSERT INTO Login (EmployeeId) VALUES (@p0)", id);
             return id;
         }
