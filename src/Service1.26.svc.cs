@@ -81,7 +81,7 @@ namespace SynoLia
                                     Response_tourplan.Add("TourPlanDate", Convert.ToDateTime(dr["TourPlanDate"]).ToString("dd/MM/yyyy"));
                                     Response_tourplan.Add("BusinessPartnerCount", Convert.ToInt16(dr["BusinessPartnerCount"]));
                                     Response_tourplan.Add("TourPlanName", Convert.ToString(dr["TourPlanName"]));
-                                    Response_tourplan.Add("TourPlanId", Convert.ToString(dr["TourPlanName"]));
+                                    Response_tourplan.Add("TourPlanId", Convert.ToString(dr["TourPlanId"]));
                                     Response_tourplan.Add("TourPlanType", Convert.ToString(dr["TourPlanType"]));
                                     Response_tourplan.Add("OtherFieldWorkName", Convert.ToString(dr["OtherFieldWorkName"]));
                                     Response_tourplan.Add("OtherFieldWorkRemark", Convert.ToString(dr["OtherFieldWorkRemark"]));

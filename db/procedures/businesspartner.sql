@@ -152,10 +152,10 @@ BEGIN
     WHERE bp.BusinessPartnerId = p_BusinessPartnerId;
 END$$
 
+-- 1 when the employee is a BM (designation 1).
 CREATE OR REPLACE PROCEDURE Is_Employee_BM(IN p_EmployeeId BIGINT)
 BEGIN
-    SELECT IF(d.DesignationName = 'BM', 1, 0) FROM EmployeeMaster e
-    JOIN DesignationMaster d ON d.DesignationId = e.DesignationId WHERE e.EmployeeId = p_EmployeeId;
+    SELECT IF(DesignationId = 1, 1, 0) FROM EmployeeMaster WHERE EmployeeId = p_EmployeeId;
 END$$
 
 -- The employee's request to delete a retailer: refused (0) when the retailer has orders, else the

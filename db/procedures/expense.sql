@@ -161,12 +161,13 @@ BEGIN
 END$$
 
 -- Saves an other expense (new when the id is 0); a save without a new receipt image keeps the
--- image it had. Gives its id.
-CREATE OR REPLACE PROCEDURE TourPlan_OtherExpense_Save_From_App(IN p_TourPlanOtherExpenseId BIGINT, IN p_TourPlanId BIGINT,
+-- image it had. Gives its id. The caller passes the id as the app sent it: '' as for 0.
+CREATE OR REPLACE PROCEDURE TourPlan_OtherExpense_Save_From_App(IN p_TourPlanOtherExpenseId VARCHAR(20), IN p_TourPlanId BIGINT,
     IN p_ExpenseTypeId INT, IN p_RecieptNo VARCHAR(100), IN p_ExpenseAmount DECIMAL(18,2), IN p_Remark VARCHAR(1000),
     IN p_ExpenseRecieptImageName VARCHAR(300), IN p_TravelType VARCHAR(50), IN p_TravelMode VARCHAR(100))
 BEGIN
-    IF IFNULL(p_TourPlanOtherExpenseId, 0) = 0 THEN
+    DECLARE v_Id BIGINT DEFAULT IFNULL(CAST(NULLIF(TRIM(p_TourPlanOtherExpenseId), '') AS UNSIGNED), 0);
+    IF v_Id = 0 THEN
         INSERT INTO TourPlanOtherExpense (TourPlanId, ExpenseTypeId, RecieptNo, ExpenseAmount, Remark, ExpenseRecieptImageName, TravelType, TravelMode)
         VALUES (p_TourPlanId, p_ExpenseTypeId, p_RecieptNo, IFNULL(p_ExpenseAmount, 0), p_Remark, p_ExpenseRecieptImageName, p_TravelType, p_TravelMode);
         SELECT LAST_INSERT_ID() AS TourPlanOtherExpenseId;
@@ -175,8 +176,8 @@ BEGIN
                ExpenseAmount = IFNULL(p_ExpenseAmount, 0), Remark = p_Remark,
                ExpenseRecieptImageName = IF(IFNULL(p_ExpenseRecieptImageName, '') = '', ExpenseRecieptImageName, p_ExpenseRecieptImageName),
                TravelType = p_TravelType, TravelMode = p_TravelMode
-        WHERE TourPlanOtherExpenseId = p_TourPlanOtherExpenseId;
-        SELECT p_TourPlanOtherExpenseId AS TourPlanOtherExpenseId;
+        WHERE TourPlanOtherExpenseId = v_Id;
+        SELECT v_Id AS TourPlanOtherExpenseId;
     END IF;
 END$$
 

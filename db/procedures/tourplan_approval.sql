@@ -327,24 +327,26 @@ BEGIN
     ORDER BY tp.TourPlanDate;
 END$$
 
--- The BM of a plan.
+-- The BM of a plan: linked to it, or whose lines the plan's lines join (joint field work).
 CREATE OR REPLACE PROCEDURE GetBMEmployeeId_By_TourPlan_v2(IN p_TourPlanId BIGINT)
 BEGIN
     SELECT te.EmployeeId FROM TourPlanEmployee te
-    JOIN EmployeeMaster e ON e.EmployeeId = te.EmployeeId
-    JOIN DesignationMaster dm ON dm.DesignationId = e.DesignationId
-    WHERE te.TourPlanId = p_TourPlanId AND dm.DesignationName = 'BM'
-    ORDER BY te.TourPlanEmployeeId LIMIT 1;
+    JOIN EmployeeMaster e ON e.EmployeeId = te.EmployeeId AND e.DesignationId = 1
+    WHERE te.TourPlanId = p_TourPlanId
+       OR te.TourPlanId IN (SELECT bd.TourPlanId FROM TourPlanDetail rd JOIN TourPlanDetail bd ON bd.TourPlanDetailId = rd.JointTourPlanDetailId
+                            WHERE rd.TourPlanId = p_TourPlanId)
+    ORDER BY te.TourPlanId = p_TourPlanId DESC, te.TourPlanEmployeeId LIMIT 1;
 END$$
 
--- The employee (BM or RM) whose plan a ZM's plan is: the lowest in rank on it.
+-- The employee (BM or RM) whose plan a ZM's plan is with: linked to it, or whose lines its lines join.
 CREATE OR REPLACE PROCEDURE TourPlan_Get_By_ZM_From_TourPlanId(IN p_TourPlanId BIGINT)
 BEGIN
     SELECT te.EmployeeId FROM TourPlanEmployee te
-    JOIN EmployeeMaster e ON e.EmployeeId = te.EmployeeId
-    JOIN DesignationMaster dm ON dm.DesignationId = e.DesignationId
-    WHERE te.TourPlanId = p_TourPlanId AND dm.DesignationName IN ('BM', 'RM')
-    ORDER BY e.DesignationId, te.TourPlanEmployeeId LIMIT 1;
+    JOIN EmployeeMaster e ON e.EmployeeId = te.EmployeeId AND e.DesignationId IN (1, 2)
+    WHERE te.TourPlanId = p_TourPlanId
+       OR te.TourPlanId IN (SELECT bd.TourPlanId FROM TourPlanDetail rd JOIN TourPlanDetail bd ON bd.TourPlanDetailId = rd.JointTourPlanDetailId
+                            WHERE rd.TourPlanId = p_TourPlanId)
+    ORDER BY te.TourPlanId = p_TourPlanId DESC, e.DesignationId, te.TourPlanEmployeeId LIMIT 1;
 END$$
 
 -- The month's plans of a BM, for the RM who plans joint work.

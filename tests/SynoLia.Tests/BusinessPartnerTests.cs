@@ -143,7 +143,9 @@ namespace SynoLia.Tests
             string tag = ServiceFixture.New_Code("");
             JObject bm = Partners.Employee(service, "BM");
             JObject shop = bm.And(Partners.Registration("A" + tag, "Shop " + tag, "9700000001", "S" + tag, "C" + tag, "A" + tag));
-            long id = (long)Call("BusinessPartner_Save_Via_App", shop)["BusinessPartnerId"];
+            JToken saved = Call("BusinessPartner_Save_Via_App", shop);
+            Assert.Equal("Retailer successfully created", (string)saved["StatusMsg"]);
+            long id = (long)saved["BusinessPartnerId"];
             Assert.Equal("Retailer already exists for selected State and City", (string)Call("BusinessPartner_Save_Via_App", shop.And(new { Code = "B" + tag }))["StatusMsg"]);
 
             Assert.Equal("success", (string)Call("BusinessPartner_Save_Via_App", shop.And(new { BusinessPartnerId = id.ToString(), Address1 = "New" }))["Status"]);
