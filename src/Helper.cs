@@ -20,7 +20,7 @@ public static class Helper
     static readonly Random random = new Random();
 
     /// <summary>
-    /// The request's plain fields become the one row of Tables[0]; each array of objects in it
+    /// The request's plain fields become the one row of Tables[0]; each array of objects in it (an empty one too)
     /// becomes a further table, in their order.
     /// </summary>
     public static DataSet convertJsonStringToDataSet(string jsonString)
@@ -32,7 +32,7 @@ public static class Helper
         fields.Rows.Add(row);
         foreach (JProperty property in request.Properties())
         {
-            if (property.Value.Type == JTokenType.Array && property.Value.Any() && property.Value.All(t => t.Type == JTokenType.Object))
+            if (property.Value.Type == JTokenType.Array && property.Value.All(t => t.Type == JTokenType.Object))
             {
                 DataTable list = ds.Tables.Add(property.Name);
                 foreach (JObject item in property.Value)

@@ -340,7 +340,7 @@ BEGIN
            IF(d.IsStockist = 1, s.StockistName, bp.FirstName) AS FirstName, IF(d.IsStockist = 1, '', bp.LastName) AS LastName,
            IF(d.IsStockist = 1, s.StockistName, bp.BusinessName) AS BusinessName, d.CustomerTypeId AS CustomerType,
            IF(d.IsStockist = 1, 1, bp.IsApproved) AS BPIsApproved, bp.Latitude, bp.Longitude,
-           IF(d.IsStockist = 1, s.ContactNo, bp.Phone1) AS Mobile, ct.CustomerTypeName, d.IsMeetingFinished,
+           IF(d.IsStockist = 1, s.ContactNo, bp.Phone1) AS Mobile, ct.CustomerTypeName, GREATEST(d.IsMeetingFinished, de.IsMeetingFinished) AS IsMeetingFinished,
            ca.CityAreaName AS AreaName, st.StateName, de.IsApproved
     FROM TourPlanDetail d
     JOIN TourPlanDetailEmployee de ON de.TourPlanDetailId = d.TourPlanDetailId AND de.EmployeeId = p_EmployeeId
@@ -356,7 +356,7 @@ END$$
 -- 1 when every line of the employee in the plan has its meeting finished, else 0.
 CREATE OR REPLACE PROCEDURE TourPlan_Detail_Get_Meeting_N_TourPlan_Count(IN p_TourPlanId BIGINT, IN p_EmployeeId BIGINT)
 BEGIN
-    SELECT IF(COUNT(*) > 0 AND SUM(d.IsMeetingFinished = 1) = COUNT(*), 1, 0) AS AllMeetingFinished
+    SELECT IF(COUNT(*) > 0 AND SUM(GREATEST(d.IsMeetingFinished, de.IsMeetingFinished) = 1) = COUNT(*), 1, 0) AS AllMeetingFinished
     FROM TourPlanDetail d
     JOIN TourPlanDetailEmployee de ON de.TourPlanDetailId = d.TourPlanDetailId AND de.EmployeeId = p_EmployeeId
     WHERE d.TourPlanId = p_TourPlanId;
@@ -377,7 +377,8 @@ BEGIN
                      WHERE tp.TourPlanDate < CURDATE() - INTERVAL 3 DAY
                        AND (tp.EmployeeId = p_EmployeeId
                             OR EXISTS (SELECT 1 FROM TourPlanEmployee te WHERE te.TourPlanId = tp.TourPlanId AND te.EmployeeId = p_EmployeeId))
-                       AND EXISTS (SELECT 1 FROM TourPlanDetail d WHERE d.TourPlanId = tp.TourPlanId AND d.IsMeetingFinished = 1)
+                       AND EXISTS (SELECT 1 FROM TourPlanDetail d LEFT JOIN TourPlanDetailEmployee de ON de.TourPlanDetailId = d.TourPlanDetailId AND de.EmployeeId = p_EmployeeId
+                                   WHERE d.TourPlanId = tp.TourPlanId AND GREATEST(d.IsMeetingFinished, IFNULL(de.IsMeetingFinished, 0)) = 1)
                        AND NOT EXISTS (SELECT 1 FROM TourPlanExpense x WHERE x.TourPlanId = tp.TourPlanId AND x.EmployeeId = p_EmployeeId AND x.IsClaimed = 1));
     SELECT IF(v_DateFor IS NULL, 1, 0) AS RecordFound, v_DateFor AS DateFor;
 END$$

@@ -84,7 +84,6 @@ CREATE TABLE TourPlanDetailEmployee (
     -- field visits (J08): an RM or ZM who joins the visit in the field (QR scan, travel with the
     -- parent) is linked here approved; the employee's meeting on the visit is finished
     IsMeetingFinished TINYINT(1) NOT NULL DEFAULT 0,
-    CreatedDateTime DATETIME NOT NULL DEFAULT CURRENT_TIMESTAMP,
     UNIQUE KEY (TourPlanDetailId, EmployeeId),
     KEY (TourPlanId, EmployeeId)
 );
