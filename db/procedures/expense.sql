@@ -27,11 +27,10 @@ BEGIN
 END$$
 
 -- ---------------------------------------------------------------- the travel of a line
--- The daily allowance of the employee on a plan: the rate of the employee's designation at the
--- kind of place that the plan's travels (other expenses with a travel type) reach, the highest;
--- without such a travel, the rate at the first kind of place (HQ).
 -- v1: the line (retailer or stockist, meeting option), its start and end, the first and last
--- places of its trail, the kilometres travelled, and the day's allowance (DA).
+-- places of its trail, the kilometres travelled, and the day's allowance (DA): the rate of the
+-- employee's designation at the kind of place that the plan's travels (other expenses with a
+-- travel type) reach, the highest; without such a travel, the rate at the first kind of place (HQ).
 CREATE OR REPLACE PROCEDURE Tour_Travel_Details_Get_By_DateTime_And_EmployeeId(IN p_EmployeeId BIGINT, IN p_TourPlanId BIGINT,
     IN p_TourPlanDetailsId BIGINT)
 BEGIN
