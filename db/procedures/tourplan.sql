@@ -98,6 +98,8 @@ END$$
 -- The lines of a plan go (before they are saved again).
 CREATE OR REPLACE PROCEDURE TourPlan_Detail_Delete_By_TourPlanId(IN p_TourPlanId BIGINT)
 BEGIN
+    DELETE FROM TourPlanDetailEmployee
+    WHERE TourPlanDetailId IN (SELECT TourPlanDetailId FROM TourPlanDetail WHERE TourPlanId = p_TourPlanId);
     DELETE FROM TourPlanDetail WHERE TourPlanId = p_TourPlanId;
 END$$
 
