@@ -162,12 +162,11 @@ BEGIN
     ORDER BY e.DesignationId DESC, e.EmployeeId;
 END$$
 
--- An employee with the full name of the designation.
+-- An employee with the name of the designation.
 CREATE OR REPLACE PROCEDURE EmployeeMaster_Details_Get_By_EmployeeId(IN p_EmployeeId BIGINT)
 BEGIN
     SELECT e.EmployeeId, e.EmployeeCode, e.FirstName, e.LastName, e.ParentEmployeeId, e.HeadQuaterId, e.ContactNo, e.EmailId,
-           CASE d.DesignationName WHEN 'BM' THEN 'Business Manager' WHEN 'RM' THEN 'Region Manager' WHEN 'ZM' THEN 'Zone Manager'
-                WHEN 'NSM' THEN 'National Sales Manager' ELSE d.DesignationName END AS DesignationName
+           d.DesignationName
     FROM EmployeeMaster e JOIN DesignationMaster d ON d.DesignationId = e.DesignationId
     WHERE e.EmployeeId = p_EmployeeId;
 END$$
