@@ -42,10 +42,10 @@ BEGIN
     CALL BM_Reports_Attendance_Statistics(p_Day, p_Month, p_Year, p_EmployeeId);
 END$$
 
--- The leaves of the employee; the dates as text yyyy-MM-dd (the callers read StartDate as text).
+-- The leaves of the employee; the dates as text dd-MM-yyyy (the callers read StartDate as text).
 CREATE OR REPLACE PROCEDURE EmployeeLeave_Details_Get_By_EmployeeId(IN p_EmployeeId BIGINT)
 BEGIN
-    SELECT EmployeeLeaveId, EmployeeId, DATE_FORMAT(StartDate, '%Y-%m-%d') AS StartDate, DATE_FORMAT(EndDate, '%Y-%m-%d') AS EndDate,
+    SELECT EmployeeLeaveId, EmployeeId, DATE_FORMAT(StartDate, '%d-%m-%Y') AS StartDate, DATE_FORMAT(EndDate, '%d-%m-%Y') AS EndDate,
            DATEDIFF(EndDate, StartDate) + 1 AS NoOfDays, Reason
     FROM EmployeeLeave WHERE EmployeeId = p_EmployeeId ORDER BY StartDate;
 END$$

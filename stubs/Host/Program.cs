@@ -9,6 +9,7 @@
 //   messages are stored (default: run/mail and run/sms beside the site folder).
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Runtime.Serialization.Json;
@@ -19,6 +20,7 @@ using System.ServiceModel.Dispatcher;
 using System.ServiceModel.Web;
 using System.Threading;
 using System.Web;
+using System.Web.Configuration;
 using System.Web.Hosting;
 
 namespace SynoLiaHost
@@ -81,7 +83,8 @@ namespace SynoLiaHost
         }
     }
 
-    // Gives each call an HttpContext, as IIS did, so that HttpContext.Current.Server.MapPath works.
+    // Gives each call an HttpContext, as IIS did, so that HttpContext.Current.Server.MapPath works,
+    // and the culture of Web.config's system.web/globalization, as IIS set it for each request.
     // Under Mono the inspector runs on the thread that then runs the operation. The context needs
     // a worker request: Mono's HttpRequest.MapPath gives null without one. The page is the .svc
     // name, so relative paths resolve against the site folder as they did under IIS.
@@ -107,6 +110,9 @@ namespace SynoLiaHost
         public object AfterReceiveRequest(ref Message request, IClientChannel channel, InstanceContext instanceContext)
         {
             HttpContext.Current = new HttpContext(new SimpleWorkerRequest(page, "", TextWriter.Null));
+            var globalization = (GlobalizationSection)WebConfigurationManager.GetSection("system.web/globalization");
+            Thread.CurrentThread.CurrentCulture = new CultureInfo(globalization.Culture);
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo(globalization.UICulture);
             return null;
         }
 
