@@ -19,7 +19,7 @@ namespace SynoLia.Tests
         [Fact]
         public void A_retailer_reads_its_figures_banners_and_monthly_order_amounts()
         {
-            JObject bp = Retail.Retailer(service, 1);
+            JObject bp = service.Sign_In_Retailer();
             long id = (long)bp["BusinessPartnerId"];
             const string order = "INSERT INTO Orders (OrderNo, BusinessPartnerId, TotalAmount, CreatedDateTime) VALUES (@p0, @p1, @p2, @p3)";
             service.Sql(order, ServiceFixture.New_Code("O"), id, 1500.50m, new DateTime(2024, 3, 5));

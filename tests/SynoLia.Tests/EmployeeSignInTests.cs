@@ -30,7 +30,7 @@ namespace SynoLia.Tests
         [Fact]
         public void An_employee_creates_the_first_password_signs_in_and_changes_it()
         {
-            long hq = System.Convert.ToInt64(service.Sql("INSERT INTO HQMaster (HQName, HQCode) VALUES ('Pune', 'PN'); SELECT LAST_INSERT_ID();"));
+            long hq = service.Insert("INSERT INTO HQMaster (HQName, HQCode) VALUES ('Pune', 'PN')");
             long zm = service.Add_Employee(ServiceFixture.New_Code("ZM"), "ZM");
             long rm = service.Add_Employee(ServiceFixture.New_Code("RM"), "RM", zm);
             string code = ServiceFixture.New_Code("BM");

@@ -14,19 +14,20 @@ namespace SynoLia.Tests
     class ExpenseSeed
     {
         readonly ServiceFixture service;
+        readonly JObject rm, bm;
         public readonly long Rm, Bm, Tour, LaterTour, FoodType, TravelTypeId;
-        public readonly string RmSession, BmSession, Tag = ServiceFixture.New_Code("EX");
+        public readonly string Tag = ServiceFixture.New_Code("EX");
 
         public ExpenseSeed(ServiceFixture service)
         {
             this.service = service;
-            Rm = service.Add_Employee("R" + Tag, "RM");
-            Bm = service.Add_Employee("B" + Tag, "BM", Rm);
+            rm = service.Sign_In_Employee("RM");
+            Rm = rm.Id();
+            bm = service.Sign_In_Employee("BM", Rm);
+            Bm = bm.Id();
             service.Sql("UPDATE EmployeeMaster SET isGPSEnable = 0 WHERE EmployeeId = @p0", Bm);
-            RmSession = Session("R" + Tag);
-            BmSession = Session("B" + Tag);
-            FoodType = Id("INSERT INTO ExpenseTypeMaster (ExpenseTypeName) VALUES (@p0)", "Food " + Tag);
-            TravelTypeId = Id("INSERT INTO TravelType (TravelTypeName) VALUES (@p0)", "EX-HQ " + Tag);
+            FoodType = service.Insert("INSERT INTO ExpenseTypeMaster (ExpenseTypeName) VALUES (@p0)", "Food " + Tag);
+            TravelTypeId = service.Insert("INSERT INTO TravelType (TravelTypeName) VALUES (@p0)", "EX-HQ " + Tag);
             service.Sql("INSERT INTO ExpenseRate (DesignationId, LocationFilterId, DailyAllowance, RatePerKM) VALUES (1, @p0, 250, 3)", TravelTypeId);
             service.Sql("INSERT INTO TerritoryStandardFareChart (TerritoryBreakupId_From, TerritoryBreakupId_To, EmployeeId, ModeOfTravel, DistanceInKM, Fare, TravelTypeId, IsApproved) " +
                 "VALUES (0, 0, @p0, 'Bus', 64, 120, @p1, 1)", Bm, TravelTypeId);
@@ -34,26 +35,15 @@ namespace SynoLia.Tests
             LaterTour = Add_Tour("2024-03-06", false);
         }
 
-        long Id(string insert, params object[] values)
-        {
-            return Convert.ToInt64(service.Sql(insert + "; SELECT LAST_INSERT_ID();", values));
-        }
-
-        string Session(string code)
-        {
-            service.Call("Service1", "Create_Password_For_FirstTime", new { EmpCode = code, Password = "Welcome@123" });
-            return (string)service.Call("Service1", "Validate_Employee_Login", new { EmpCode = code, Password = "Welcome@123", DeviceID = "D1" })[0]["SessionId"];
-        }
-
         long Add_Tour(string date, bool visited)
         {
-            long tour = Id("INSERT INTO TourPlan (EmployeeId, TourPlanName, TourPlanDate, IsApproved) VALUES (@p0, @p1, @p2, 1)", Bm, "Tour " + date, date);
+            long tour = service.Insert("INSERT INTO TourPlan (EmployeeId, TourPlanName, TourPlanDate, IsApproved) VALUES (@p0, @p1, @p2, 1)", Bm, "Tour " + date, date);
             service.Sql("INSERT INTO TourPlanEmployee (TourPlanId, EmployeeId, IsApproved) VALUES (@p0, @p1, 1)", tour, Bm);
             for (int i = 1; i <= 2; i++)
             {
-                long bp = Id("INSERT INTO BusinessPartnerMaster (Code, FirstName, LastName, BusinessName, CustomerTypeId, EmployeeId) VALUES (@p0, 'Asha', 'Kumar', @p1, 1, @p2)",
+                long bp = service.Insert("INSERT INTO BusinessPartnerMaster (Code, FirstName, LastName, BusinessName, CustomerTypeId, EmployeeId) VALUES (@p0, 'Asha', 'Kumar', @p1, 1, @p2)",
                     Tag + i, "Shop " + i, Bm);
-                long line = Id("INSERT INTO TourPlanDetail (TourPlanId, BusinessPartnerId, CustomerTypeId, IsApproved, IsMeetingFinished, TourStartDateTime) " +
+                long line = service.Insert("INSERT INTO TourPlanDetail (TourPlanId, BusinessPartnerId, CustomerTypeId, IsApproved, IsMeetingFinished, TourStartDateTime) " +
                     "VALUES (@p0, @p1, 1, 1, @p2, @p3)", tour, bp, visited, date + " 09:00:00");
                 service.Sql("INSERT INTO TourPlanDetailEmployee (TourPlanDetailId, TourPlanId, EmployeeId, IsApproved) VALUES (@p0, @p1, @p2, 1)", line, tour, Bm);
                 if (visited)
@@ -63,18 +53,11 @@ namespace SynoLia.Tests
             return tour;
         }
 
-        static JObject With(object who, object fields)
-        {
-            JObject request = JObject.FromObject(who);
-            request.Merge(JObject.FromObject(fields));
-            return request;
-        }
+        public JObject AsBm(object fields) => bm.With(fields);
 
-        public JObject AsBm(object fields) => With(new { EmployeeId = Bm, SessionID = BmSession, DeviceID = "D1" }, fields);
+        public JObject AsRm(object fields) => rm.With(new { BMEmployeeId = Bm }).With(fields);
 
-        public JObject AsRm(object fields) => With(new { EmployeeId = Rm, SessionID = RmSession, DeviceID = "D1", BMEmployeeId = Bm }, fields);
-
-        public JToken Call(string operation, JObject request) => service.Call("Service1", operation, request)[0];
+        public JToken Call(string operation, JObject request) => service.Call(operation, request);
 
         public JToken Save_Expense(long type, decimal amount, string travelType = "", string mode = "", string image = "")
         {

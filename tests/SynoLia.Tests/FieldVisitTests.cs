@@ -18,62 +18,40 @@ namespace SynoLia.Tests
             this.service = service;
         }
 
-        class Person
-        {
-            public long Id;
-            public string Code, Session;
-        }
-
         /// <summary>An employee who has signed in (with a headquarters, as sign-in needs).</summary>
-        Person Employee(string designation, long parentId = 0)
+        JObject Employee(string designation, long parentId = 0) =>
+            service.Sign_In_Employee(designation, parentId, service.Insert("INSERT INTO HQMaster (HQName, HQCode) VALUES ('Visit HQ', 'VH')"));
+
+        long Retailer(JObject bm, string name)
         {
-            long hq = Convert.ToInt64(service.Sql("INSERT INTO HQMaster (HQName, HQCode) VALUES ('Visit HQ', 'VH'); SELECT LAST_INSERT_ID();"));
-            Person p = new Person { Code = ServiceFixture.New_Code(designation) };
-            p.Id = service.Add_Employee(p.Code, designation, parentId, hq);
-            service.Call("Service1", "Create_Password_For_FirstTime", new { EmpCode = p.Code, Password = "Visit@123" });
-            p.Session = (string)service.Call("Service1", "Validate_Employee_Login", new { EmpCode = p.Code, Password = "Visit@123", DeviceID = "D1" })[0]["SessionId"];
-            return p;
+            return service.Insert("INSERT INTO BusinessPartnerMaster (Code, FirstName, LastName, BusinessName, CustomerTypeId, EmployeeId) " +
+                "VALUES (@p0, @p1, 'Shah', @p1, 1, @p2)", ServiceFixture.New_Code("BP"), name, bm.Id());
         }
 
-        JToken Call(string svc, string op, Person who, object fields)
+        long Plan(JObject who)
         {
-            JObject request = JObject.FromObject(fields);
-            request["EmployeeId"] = who.Id.ToString();
-            request["SessionID"] = who.Session;
-            request["DeviceID"] = "D1";
-            return service.Call(svc, op, request.ToString());
-        }
-
-        long Retailer(Person bm, string name)
-        {
-            return Convert.ToInt64(service.Sql("INSERT INTO BusinessPartnerMaster (Code, FirstName, LastName, BusinessName, CustomerTypeId, EmployeeId) " +
-                "VALUES (@p0, @p1, 'Shah', @p1, 1, @p2); SELECT LAST_INSERT_ID();", ServiceFixture.New_Code("BP"), name, bm.Id));
-        }
-
-        long Plan(Person who)
-        {
-            return Convert.ToInt64(service.Sql("INSERT INTO TourPlan (EmployeeId, TourPlanName, TourPlanDate) VALUES (@p0, 'Day', CURDATE()); SELECT LAST_INSERT_ID();", who.Id));
+            return service.Insert("INSERT INTO TourPlan (EmployeeId, TourPlanName, TourPlanDate) VALUES (@p0, 'Day', CURDATE())", who.Id());
         }
 
         long Line(long tourPlanId, long businessPartnerId)
         {
-            return Convert.ToInt64(service.Sql("INSERT INTO TourPlanDetail (TourPlanId, BusinessPartnerId) VALUES (@p0, @p1); SELECT LAST_INSERT_ID();", tourPlanId, businessPartnerId));
+            return service.Insert("INSERT INTO TourPlanDetail (TourPlanId, BusinessPartnerId) VALUES (@p0, @p1)", tourPlanId, businessPartnerId);
         }
 
-        JToken Step(Person bm, long line, int status, string lat, string lng, string option = "", string parentId = "")
+        JToken Step(JObject bm, long line, int status, string lat, string lng, string option = "", string parentId = "")
         {
-            return Call("Service1", "VisitDetail_Save_4_APP", bm, new { TourPlanDetailId = line, TourStatus = status, BMMeetingOptionId = option, OtherRemark = "", ParentEmployeeId = parentId, Latitude = lat, Longitude = lng })[0];
+            return service.Call("VisitDetail_Save_4_APP", bm, new { TourPlanDetailId = line, TourStatus = status, BMMeetingOptionId = option, OtherRemark = "", ParentEmployeeId = parentId, Latitude = lat, Longitude = lng });
         }
 
-        JToken Step_v2(Person bm, long line, int status, string lat, string lng, string option = "", string pEmployeeId = "")
+        JToken Step_v2(JObject bm, long line, int status, string lat, string lng, string option = "", string pEmployeeId = "")
         {
-            return Call("Service1", "VisitDetail_Save_4_APP_v2", bm, new { TourPlanDetailId = line, TourStatus = status, BMMeetingOptionId = option, OtherRemark = "", PEmployeeId = pEmployeeId,
-                Latitude = lat, Longitude = lng, IsGPSEnable = "true", IsBatteryStatus = "80", TrackMode = "true" })[0];
+            return service.Call("VisitDetail_Save_4_APP_v2", bm, new { TourPlanDetailId = line, TourStatus = status, BMMeetingOptionId = option, OtherRemark = "", PEmployeeId = pEmployeeId,
+                Latitude = lat, Longitude = lng, IsGPSEnable = "true", IsBatteryStatus = "80", TrackMode = "true" });
         }
 
-        JToken Visit_Of(Person bm, long line)
+        JToken Visit_Of(JObject bm, long line)
         {
-            JToken list = Call("Service1", "Visit_Get_By_EmployeeId", bm, new { })[0];
+            JToken list = service.Call("Visit_Get_By_EmployeeId", bm, new { });
             Assert.True((string)list["Status"] == "success", list.ToString());
             return list["VisitData"].Single(v => (long)v["TourPlanDetailId"] == line);
         }
@@ -81,20 +59,20 @@ namespace SynoLia.Tests
         [Fact]
         public void A_BM_records_the_days_visits_and_lists_them_with_meeting_status_and_place()
         {
-            Person rm = Employee("RM");
-            Person bm = Employee("BM", rm.Id);
+            JObject rm = Employee("RM");
+            JObject bm = Employee("BM", rm.Id());
             long tp = Plan(bm);
             long d1 = Line(tp, Retailer(bm, "Apex")), d2 = Line(tp, Retailer(bm, "City")), d3 = Line(tp, Retailer(bm, "Moon")), d4 = Line(tp, Retailer(bm, "Star"));
             string met = ServiceFixture.New_Code("Met");
-            string option = service.Sql("INSERT INTO BMMeetingOptions (OptionName) VALUES (@p0); SELECT LAST_INSERT_ID();", met).ToString();
+            string option = service.Insert("INSERT INTO BMMeetingOptions (OptionName) VALUES (@p0)", met).ToString();
 
             var outing = new { VisitId = "0", TourPlanId = tp, TravelMode = "Bike", VehicleRegistrationNo = "MH12AB1234", VisitDate = DateTime.Today.ToString("dd/MM/yyyy"), TravelledWithSenior = "false" };
-            string visitId = (string)Call("Service1", "Visit_Save", bm, outing)[0]["VisitId"];
+            string visitId = (string)service.Call("Visit_Save", bm, outing)["VisitId"];
             JObject changed = JObject.FromObject(outing);
             changed["VisitId"] = visitId;
             changed["TravelMode"] = "Car";
-            Assert.Equal(visitId, (string)Call("Service1", "Visit_Save", bm, changed)[0]["VisitId"]);
-            JToken details = Call("Service1", "VisitDetail_Save", bm, new
+            Assert.Equal(visitId, (string)service.Call("Visit_Save", bm, changed)["VisitId"]);
+            JToken details = service.Call("VisitDetail_Save", bm, new
             {
                 VisitId = visitId,
                 VisitDetails = new[]
@@ -102,13 +80,13 @@ namespace SynoLia.Tests
                     new { BMMeetingOptionsId = "2", OtherRemark = "met", TourPlanDetailId = d1.ToString(), Latitude = Pune, Longitude = PuneLng, KMTravelled = "5", FromTime = "10:00", ToTime = "10:30" },
                     new { BMMeetingOptionsId = "3", OtherRemark = "shut", TourPlanDetailId = d2.ToString(), Latitude = Mumbai, Longitude = MumbaiLng, KMTravelled = "2", FromTime = "11:00", ToTime = "11:15" }
                 }
-            })[0];
+            });
             Assert.Equal("Visit Details successfully saved", (string)details["StatusMsg"]);
 
-            Assert.Equal("success", (string)Step(bm, d3, 1, Pune, PuneLng, "", rm.Id.ToString())["Status"]);
+            Assert.Equal("success", (string)Step(bm, d3, 1, Pune, PuneLng, "", rm.Id().ToString())["Status"]);
             Assert.Equal("success", (string)Step(bm, d3, 4, Mumbai, MumbaiLng, option)["Status"]);
-            Assert.Equal("success", (string)Call("visit", "Visit_Detail_Meeting_With_Save", bm, new { TourPlanDetailId = d3, IsMeetingWithOwner = "true", VisitMeetingPersonName = "Mr Moon" })[0]["Status"]);
-            Assert.Equal("success", (string)Step_v2(bm, d4, 1, Pune, PuneLng, "", rm.Id.ToString())["Status"]);
+            Assert.Equal("success", (string)service.Call("Visit_Detail_Meeting_With_Save", bm, new { TourPlanDetailId = d3, IsMeetingWithOwner = "true", VisitMeetingPersonName = "Mr Moon" }, "visit")["Status"]);
+            Assert.Equal("success", (string)Step_v2(bm, d4, 1, Pune, PuneLng, "", rm.Id().ToString())["Status"]);
             Assert.Equal("success", (string)Step_v2(bm, d4, 3, Mumbai, MumbaiLng)["Status"]);
 
             JToken v1 = Visit_Of(bm, d1), v2 = Visit_Of(bm, d2), v3 = Visit_Of(bm, d3), v4 = Visit_Of(bm, d4);
@@ -122,7 +100,7 @@ namespace SynoLia.Tests
         [Fact]
         public void The_distance_from_the_start_is_stored_on_reaching()
         {
-            Person bm = Employee("BM");
+            JObject bm = Employee("BM");
             long tp = Plan(bm);
             long d1 = Line(tp, Retailer(bm, "Apex")), d2 = Line(tp, Retailer(bm, "City"));
             Step(bm, d1, 1, Pune, PuneLng);
@@ -136,75 +114,75 @@ namespace SynoLia.Tests
         [Fact]
         public void Joint_field_work_by_QR_scan_shows_in_the_parents_view_until_the_meeting_finishes()
         {
-            Person zm = Employee("ZM");
-            Person rm = Employee("RM", zm.Id);
-            Person bm = Employee("BM", rm.Id);
-            Person other = Employee("RM");
+            JObject zm = Employee("ZM");
+            JObject rm = Employee("RM", zm.Id());
+            JObject bm = Employee("BM", rm.Id());
+            JObject other = Employee("RM");
             Plan(rm); Plan(zm);
             long line = Line(Plan(bm), Retailer(bm, "Apex"));
-            string rmQR = rm.Id + "-" + ServiceFixture.New_Code("Q"), zmQR = zm.Id + "-" + ServiceFixture.New_Code("Q"), otherQR = other.Id + "-" + ServiceFixture.New_Code("Q");
-            service.Sql("INSERT INTO EmployeeQRCode (EmployeeId, QRCode) VALUES (@p0, @p1), (@p2, @p3), (@p4, @p5)", rm.Id, rmQR, zm.Id, zmQR, other.Id, otherQR);
+            string rmQR = rm.Id() + "-" + ServiceFixture.New_Code("Q"), zmQR = zm.Id() + "-" + ServiceFixture.New_Code("Q"), otherQR = other.Id() + "-" + ServiceFixture.New_Code("Q");
+            service.Sql("INSERT INTO EmployeeQRCode (EmployeeId, QRCode) VALUES (@p0, @p1), (@p2, @p3), (@p4, @p5)", rm.Id(), rmQR, zm.Id(), zmQR, other.Id(), otherQR);
 
-            JToken scan = Call("Service1", "BM_Scan_For_JointFieldWork", bm, new { ParentEmployeeId = rm.Id, TourPlanDetailId = line })[0];
-            Assert.Equal(rm.Code, (string)scan["responseData"][0]["EmployeeCode"]);
-            Assert.Equal("Parent Employee is not valid.", (string)Call("Service1", "BM_Scan_For_JointFieldWork", bm, new { ParentEmployeeId = zm.Id, TourPlanDetailId = line })[0]["StatusMsg"]);
-            Assert.Equal("success", (string)Call("Service1", "Employee_Travel_With_Parent", bm, new { })[0]["Status"]);
+            JToken scan = service.Call("BM_Scan_For_JointFieldWork", bm, new { ParentEmployeeId = rm.Id(), TourPlanDetailId = line });
+            Assert.Equal(rm.Code(), (string)scan["responseData"][0]["EmployeeCode"]);
+            Assert.Equal("Parent Employee is not valid.", (string)service.Call("BM_Scan_For_JointFieldWork", bm, new { ParentEmployeeId = zm.Id(), TourPlanDetailId = line })["StatusMsg"]);
+            Assert.Equal("success", (string)service.Call("Employee_Travel_With_Parent", bm, new { })["Status"]);
 
-            JToken joined = Call("Service1", "Visit_Tour_Save_Join_FieldWork", bm, new { TourPlanDetailId = line, PEmployeeId = rmQR + "," + zmQR })[0];
-            Assert.Equal(new[] { "success", "Apex Shah", "Name" + bm.Code + " Test", "Name" + rm.Code + " Test", "Name" + zm.Code + " Test" },
+            JToken joined = service.Call("Visit_Tour_Save_Join_FieldWork", bm, new { TourPlanDetailId = line, PEmployeeId = rmQR + "," + zmQR });
+            Assert.Equal(new[] { "success", "Apex Shah", "Name" + bm.Code() + " Test", "Name" + rm.Code() + " Test", "Name" + zm.Code() + " Test" },
                 new[] { "Status", "BusinessPartnerName", "BusinessManagerName", "RegionManagerName", "ZoneManagerName" }.Select(k => (string)joined[k]));
             Assert.StartsWith("QR Code scanned does not matched or QR Code already scanned",
-                (string)Call("Service1", "Visit_Tour_Save_Join_FieldWork", bm, new { TourPlanDetailId = line, PEmployeeId = rmQR })[0]["StatusMsg"]);
+                (string)service.Call("Visit_Tour_Save_Join_FieldWork", bm, new { TourPlanDetailId = line, PEmployeeId = rmQR })["StatusMsg"]);
             Assert.Equal("No Tour Plan Exists for selected Scan.",
-                (string)Call("Service1", "Visit_Tour_Save_Join_FieldWork", bm, new { TourPlanDetailId = line, PEmployeeId = otherQR })[0]["StatusMsg"]);
+                (string)service.Call("Visit_Tour_Save_Join_FieldWork", bm, new { TourPlanDetailId = line, PEmployeeId = otherQR })["StatusMsg"]);
 
             var day = new { TourPlanDate = DateTime.Today.ToString("yyyy-MM-dd") };
-            JToken view = Call("Service1", "Get_Visit_Information_By_Parent", rm, day)[0];
+            JToken view = service.Call("Get_Visit_Information_By_Parent", rm, day);
             Assert.Equal("Apex Shah", (string)view["responseData"].Single()["BusinessPartnerName"]);
-            Step_v2(bm, line, 1, Pune, PuneLng, "", rm.Id + "-x," + zm.Id + "-x");
-            Step_v2(bm, line, 4, Pune, PuneLng, "1", rm.Id + "-x," + zm.Id + "-x");
-            Assert.Empty(Call("Service1", "Get_Visit_Information_By_Parent", rm, day)[0]["responseData"]);
+            Step_v2(bm, line, 1, Pune, PuneLng, "", rm.Id() + "-x," + zm.Id() + "-x");
+            Step_v2(bm, line, 4, Pune, PuneLng, "1", rm.Id() + "-x," + zm.Id() + "-x");
+            Assert.Empty(service.Call("Get_Visit_Information_By_Parent", rm, day)["responseData"]);
         }
 
         [Fact]
         public void A_visit_keeps_photos_showcased_products_and_the_retailers_wishlist()
         {
-            Person bm = Employee("BM");
+            JObject bm = Employee("BM");
             long bp = Retailer(bm, "Apex");
             long line = Line(Plan(bm), bp);
             string name = ServiceFixture.New_Code("pob");
-            JToken photo = Call("visit", "Visit_Detail_POB_Photos_Save", bm, new { TourPlanDetailId = line, RetailerPhoto = Convert.ToBase64String(new byte[] { 1, 2, 3 }), RetailerPhotoName = name, PhotoType = "POB" })[0];
+            JToken photo = service.Call("Visit_Detail_POB_Photos_Save", bm, new { TourPlanDetailId = line, RetailerPhoto = Convert.ToBase64String(new byte[] { 1, 2, 3 }), RetailerPhotoName = name, PhotoType = "POB" }, "visit");
             Assert.Equal("success", (string)photo["Status"]);
-            string file = line + "_" + bm.Id + "_" + name + ".jpg";
+            string file = line + "_" + bm.Id() + "_" + name + ".jpg";
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(ServiceFixture.Root, "src/pobPhotos", file)));
             Assert.Equal("POB", (string)service.Sql("SELECT PhotoType FROM VisitPOBPhoto WHERE TourPlanDetailId = @p0 AND RetailerPhotoName = @p1", line, file));
 
-            long category = Convert.ToInt64(service.Sql("INSERT INTO ProductCategory (CategoryName) VALUES ('Tablets'); SELECT LAST_INSERT_ID();"));
-            long[] products = new[] { "Cal D3", "Zinc+" }.Select(p => Convert.ToInt64(service.Sql("INSERT INTO ProductMaster (ProductName, CategoryId) VALUES (@p0, @p1); SELECT LAST_INSERT_ID();", p, category))).ToArray();
-            JToken shown = Call("visit", "Visit_Detail_Product_Showcase_Save", bm, new { TourPlanDetailId = line, ProductId = products[0], COAName = "coa.pdf", VideoId = "v1", VideoStartTime = "00:00:05", VideoEndTime = "00:01:00", ImageName = "p.jpg" })[0];
+            long category = service.Insert("INSERT INTO ProductCategory (CategoryName) VALUES ('Tablets')");
+            long[] products = new[] { "Cal D3", "Zinc+" }.Select(p => service.Insert("INSERT INTO ProductMaster (ProductName, CategoryId) VALUES (@p0, @p1)", p, category)).ToArray();
+            JToken shown = service.Call("Visit_Detail_Product_Showcase_Save", bm, new { TourPlanDetailId = line, ProductId = products[0], COAName = "coa.pdf", VideoId = "v1", VideoStartTime = "00:00:05", VideoEndTime = "00:01:00", ImageName = "p.jpg" }, "visit");
             Assert.Equal("success", (string)shown["Status"]);
             Assert.Equal("v1", (string)service.Sql("SELECT VideoId FROM VisitProductShowcase WHERE TourPlanDetailId = @p0 AND ProductId = @p1", line, products[0]));
 
             foreach (long product in products)
-                Assert.Equal("success", (string)Call("visit", "Visit_Detail_Product_Wishlist_Save", bm, new { TourPlanDetailId = line, ProductId = product, BusinessPartnerId = bp })[0]["Status"]);
-            Func<JToken> wishlist = () => Call("visit", "Visit_Detail_Product_Wishlist_Get_By_BusinessPartnerId", bm, new { BusinessPartnerId = bp })[0];
+                Assert.Equal("success", (string)service.Call("Visit_Detail_Product_Wishlist_Save", bm, new { TourPlanDetailId = line, ProductId = product, BusinessPartnerId = bp }, "visit")["Status"]);
+            Func<JToken> wishlist = () => service.Call("Visit_Detail_Product_Wishlist_Get_By_BusinessPartnerId", bm, new { BusinessPartnerId = bp }, "visit");
             Assert.Equal(new[] { "Cal D3", "Zinc+" }, wishlist()["responseData"].Select(p => (string)p["ProductName"]).OrderBy(p => p));
-            Assert.Equal("success", (string)Call("visit", "Visit_Detail_Product_Wishlist_Delete", bm, new { ProductId = products[0], BusinessPartnerId = bp })[0]["Status"]);
+            Assert.Equal("success", (string)service.Call("Visit_Detail_Product_Wishlist_Delete", bm, new { ProductId = products[0], BusinessPartnerId = bp }, "visit")["Status"]);
             Assert.Equal(products[1], (long)wishlist()["responseData"].Single()["ProductId"]);
         }
 
         [Fact]
         public void A_missing_field_gets_the_operations_error()
         {
-            Person bm = Employee("BM");
-            Func<string, string, object, string> error = (svc, op, fields) => (string)Call(svc, op, bm, fields)[0]["StatusMsg"];
+            JObject bm = Employee("BM");
+            Func<string, string, object, string> error = (svc, op, fields) => (string)service.Call(op, bm, fields, svc)["StatusMsg"];
             Assert.Equal("TravelMode Missing", error("Service1", "Visit_Save", new { VisitId = 0, TourPlanId = 1, VehicleRegistrationNo = "", VisitDate = "01/01/2024", TravelledWithSenior = "false" }));
             Assert.Equal("OtherRemark Missing", error("Service1", "VisitDetail_Save", new { VisitId = 1, VisitDetails = new[] { new { BMMeetingOptionsId = "1", TourPlanDetailId = "1" } } }));
             Assert.Equal("TourStatus Missing", error("Service1", "VisitDetail_Save_4_APP", new { TourPlanDetailId = 1 }));
             Assert.Equal("TrackMode Missing", error("Service1", "VisitDetail_Save_4_APP_v2", new { TourPlanDetailId = 1, TourStatus = 1, BMMeetingOptionId = "", OtherRemark = "", PEmployeeId = "", IsBatteryStatus = "1" }));
-            Assert.Equal("DeviceID Missing", (string)service.Call("Service1", "Visit_Get_By_EmployeeId", new { EmployeeId = bm.Id, SessionID = bm.Session })[0]["StatusMsg"]);
+            Assert.Equal("DeviceID Missing", (string)service.Call("Service1", "Visit_Get_By_EmployeeId", new { EmployeeId = bm.Id(), SessionID = (string)bm["SessionID"] })[0]["StatusMsg"]);
             Assert.Equal("PEmployeeId Missing", error("Service1", "Visit_Tour_Save_Join_FieldWork", new { TourPlanDetailId = 1 }));
-            Assert.Equal("DeviceID Missing", (string)service.Call("Service1", "Employee_Travel_With_Parent", new { EmployeeId = bm.Id, SessionID = bm.Session })[0]["StatusMsg"]);
+            Assert.Equal("DeviceID Missing", (string)service.Call("Service1", "Employee_Travel_With_Parent", new { EmployeeId = bm.Id(), SessionID = (string)bm["SessionID"] })[0]["StatusMsg"]);
             Assert.Equal("ParentEmployeeId Missing", error("Service1", "BM_Scan_For_JointFieldWork", new { TourPlanDetailId = 1 }));
             Assert.Equal("TourPlanDate Missing", error("Service1", "Get_Visit_Information_By_Parent", new { }));
             Assert.Equal("PhotoType Missing", error("visit", "Visit_Detail_POB_Photos_Save", new { TourPlanDetailId = 1, RetailerPhoto = "", RetailerPhotoName = "x" }));

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -17,26 +16,6 @@ namespace SynoLia.Tests
             this.service = service;
         }
 
-        class Employee { public long Id; public string Session; }
-
-        Employee Sign_In(string designation, long parentId, long hq)
-        {
-            string code = ServiceFixture.New_Code(designation);
-            long id = service.Add_Employee(code, designation, parentId, hq);
-            service.Call("Service1", "Create_Password_For_FirstTime", new { EmpCode = code, Password = "First@123" });
-            JToken login = service.Call("Service1", "Validate_Employee_Login", new { EmpCode = code, Password = "First@123", DeviceID = "D1" })[0];
-            return new Employee { Id = id, Session = (string)login["SessionId"] };
-        }
-
-        JToken Call(string operation, Employee by, object fields = null, string service1 = "Service1")
-        {
-            JObject request = fields == null ? new JObject() : JObject.FromObject(fields);
-            request["EmployeeId"] = by.Id.ToString();
-            request["SessionID"] = by.Session;
-            request["DeviceID"] = "D1";
-            return service.Call(service1, operation, request.ToString())[0];
-        }
-
         /// <summary>The values of one field of the listed rows that carry this test's tag.</summary>
         string[] Names(JToken answer, string field)
         {
@@ -44,14 +23,12 @@ namespace SynoLia.Tests
             return answer["responseData"].Select(r => (string)r[field]).Where(n => n != null && n.StartsWith(tag)).Select(n => n.Substring(tag.Length)).ToArray();
         }
 
-        long Id(string sql, params object[] values) => Convert.ToInt64(service.Sql(sql + "; SELECT LAST_INSERT_ID();", values));
-
         [Fact]
         public void The_employee_app_lists_the_active_masters_and_the_products_with_images_and_coa()
         {
-            long hq = Id("INSERT INTO HQMaster (HQName, HQCode) VALUES ('Surat', 'SU')");
-            Employee rm = Sign_In("RM", 0, hq);
-            Employee bm = Sign_In("BM", rm.Id, Id("INSERT INTO HQMaster (HQName, HQCode) VALUES ('Vapi', 'VP')"));
+            long hq = service.Insert("INSERT INTO HQMaster (HQName, HQCode) VALUES ('Surat', 'SU')");
+            JObject rm = service.Sign_In_Employee("RM", 0, hq);
+            JObject bm = service.Sign_In_Employee("BM", rm.Id(), service.Insert("INSERT INTO HQMaster (HQName, HQCode) VALUES ('Vapi', 'VP')"));
             string t = tag;
             service.Sql("INSERT INTO CustomerTypeMaster (CustomerTypeName, Status) VALUES (CONCAT(@p0, 'Chemist'), 1), (CONCAT(@p0, 'Doctor'), 1), (CONCAT(@p0, 'Gone'), 0);" +
                 "INSERT INTO StateMaster (StateName, Status) VALUES (CONCAT(@p0, 'Gujarat'), 1), (CONCAT(@p0, 'Goa'), 1), (CONCAT(@p0, 'Old'), 0);" +
@@ -59,32 +36,32 @@ namespace SynoLia.Tests
                 "INSERT INTO TravelType (TravelTypeName) VALUES (CONCAT(@p0, 'Bus')), (CONCAT(@p0, 'Train'));" +
                 "INSERT INTO OtherFieldWork (OtherFieldWorkName, NeedRemark) VALUES (CONCAT(@p0, 'Meeting'), 0), (CONCAT(@p0, 'Training'), 1);" +
                 "INSERT INTO ExpenseTypeMaster (ExpenseTypeName, Status) VALUES (CONCAT(@p0, 'Food'), 1), (CONCAT(@p0, 'Hotel'), 1), (CONCAT(@p0, 'Gone'), 0)", t);
-            Assert.Equal(new[] { "Chemist", "Doctor" }, Names(Call("Master_CustomerType", bm), "CustomerTypeName"));
-            Assert.Equal(new[] { "Goa", "Gujarat" }, Names(Call("Master_State", bm), "StateName"));
-            Assert.Equal(new[] { "Met", "Absent" }, Names(Call("BMMeetingOptions", bm), "OptionName"));
-            Assert.Equal(new[] { "Bus", "Train" }, Names(Call("TravelType_Get", bm, new { TravelTypeId = "0" }), "TravelTypeName"));
-            JToken work = Call("OtherFieldWork_Get", bm, new { OtherFieldWorkId = "" });
+            Assert.Equal(new[] { "Chemist", "Doctor" }, Names(service.Call("Master_CustomerType", bm), "CustomerTypeName"));
+            Assert.Equal(new[] { "Goa", "Gujarat" }, Names(service.Call("Master_State", bm), "StateName"));
+            Assert.Equal(new[] { "Met", "Absent" }, Names(service.Call("BMMeetingOptions", bm), "OptionName"));
+            Assert.Equal(new[] { "Bus", "Train" }, Names(service.Call("TravelType_Get", bm, new { TravelTypeId = "0" }), "TravelTypeName"));
+            JToken work = service.Call("OtherFieldWork_Get", bm, new { OtherFieldWorkId = "" });
             Assert.Equal(new[] { "Meeting", "Training" }, Names(work, "OtherFieldWorkName"));
             Assert.True((bool)work["responseData"].Single(w => (string)w["OtherFieldWorkName"] == t + "Training")["NeedRemark"]);
-            Assert.Equal(new[] { "Food", "Hotel" }, Names(Call("Employee_ExpenseType_Get", bm), "ExpenseTypeName"));
+            Assert.Equal(new[] { "Food", "Hotel" }, Names(service.Call("Employee_ExpenseType_Get", bm), "ExpenseTypeName"));
 
             // Products: categories, subcategories, brands, details, the search with images and COA, and the filter words.
-            long cat = Id("INSERT INTO ProductCategory (CategoryName) VALUES (CONCAT(@p0, 'Capsules'))", t);
-            long sub = Id("INSERT INTO ProductSubcategory (CategoryId, SubCategoryName) VALUES (@p0, CONCAT(@p1, 'Antibiotic'))", cat, t);
+            long cat = service.Insert("INSERT INTO ProductCategory (CategoryName) VALUES (CONCAT(@p0, 'Capsules'))", t);
+            long sub = service.Insert("INSERT INTO ProductSubcategory (CategoryId, SubCategoryName) VALUES (@p0, CONCAT(@p1, 'Antibiotic'))", cat, t);
             service.Sql("INSERT INTO ProductSubcategory (CategoryId, SubCategoryName, Status) VALUES (@p0, CONCAT(@p1, 'Vitamin'), 1), (@p0, CONCAT(@p1, 'Old'), 0)", cat, t);
-            long brand = Id("INSERT INTO ProductBrand (BrandName, CategoryId, SubCategoryId) VALUES (CONCAT(@p0, 'Amoxa'), @p1, @p2)", t, cat, sub);
+            long brand = service.Insert("INSERT INTO ProductBrand (BrandName, CategoryId, SubCategoryId) VALUES (CONCAT(@p0, 'Amoxa'), @p1, @p2)", t, cat, sub);
             service.Sql("INSERT INTO ProductBrand (BrandName, CategoryId) VALUES (CONCAT(@p0, 'Vitaz'), @p1)", t, cat);
-            long p500 = Id("INSERT INTO ProductMaster (ProductName, ProductCode, CategoryId, SubCategoryId, BrandId, Pack, MRP, PTR, GST, SchemeName, Quantity, FreeQuantity, ValidDate) " +
+            long p500 = service.Insert("INSERT INTO ProductMaster (ProductName, ProductCode, CategoryId, SubCategoryId, BrandId, Pack, MRP, PTR, GST, SchemeName, Quantity, FreeQuantity, ValidDate) " +
                 "VALUES (CONCAT(@p0, 'Amoxa 500'), 'A500', @p1, @p2, @p3, '10x10', 120.50, 96.40, 12, 'Buy 10 get 1', 10, 1, '2099-12-31')", t, cat, sub, brand);
             service.Sql("INSERT INTO ProductMaster (ProductName, ProductCode, CategoryId, SubCategoryId, BrandId, MRP, PTR) VALUES (CONCAT(@p0, 'Amoxa 250'), 'A250', @p1, @p2, @p3, 80, 64);" +
                 "INSERT INTO ProductImage (ProductId, ProductImageName) VALUES (@p4, 'front.jpg'), (@p4, 'back.jpg'); INSERT INTO ProductCOA (ProductId, COAFileName) VALUES (@p4, 'coa.pdf')", t, cat, sub, brand, p500);
-            Assert.Equal(new[] { "Capsules" }, Names(Call("Master_Category", bm), "CategoryName"));
-            Assert.Equal(new[] { "Antibiotic", "Vitamin" }, Names(Call("Master_SubCategory_By_categoryId", bm, new { CategoryId = cat.ToString() }), "subCategoryName"));
-            JToken brands = Call("Master_Brand", bm, new { CategoryId = cat.ToString(), SubCategoryId = "" });
+            Assert.Equal(new[] { "Capsules" }, Names(service.Call("Master_Category", bm), "CategoryName"));
+            Assert.Equal(new[] { "Antibiotic", "Vitamin" }, Names(service.Call("Master_SubCategory_By_categoryId", bm, new { CategoryId = cat.ToString() }), "subCategoryName"));
+            JToken brands = service.Call("Master_Brand", bm, new { CategoryId = cat.ToString(), SubCategoryId = "" });
             Assert.Equal(new[] { "Amoxa", "Vitaz" }, Names(brands, "BrandName"));
             Assert.Equal(t + "Antibiotic", (string)brands["responseData"][0]["SubCategoryName"]);
-            Assert.Equal("A500", (string)Call("Master_ProductDetail_By_productId", bm, new { ProductId = p500.ToString() })["responseData"][0]["ProductCode"]);
-            JToken products = Call("Master_ProductDetail_By_category_subcategory_and_brand_Id", bm,
+            Assert.Equal("A500", (string)service.Call("Master_ProductDetail_By_productId", bm, new { ProductId = p500.ToString() })["responseData"][0]["ProductCode"]);
+            JToken products = service.Call("Master_ProductDetail_By_category_subcategory_and_brand_Id", bm,
                 new { CategoryId = cat.ToString(), SubCategoryId = sub.ToString(), BrandId = brand.ToString(), SearchKeyword = "", BusinessPartnerId = "" });
             Assert.Equal(new[] { "Amoxa 250", "Amoxa 500" }, Names(products, "ProductName"));
             JToken amoxa = products["responseData"][1];
@@ -93,39 +70,39 @@ namespace SynoLia.Tests
             Assert.Equal(120.5, (double)amoxa["MRP"]);
             Assert.Equal("12/31/2099", (string)amoxa["ValidDate"]);
             Assert.Null(products["responseData"][0]["Images"]);
-            Assert.Equal(new[] { "Amoxa 500" }, Names(Call("Master_ProductDetail_By_category_subcategory_and_brand_Id", bm,
+            Assert.Equal(new[] { "Amoxa 500" }, Names(service.Call("Master_ProductDetail_By_category_subcategory_and_brand_Id", bm,
                 new { CategoryId = "", SubCategoryId = "", BrandId = "", SearchKeyword = t + "Amoxa 5", BusinessPartnerId = "" }), "ProductName"));
-            string[] words = Names(Call("Product_Category_SubCategory_Brand_Filter", bm), "SearchField");
+            string[] words = Names(service.Call("Product_Category_SubCategory_Brand_Filter", bm), "SearchField");
             Assert.Equal(new[] { "Amoxa 250", "Amoxa 500", "Capsules", "Antibiotic", "Vitamin", "Amoxa", "Vitaz" }, words);
 
             // Stockists of the employee's headquarters (the BM's, asked by the parent; the RM's take in the team's).
             service.Sql("INSERT INTO StockistMaster (StockistCode, StockistName, HeadQuaterId, Address1) VALUES ('S1', CONCAT(@p0, 'Surat Pharma'), @p1, '1 Ring Rd')," +
-                "('S2', CONCAT(@p0, 'Vapi Medicos'), (SELECT HeadQuaterId FROM EmployeeMaster WHERE EmployeeId = @p2), NULL)", t, hq, bm.Id);
-            JToken bmStockists = Call("Master_Stockist_Of_BM_By_Parent", rm, new { BMEmployeeId = bm.Id.ToString() }, "visit");
+                "('S2', CONCAT(@p0, 'Vapi Medicos'), (SELECT HeadQuaterId FROM EmployeeMaster WHERE EmployeeId = @p2), NULL)", t, hq, bm.Id());
+            JToken bmStockists = service.Call("Master_Stockist_Of_BM_By_Parent", rm, new { BMEmployeeId = bm.Id().ToString() }, "visit");
             Assert.Equal(new[] { "Vapi Medicos" }, Names(bmStockists, "StockistName"));
             Assert.Equal("", (string)bmStockists["responseData"][0]["Address1"]);
-            Assert.Equal(new[] { "Surat Pharma", "Vapi Medicos" }, Names(Call("Master_Stockist", rm), "StockistName"));
+            Assert.Equal(new[] { "Surat Pharma", "Vapi Medicos" }, Names(service.Call("Master_Stockist", rm), "StockistName"));
         }
 
         [Fact]
         public void A_place_list_holds_only_the_rows_of_its_parent()
         {
-            Employee bm = Sign_In("BM", 0, Id("INSERT INTO HQMaster (HQName, HQCode) VALUES ('Rajkot', 'RJ')"));
-            long gujarat = Id("INSERT INTO StateMaster (StateName) VALUES (CONCAT(@p0, 'Gujarat'))", tag);
-            long goa = Id("INSERT INTO StateMaster (StateName) VALUES (CONCAT(@p0, 'Goa'))", tag);
-            long surat = Id("INSERT INTO CityMaster (StateId, CityName) VALUES (@p0, CONCAT(@p1, 'Surat'))", gujarat, tag);
+            JObject bm = service.Sign_In_Employee("BM", 0, service.Insert("INSERT INTO HQMaster (HQName, HQCode) VALUES ('Rajkot', 'RJ')"));
+            long gujarat = service.Insert("INSERT INTO StateMaster (StateName) VALUES (CONCAT(@p0, 'Gujarat'))", tag);
+            long goa = service.Insert("INSERT INTO StateMaster (StateName) VALUES (CONCAT(@p0, 'Goa'))", tag);
+            long surat = service.Insert("INSERT INTO CityMaster (StateId, CityName) VALUES (@p0, CONCAT(@p1, 'Surat'))", gujarat, tag);
             service.Sql("INSERT INTO CityMaster (StateId, CityName, Status) VALUES (@p0, CONCAT(@p2, 'Rajkot'), 1), (@p0, CONCAT(@p2, 'Closed'), 0), (@p1, CONCAT(@p2, 'Panaji'), 1)", gujarat, goa, tag);
-            long adajan = Id("INSERT INTO CityAreaMaster (CityId, CityAreaName, PinCode) VALUES (@p0, CONCAT(@p1, 'Adajan'), '395009')", surat, tag);
-            long varachha = Id("INSERT INTO CityAreaMaster (CityId, CityAreaName, PinCode) VALUES (@p0, CONCAT(@p1, 'Varachha'), '395006')", surat, tag);
+            long adajan = service.Insert("INSERT INTO CityAreaMaster (CityId, CityAreaName, PinCode) VALUES (@p0, CONCAT(@p1, 'Adajan'), '395009')", surat, tag);
+            long varachha = service.Insert("INSERT INTO CityAreaMaster (CityId, CityAreaName, PinCode) VALUES (@p0, CONCAT(@p1, 'Varachha'), '395006')", surat, tag);
             service.Sql("INSERT INTO AreaTerritoryMaster (CityAreaId, AreaTerritoryName, ToCityAreaId) VALUES (@p0, CONCAT(@p2, 'Adajan-Varachha'), @p1), " +
                 "(@p0, CONCAT(@p2, 'Adajan Market'), @p0), (@p1, CONCAT(@p2, 'Varachha Road'), @p1)", adajan, varachha, tag);
 
-            Assert.Equal(new[] { "Rajkot", "Surat" }, Names(Call("Master_City_By_StateId", bm, new { StateId = gujarat.ToString() }), "CityName"));
-            Assert.Equal(new[] { "Panaji" }, Names(Call("Master_City_By_StateId", bm, new { StateId = goa.ToString() }), "CityName"));
-            JToken areas = Call("Master_CityArea_By_CityId", bm, new { CityId = surat.ToString() });
+            Assert.Equal(new[] { "Rajkot", "Surat" }, Names(service.Call("Master_City_By_StateId", bm, new { StateId = gujarat.ToString() }), "CityName"));
+            Assert.Equal(new[] { "Panaji" }, Names(service.Call("Master_City_By_StateId", bm, new { StateId = goa.ToString() }), "CityName"));
+            JToken areas = service.Call("Master_CityArea_By_CityId", bm, new { CityId = surat.ToString() });
             Assert.Equal(new[] { "Adajan", "Varachha" }, Names(areas, "AreaName"));
             Assert.Equal("395009", (string)areas["responseData"][0]["PinCode"]);
-            JToken territories = Call("Master_AreaTerritory_By_CityAreaId", bm, new { CityAreaId = adajan.ToString() });
+            JToken territories = service.Call("Master_AreaTerritory_By_CityAreaId", bm, new { CityAreaId = adajan.ToString() });
             Assert.Equal(new[] { "Adajan Market", "Adajan-Varachha" }, Names(territories, "AreaTerritoryName"));
             Assert.Equal(varachha, (long)territories["responseData"][1]["ToCityAreaId"]);
         }

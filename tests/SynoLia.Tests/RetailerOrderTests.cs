@@ -16,12 +16,8 @@ namespace SynoLia.Tests
             this.service = service;
         }
 
-        JToken Call(string serviceName, string operation, OrderSeed s, object fields = null)
-        {
-            JObject request = JObject.FromObject(new { BusinessPartnerId = s.Bp, SessionID = s.BpSession, DeviceID = "D1" });
-            if (fields != null) request.Merge(JObject.FromObject(fields));
-            return service.Call(serviceName, operation, request.ToString())[0];
-        }
+        JToken Call(string serviceName, string operation, OrderSeed s, object fields = null) =>
+            service.Call(operation, new { BusinessPartnerId = s.Bp, SessionID = s.BpSession, DeviceID = "D1" }, fields, serviceName);
 
         [Fact]
         public void A_retailer_picks_a_stockist_orders_and_lists_the_orders_and_their_products()

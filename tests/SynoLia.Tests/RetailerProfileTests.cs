@@ -16,42 +16,33 @@ namespace SynoLia.Tests
             this.service = service;
         }
 
-        /// <summary>A retailer of an employee with a password, signed in: the fields that each of its calls carries.</summary>
-        JObject Retailer(string code, long employeeId, long customerTypeId)
-        {
-            long id = Partners.Retailer(service, code, employeeId, customerTypeId);
-            service.Call("retailerapp", "Create_BusinessPartner_Password_For_FirstTime", new { BPCode = code, Password = "Shop@123" });
-            JToken login = service.Call("retailerapp", "Validate_BusinessPartner_Login", new { BPCode = code, Password = "Shop@123", DeviceID = "D1" })[0];
-            return new JObject { ["BusinessPartnerId"] = id.ToString(), ["SessionID"] = (string)login["SessionId"], ["DeviceID"] = "D1" };
-        }
-
         [Fact]
         public void A_retailer_reads_the_lists_and_updates_the_profile_in_both_apps()
         {
             string tag = ServiceFixture.New_Code("");
-            long type = Partners.Id(service, "INSERT INTO CustomerTypeMaster (CustomerTypeName) VALUES (@p0)", "Type " + tag);
-            long state = Partners.Id(service, "INSERT INTO StateMaster (StateName) VALUES (@p0)", "State " + tag);
-            long city = Partners.Id(service, "INSERT INTO CityMaster (StateId, CityName) VALUES (@p0, @p1)", state, "City " + tag);
-            Partners.Id(service, "INSERT INTO CityAreaMaster (CityId, CityAreaName, PinCode) VALUES (@p0, @p1, '411001'), (@p0, @p2, '411002')", city, "Baner " + tag, "Aundh " + tag);
+            long type = service.Insert("INSERT INTO CustomerTypeMaster (CustomerTypeName) VALUES (@p0)", "Type " + tag);
+            long state = service.Insert("INSERT INTO StateMaster (StateName) VALUES (@p0)", "State " + tag);
+            long city = service.Insert("INSERT INTO CityMaster (StateId, CityName) VALUES (@p0, @p1)", state, "City " + tag);
+            service.Insert("INSERT INTO CityAreaMaster (CityId, CityAreaName, PinCode) VALUES (@p0, @p1, '411001'), (@p0, @p2, '411002')", city, "Baner " + tag, "Aundh " + tag);
             long bm = Convert.ToInt64(service.Add_Employee(ServiceFixture.New_Code("BM"), "BM"));
-            JObject me = Retailer("A" + tag, bm, type);
+            JObject me = service.Sign_In_Retailer(type, bm, "A" + tag);
 
             foreach (string svc in new[] { "retailerapp", "Service1" })
             {
-                Assert.Contains("Type " + tag, Partners.Values(service.Call(svc, "BP_Master_CustomerType", me)[0]["responseData"], "CustomerTypeName"));
-                Assert.Contains("State " + tag, Partners.Values(service.Call(svc, "BP_Master_State", me)[0]["responseData"], "StateName"));
-                Assert.Equal(new[] { "City " + tag }, Partners.Values(service.Call(svc, "BP_Master_City_By_StateId", me.And(new { StateId = state.ToString() }))[0]["responseData"], "CityName"));
-                Assert.Equal(new[] { "Aundh " + tag, "Baner " + tag }, Partners.Values(service.Call(svc, "BP_Master_CityArea_By_CityId", me.And(new { CityId = city.ToString() }))[0]["responseData"], "AreaName").OrderBy(a => a));
+                Assert.Contains("Type " + tag, service.Call(svc, "BP_Master_CustomerType", me)[0]["responseData"].Names("CustomerTypeName"));
+                Assert.Contains("State " + tag, service.Call(svc, "BP_Master_State", me)[0]["responseData"].Names("StateName"));
+                Assert.Equal(new[] { "City " + tag }, service.Call(svc, "BP_Master_City_By_StateId", me.With(new { StateId = state.ToString() }))[0]["responseData"].Names("CityName"));
+                Assert.Equal(new[] { "Aundh " + tag, "Baner " + tag }, service.Call(svc, "BP_Master_CityArea_By_CityId", me.With(new { CityId = city.ToString() }))[0]["responseData"].Names("AreaName").OrderBy(a => a));
             }
 
-            JObject profile = me.And(Partners.Registration("A" + tag, "New " + tag, "9822222222", "State " + tag, "City " + tag, "Baner " + tag))
-                .And(new { BusinessPartnerId = me["BusinessPartnerId"], CustomerTypeId = type.ToString(), RegistrationDate = "05/11/2026", SchemeId = "0" });
+            JObject profile = me.With(Partners.Registration("A" + tag, "New " + tag, "9822222222", "State " + tag, "City " + tag, "Baner " + tag))
+                .With(new { BusinessPartnerId = me["BusinessPartnerId"], CustomerTypeId = type.ToString(), RegistrationDate = "05/11/2026", SchemeId = "0" });
             Assert.Equal("Profile successfully Updated", (string)service.Call("retailerapp", "BP_UpdateProfile_Via_App", profile)[0]["StatusMsg"]);
             JToken read = service.Call("Service1", "BP_Get_By_BusinessPartnerId", me)[0]["responseData"][0];
             Assert.Equal(new[] { "New " + tag, "City " + tag, "Baner " + tag, "05/11/2026", "Type " + tag, bm.ToString() },
                 new[] { "BusinessName", "CityName", "CityAreaName", "RegistrationDate", "CustomerTypeName", "EmployeeId" }.Select(f => (string)read[f]));
 
-            Assert.Equal("success", (string)service.Call("Service1", "BP_UpdateProfile_Via_App", profile.And(new { CityName = "Other " + tag, CityAreaName = "Hill " + tag }))[0]["Status"]);
+            Assert.Equal("success", (string)service.Call("Service1", "BP_UpdateProfile_Via_App", profile.With(new { CityName = "Other " + tag, CityAreaName = "Hill " + tag }))[0]["Status"]);
             read = service.Call("retailerapp", "BP_Get_By_BusinessPartnerId", me)[0]["responseData"][0];
             Assert.Equal(new[] { "State " + tag, "Other " + tag, "Hill " + tag }, new[] { "StateName", "CityName", "CityAreaName" }.Select(f => (string)read[f]));
             Assert.Equal(state, Convert.ToInt64(service.Sql("SELECT StateId FROM CityMaster WHERE CityName = @p0", "Other " + tag)));
@@ -60,12 +51,12 @@ namespace SynoLia.Tests
         [Fact]
         public void A_missing_field_or_a_wrong_session_gets_the_operations_error()
         {
-            JObject me = Retailer(ServiceFixture.New_Code("BP"), 0, 1);
+            JObject me = service.Sign_In_Retailer();
             Assert.Equal("StateId Missing", (string)service.Call("retailerapp", "BP_Master_City_By_StateId", me)[0]["StatusMsg"]);
-            JObject profile = me.And(Partners.Registration("X", "X", "1", "S", "C", "A"));
+            JObject profile = me.With(Partners.Registration("X", "X", "1", "S", "C", "A"));
             profile.Remove("SchemeId");
             Assert.Equal("SchemeId Missing", (string)service.Call("Service1", "BP_UpdateProfile_Via_App", profile)[0]["StatusMsg"]);
-            Assert.Equal("Invalid SessionId or SessionId is not valid.", (string)service.Call("Service1", "BP_Get_By_BusinessPartnerId", me.And(new { SessionID = "wrong" }))[0]["StatusMsg"]);
+            Assert.Equal("Invalid SessionId or SessionId is not valid.", (string)service.Call("Service1", "BP_Get_By_BusinessPartnerId", me.With(new { SessionID = "wrong" }))[0]["StatusMsg"]);
         }
     }
 }

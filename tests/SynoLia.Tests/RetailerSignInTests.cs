@@ -32,8 +32,8 @@ namespace SynoLia.Tests
         {
             string code = ServiceFixture.New_Code("BP"), other = ServiceFixture.New_Code("BP");
             string phone = "9" + (Math.Abs(Guid.NewGuid().GetHashCode()) % 1000000000).ToString("D9");
-            long id = Partners.Retailer(service, code, 0, 1, phone);
-            Partners.Retailer(service, other, 0);
+            long id = service.Add_Retailer(code, 0, 1, phone);
+            service.Add_Retailer(other, 0);
 
             Assert.False((bool)Call("retailerapp", "ValidateLogin_Check_BusinessPartner_FirstTime_Login", new { BPCode = code, DeviceID = "D1" })["FirstTimeLogin"]);
             Assert.Equal("Password has been successfully created", (string)Call("retailerapp", "Create_BusinessPartner_Password_For_FirstTime", new { BPCode = code, Password = "Shop@123" })["StatusMsg"]);
@@ -62,7 +62,7 @@ namespace SynoLia.Tests
         public void Sign_in_tells_a_retailer_without_password_to_create_one_and_refuses_an_inactive_one()
         {
             string code = ServiceFixture.New_Code("BP");
-            long id = Partners.Retailer(service, code, 0);
+            long id = service.Add_Retailer(code, 0);
             foreach (string svc in new[] { "retailerapp", "Service1" })
                 Assert.Equal("Your Password does not exist. Kindly create your password in order to Login.", (string)Sign_In(svc, code, "")["StatusMsg"]);
 

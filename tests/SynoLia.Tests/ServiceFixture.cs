@@ -94,11 +94,57 @@ namespace SynoLia.Tests
         /// <summary>Adds an employee with a login that has no password yet; gives the EmployeeId.</summary>
         public long Add_Employee(string code, string designation, long parentId = 0, long hqId = 0)
         {
-            long id = Convert.ToInt64(Sql("INSERT INTO EmployeeMaster (EmployeeCode, FirstName, LastName, DesignationId, ParentEmployeeId, HeadQuaterId, ContactNo, EmailId) " +
-                "VALUES (@p0, @p1, 'Test', @p4, NULLIF(@p2, 0), NULLIF(@p3, 0), '9000000000', CONCAT(@p0, '@mail.example')); " +
-                "SELECT LAST_INSERT_ID();", code, "Name" + code, parentId, hqId, Array.IndexOf(new[] { "BM", "RM", "ZM", "NSM" }, designation) + 1));
+            long id = Insert("INSERT INTO EmployeeMaster (EmployeeCode, FirstName, LastName, DesignationId, ParentEmployeeId, HeadQuaterId, ContactNo, EmailId) " +
+                "VALUES (@p0, @p1, 'Test', @p4, NULLIF(@p2, 0), NULLIF(@p3, 0), '9000000000', CONCAT(@p0, '@mail.example'))",
+                code, "Name" + code, parentId, hqId, Array.IndexOf(new[] { "BM", "RM", "ZM", "NSM" }, designation) + 1);
             Sql("INSERT INTO Login (EmployeeId) VALUES (@p0)", id);
             return id;
+        }
+
+        /// <summary>Runs an INSERT (values as in Sql); gives the id that it made.</summary>
+        public long Insert(string sql, params object[] values)
+        {
+            return Convert.ToInt64(Sql(sql + "; SELECT LAST_INSERT_ID();", values));
+        }
+
+        /// <summary>The password that Sign_In_Employee and Sign_In_Retailer create.</summary>
+        public const string Password = "Welcome@123";
+
+        /// <summary>An employee (see Add_Employee) who has created the first password and signed in:
+        /// the fields that each of its calls carries (EmployeeId, SessionID, DeviceID), and its EmpCode.</summary>
+        public JObject Sign_In_Employee(string designation, long parentId = 0, long hqId = 0)
+        {
+            string code = New_Code(designation);
+            long id = Add_Employee(code, designation, parentId, hqId);
+            Call("Service1", "Create_Password_For_FirstTime", new { EmpCode = code, Password });
+            JToken login = Call("Service1", "Validate_Employee_Login", new { EmpCode = code, Password, DeviceID = "D1" })[0];
+            return new JObject { ["EmployeeId"] = id.ToString(), ["SessionID"] = (string)login["SessionId"], ["DeviceID"] = "D1", ["EmpCode"] = code };
+        }
+
+        /// <summary>A retailer of the employee (Asha Kale, "Shop " and the code), with a login that has no password yet; gives its id.</summary>
+        public long Add_Retailer(string code, long employeeId = 0, long customerTypeId = 1, string phone = "9811111111")
+        {
+            long id = Insert("INSERT INTO BusinessPartnerMaster (Code, FirstName, LastName, BusinessName, CustomerTypeId, EmployeeId, Phone1) " +
+                "VALUES (@p0, 'Asha', 'Kale', CONCAT('Shop ', @p0), @p1, @p2, @p3)", code, customerTypeId, employeeId, phone);
+            Sql("INSERT INTO Login (BusinessPartnerId, Password) VALUES (@p0, '')", id);
+            return id;
+        }
+
+        /// <summary>A retailer (see Add_Retailer) who has created the first password and signed in in retailerapp:
+        /// the fields that each of its calls carries (BusinessPartnerId, SessionID, DeviceID).</summary>
+        public JObject Sign_In_Retailer(long customerTypeId = 1, long employeeId = 0, string code = null)
+        {
+            code = code ?? New_Code("BP");
+            long id = Add_Retailer(code, employeeId, customerTypeId);
+            Call("retailerapp", "Create_BusinessPartner_Password_For_FirstTime", new { BPCode = code, Password });
+            JToken login = Call("retailerapp", "Validate_BusinessPartner_Login", new { BPCode = code, Password, DeviceID = "D1" })[0];
+            return new JObject { ["BusinessPartnerId"] = id.ToString(), ["SessionID"] = (string)login["SessionId"], ["DeviceID"] = "D1" };
+        }
+
+        /// <summary>Calls an operation with the request (as Sign_In_Employee gives it, say) and the operation's own fields; gives the first answer.</summary>
+        public JToken Call(string operation, object request, object fields = null, string service = "Service1")
+        {
+            return Call(service, operation, fields == null ? request : JObject.FromObject(request).With(fields))[0];
         }
 
         public static string New_Code(string prefix)
@@ -113,6 +159,30 @@ namespace SynoLia.Tests
                 Process.Start("pkill", "-f src/bin/Host.exe").WaitForExit();
                 started.WaitForExit(10000);
             }
+        }
+    }
+
+    /// <summary>Requests of a signed-in person and the values of answers.</summary>
+    public static class Json
+    {
+        /// <summary>A copy of the request with the operation's own fields added (a field given replaces the request's).</summary>
+        public static JObject With(this JObject request, object fields)
+        {
+            JObject all = (JObject)request.DeepClone();
+            all.Merge(JObject.FromObject(fields));
+            return all;
+        }
+
+        /// <summary>The EmployeeId of a signed-in employee.</summary>
+        public static long Id(this JObject employee) => (long)employee["EmployeeId"];
+
+        /// <summary>The EmpCode of a signed-in employee.</summary>
+        public static string Code(this JObject employee) => (string)employee["EmpCode"];
+
+        /// <summary>The values of one field of the listed rows.</summary>
+        public static string[] Names(this JToken list, string field)
+        {
+            return list.Select(item => (string)item[field]).ToArray();
         }
     }
 

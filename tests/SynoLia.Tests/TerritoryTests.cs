@@ -16,91 +16,69 @@ namespace SynoLia.Tests
             this.service = service;
         }
 
-        class Employee { public long Id; public string Session; }
-
         /// <summary>A signed-in RM with a signed-in BM under him.</summary>
-        (Employee rm, Employee bm) Team()
+        (JObject rm, JObject bm) Team()
         {
-            long hq = Convert.ToInt64(service.Sql("INSERT INTO HQMaster (HQName, HQCode) VALUES ('Nashik', 'NK'); SELECT LAST_INSERT_ID();"));
-            Employee rm = Sign_In("RM", 0, hq);
-            return (rm, Sign_In("BM", rm.Id, hq));
+            long hq = service.Insert("INSERT INTO HQMaster (HQName, HQCode) VALUES ('Nashik', 'NK')");
+            JObject rm = service.Sign_In_Employee("RM", 0, hq);
+            return (rm, service.Sign_In_Employee("BM", rm.Id(), hq));
         }
 
-        Employee Sign_In(string designation, long parentId, long hq)
+        long Breakup(JObject bm, string name, bool approved)
         {
-            string code = ServiceFixture.New_Code(designation);
-            long id = service.Add_Employee(code, designation, parentId, hq);
-            service.Call("Service1", "Create_Password_For_FirstTime", new { EmpCode = code, Password = "First@123" });
-            JToken login = service.Call("Service1", "Validate_Employee_Login", new { EmpCode = code, Password = "First@123", DeviceID = "D1" })[0];
-            return new Employee { Id = id, Session = (string)login["SessionId"] };
-        }
-
-        JToken Call(string operation, Employee by, object fields)
-        {
-            JObject request = JObject.FromObject(fields);
-            request["EmployeeId"] = by.Id.ToString();
-            request["SessionID"] = by.Session;
-            request["DeviceID"] = "D1";
-            return service.Call("Service1", operation, request.ToString())[0];
-        }
-
-        long Breakup(Employee bm, string name, bool approved)
-        {
-            Assert.Equal("success", (string)Call("Offline_Territory_Breakup_Master_save", bm,
+            Assert.Equal("success", (string)service.Call("Offline_Territory_Breakup_Master_save", bm,
                 new { TerritoryBreakupId = "0", TerritoryTypeId = "1", TerritoryBreakUpName = name, IsHillstation = false })["Status"]);
-            long id = Convert.ToInt64(service.Sql("SELECT MAX(TerritoryBreakupId) FROM TerritoryBreakup WHERE EmployeeId = @p0", bm.Id));
+            long id = Convert.ToInt64(service.Sql("SELECT MAX(TerritoryBreakupId) FROM TerritoryBreakup WHERE EmployeeId = @p0", bm.Id()));
             if (approved) service.Sql("UPDATE TerritoryBreakup SET Isapproved = 1 WHERE TerritoryBreakupId = @p0", id);
             return id;
         }
 
-        object Market(Employee bm, string name) => new
+        object Market(JObject bm, string name) => new
         {
             TerritoryMarketDetailId = "0", TerritoryMarketName = name,
-            TerritoryBPDetails = new[] { new { BusinessPartnerId = Convert.ToString(service.Sql("INSERT INTO BusinessPartnerMaster (Code, FirstName, BusinessName, " +
-                "CustomerTypeId, EmployeeId, IsApproved) VALUES (@p0, 'Asha', 'Asha Medicals', 1, @p1, 1); SELECT LAST_INSERT_ID();", ServiceFixture.New_Code("BP"), bm.Id)), CustomerTypeId = "1" } }
+            TerritoryBPDetails = new[] { new { BusinessPartnerId = service.Insert("INSERT INTO BusinessPartnerMaster (Code, FirstName, BusinessName, " +
+                "CustomerTypeId, EmployeeId, IsApproved) VALUES (@p0, 'Asha', 'Asha Medicals', 1, @p1, 1)", ServiceFixture.New_Code("BP"), bm.Id()).ToString(), CustomerTypeId = "1" } }
         };
-
-        static string[] Field(JToken answer, string name) => answer["responseData"].Select(r => (string)r[name]).ToArray();
 
         [Fact]
         public void A_BM_sets_up_breakups_markets_and_fares_that_his_RM_approves()
         {
             var (rm, bm) = Team();
             long road = Breakup(bm, "Nashik Road", false), ghat = Breakup(bm, "Igatpuri", false);
-            JToken pending = Call("Get_Offline_TerritoryBreakUp_Type_RM", rm, new { BMEmployeeId = bm.Id.ToString(), TerritoryBreakupId = "0" });
-            Assert.Equal(new[] { "Nashik Road", "Igatpuri" }, Field(pending, "TerritoryBreakupName"));
+            JToken pending = service.Call("Get_Offline_TerritoryBreakUp_Type_RM", rm, new { BMEmployeeId = bm.Id().ToString(), TerritoryBreakupId = "0" });
+            Assert.Equal(new[] { "Nashik Road", "Igatpuri" }, pending["responseData"].Names("TerritoryBreakupName"));
 
-            Assert.Equal("success", (string)Call("Offline_TerritoryBreakUp_Type_ApproveStatus_RM", rm, new
+            Assert.Equal("success", (string)service.Call("Offline_TerritoryBreakUp_Type_ApproveStatus_RM", rm, new
             {
-                BMEmployeeId = bm.Id.ToString(), TerritoryBreakupId = road.ToString(), TerritoryTypeId = "2",
+                BMEmployeeId = bm.Id().ToString(), TerritoryBreakupId = road.ToString(), TerritoryTypeId = "2",
                 TerritoryBreakUpName = "Nashik Road", IsHillstation = false, IsApproved = "1"
             })["Status"]);
-            Assert.Equal("success", (string)Call("Offline_Territory_Breakup_Master_Approved_Status", rm, new { TerritoryBreakupId = ghat.ToString(), IsApproved = "1" })["Status"]);
-            JToken breakups = Call("Get_Offline_TerritoryBreakUp_Type", bm, new { TerritoryBreakupId = "0" });
-            Assert.Equal(new[] { "1", "1" }, Field(breakups, "Isapproved"));
-            Assert.Equal(new[] { "EX-HQ", "HQ" }, Field(breakups, "TerritoryTypeName").OrderBy(n => n));
+            Assert.Equal("success", (string)service.Call("Offline_Territory_Breakup_Master_Approved_Status", rm, new { TerritoryBreakupId = ghat.ToString(), IsApproved = "1" })["Status"]);
+            JToken breakups = service.Call("Get_Offline_TerritoryBreakUp_Type", bm, new { TerritoryBreakupId = "0" });
+            Assert.Equal(new[] { "1", "1" }, breakups["responseData"].Names("Isapproved"));
+            Assert.Equal(new[] { "EX-HQ", "HQ" }, breakups["responseData"].Names("TerritoryTypeName").OrderBy(n => n));
 
-            JToken pairs = Call("Get_Offline_TerritoryBreakUp_Type_Fare_New", bm, new { TerritoryBreakupId = "0" });
-            Assert.Contains(road + "|" + ghat, Field(pairs, "TerritoryBreakupId"));
-            Assert.Equal("success", (string)Call("Offline_TerritoryStandardFareChart_Save", bm, new
+            JToken pairs = service.Call("Get_Offline_TerritoryBreakUp_Type_Fare_New", bm, new { TerritoryBreakupId = "0" });
+            Assert.Contains(road + "|" + ghat, pairs["responseData"].Names("TerritoryBreakupId"));
+            Assert.Equal("success", (string)service.Call("Offline_TerritoryStandardFareChart_Save", bm, new
             {
                 IsActualFare = "false", IsApproved = "0",
                 SFCDetails = new[] { new { StandardFareChartId = "0", TerritoryBreakupId = road + "|" + ghat, TerritoryBreakupName = "", ModeOfTravel = "Bus", DistanceInKM = "45", Fare = "120.50", TravelTypeId = "" } }
             })["Status"]);
-            JToken fare = Call("Offline_TerritoryStandardFareChart_Get_BM", bm, new { StandardFareChartId = "0" })["responseData"][0];
+            JToken fare = service.Call("Offline_TerritoryStandardFareChart_Get_BM", bm, new { StandardFareChartId = "0" })["responseData"][0];
             Assert.Equal("Nashik Road↔Igatpuri", (string)fare["TerritoryBreakupName"]);
             Assert.Equal("120.50", (string)fare["Fare"]);
 
-            Assert.Equal("success", (string)Call("Offline_Territory_Market_Detail_Save", bm, Market(bm, "College Road"))["Status"]);
-            JToken market = Call("Get_Offline_Territory_Market_Detail_Get_By_RM", rm, new { BMEmployeeId = bm.Id.ToString(), TerritoryMarketDetailId = "0" })["responseData"][0];
+            Assert.Equal("success", (string)service.Call("Offline_Territory_Market_Detail_Save", bm, Market(bm, "College Road"))["Status"]);
+            JToken market = service.Call("Get_Offline_Territory_Market_Detail_Get_By_RM", rm, new { BMEmployeeId = bm.Id().ToString(), TerritoryMarketDetailId = "0" })["responseData"][0];
             Assert.Equal("1", (string)market["BusinessPartnerCount"]);
-            JToken retailers = Call("Offline_TerritoryMarketDetailGet_AllBusinessPartner_Detail", bm, new { TerritoryMarketDetailId = (string)market["TerritoryMarketDetailId"] });
-            Assert.Equal(new[] { "Asha Medicals" }, Field(retailers, "BusinessName"));
+            JToken retailers = service.Call("Offline_TerritoryMarketDetailGet_AllBusinessPartner_Detail", bm, new { TerritoryMarketDetailId = (string)market["TerritoryMarketDetailId"] });
+            Assert.Equal(new[] { "Asha Medicals" }, retailers["responseData"].Names("BusinessName"));
 
-            Assert.Equal("success", (string)Call("Offline_Territory_MarketDetail_Approved_Status", rm,
+            Assert.Equal("success", (string)service.Call("Offline_Territory_MarketDetail_Approved_Status", rm,
                 new { TerritoryMarketDetailId = (string)market["TerritoryMarketDetailId"], IsApproved = "1", TerritoryBPDetails = "" })["Status"]);
-            Assert.Equal("No Records Found.", (string)Call("Get_Offline_Territory_Market_Detail_Get_By_RM", rm, new { BMEmployeeId = bm.Id.ToString(), TerritoryMarketDetailId = "0" })["StatusMsg"]);
-            Assert.Equal("TerritoryMarketDetailId Missing", (string)Call("Get_Offline_Territory_Market_Detail", bm, new { })["StatusMsg"]);
+            Assert.Equal("No Records Found.", (string)service.Call("Get_Offline_Territory_Market_Detail_Get_By_RM", rm, new { BMEmployeeId = bm.Id().ToString(), TerritoryMarketDetailId = "0" })["StatusMsg"]);
+            Assert.Equal("TerritoryMarketDetailId Missing", (string)service.Call("Get_Offline_Territory_Market_Detail", bm, new { })["StatusMsg"]);
         }
 
         [Fact]
@@ -109,12 +87,12 @@ namespace SynoLia.Tests
             var (rm, bm) = Team();
             Breakup(bm, "Malegaon", false);
             object again = new { TerritoryBreakupId = "0", TerritoryTypeId = "3", TerritoryBreakUpName = "Malegaon", IsHillstation = false };
-            Assert.Equal("Territory Breakup Detail already exists", (string)Call("Offline_Territory_Breakup_Master_save", bm, again)["StatusMsg"]);
-            Assert.Equal("success", (string)Call("Offline_Territory_Breakup_Master_save", rm, again)["Status"]);
+            Assert.Equal("Territory Breakup Detail already exists", (string)service.Call("Offline_Territory_Breakup_Master_save", bm, again)["StatusMsg"]);
+            Assert.Equal("success", (string)service.Call("Offline_Territory_Breakup_Master_save", rm, again)["Status"]);
 
             object market = Market(bm, "Panchavati");
-            Assert.Equal("success", (string)Call("Offline_Territory_Market_Detail_Save", bm, market)["Status"]);
-            Assert.Equal("Market Detail already exists", (string)Call("Offline_Territory_Market_Detail_Save", bm, market)["StatusMsg"]);
+            Assert.Equal("success", (string)service.Call("Offline_Territory_Market_Detail_Save", bm, market)["Status"]);
+            Assert.Equal("Market Detail already exists", (string)service.Call("Offline_Territory_Market_Detail_Save", bm, market)["StatusMsg"]);
         }
 
         [Fact]
@@ -127,15 +105,15 @@ namespace SynoLia.Tests
                 IsActualFare = "1", IsApproved = "0",
                 SFCDetails = new[] { new { StandardFareChartId = "0", TerritoryBreakupId = a + "|" + b, TerritoryBreakupName = "", ModeOfTravel = "Bus", DistanceInKM = "30", Fare = "80", TravelTypeId = "" } }
             };
-            Call("Offline_TerritoryStandardFareChart_Save", bm, fare);
-            Assert.Equal("Territory Standard Fare Chart Detail already exists", (string)Call("Offline_TerritoryStandardFareChart_Save", bm, fare)["StatusMsg"]);
-            string[] offered = Field(Call("Offline_Territory_Marketwise_Get_Filter", bm, new { TerritoryBreakUpId = b.ToString() }), "TerritoryBreakupId");
+            service.Call("Offline_TerritoryStandardFareChart_Save", bm, fare);
+            Assert.Equal("Territory Standard Fare Chart Detail already exists", (string)service.Call("Offline_TerritoryStandardFareChart_Save", bm, fare)["StatusMsg"]);
+            string[] offered = service.Call("Offline_Territory_Marketwise_Get_Filter", bm, new { TerritoryBreakUpId = b.ToString() })["responseData"].Names("TerritoryBreakupId");
             Assert.Equal(new[] { b + "|" + b }, offered);
 
-            string id = (string)Call("Offline_TerritoryStandardFareChart_Get_BM", bm, new { StandardFareChartId = "0" })["responseData"][0]["StandardFareChartId"];
-            Assert.Equal("success", (string)Call("Offline_TerritoryStandardFareChart_Approved_Status_BY_RM", rm,
+            string id = (string)service.Call("Offline_TerritoryStandardFareChart_Get_BM", bm, new { StandardFareChartId = "0" })["responseData"][0]["StandardFareChartId"];
+            Assert.Equal("success", (string)service.Call("Offline_TerritoryStandardFareChart_Approved_Status_BY_RM", rm,
                 new { StandardFareChartId = id, IsApproved = "1", ModeOfTravel = "Car", DistanceInKM = "32", Fare = "95", TravelTypeId = "" })["Status"]);
-            JToken listed = Call("Offline_TerritoryStandardFareChart_Get_RM", rm, new { BMEmployeeId = bm.Id.ToString(), StandardFareChartId = id })["responseData"][0];
+            JToken listed = service.Call("Offline_TerritoryStandardFareChart_Get_RM", rm, new { BMEmployeeId = bm.Id().ToString(), StandardFareChartId = id })["responseData"][0];
             Assert.Equal(new[] { "1", "Car", "95.00" }, new[] { (string)listed["IsApproved"], (string)listed["ModeOfTravel"], (string)listed["Fare"] });
         }
 
@@ -144,24 +122,24 @@ namespace SynoLia.Tests
         {
             var (rm, bm) = Team();
             long a = Breakup(bm, "Ozar", true);
-            Call("Offline_TerritoryStandardFareChart_Save", bm, new
+            service.Call("Offline_TerritoryStandardFareChart_Save", bm, new
             {
                 IsActualFare = "0", IsApproved = "0",
                 SFCDetails = new[] { new { StandardFareChartId = "0", TerritoryBreakupId = a + "|" + a, TerritoryBreakupName = "", ModeOfTravel = "Bus", DistanceInKM = "5", Fare = "20", TravelTypeId = "" } }
             });
-            string fare = (string)Call("Offline_TerritoryStandardFareChart_Get_BM", bm, new { StandardFareChartId = "0" })["responseData"][0]["StandardFareChartId"];
-            Assert.Equal("success", (string)Call("Offline_TerritoryStandardFareChart_delete_by_BM", bm, new { StandardFareChartId = fare, IsApproved = "0" })["Status"]);
-            Assert.Equal("No Records Found.", (string)Call("Offline_TerritoryStandardFareChart_Get_BM", bm, new { StandardFareChartId = "0" })["StatusMsg"]);
+            string fare = (string)service.Call("Offline_TerritoryStandardFareChart_Get_BM", bm, new { StandardFareChartId = "0" })["responseData"][0]["StandardFareChartId"];
+            Assert.Equal("success", (string)service.Call("Offline_TerritoryStandardFareChart_delete_by_BM", bm, new { StandardFareChartId = fare, IsApproved = "0" })["Status"]);
+            Assert.Equal("No Records Found.", (string)service.Call("Offline_TerritoryStandardFareChart_Get_BM", bm, new { StandardFareChartId = "0" })["StatusMsg"]);
 
             object delete = new { TerritoryBreakupId = a.ToString() };
-            Assert.Equal("Territory Breakup not Deleted.", (string)Call("Offline_Territory_Breakup_Master_Delete", rm, delete)["StatusMsg"]);
-            Assert.Equal("success", (string)Call("Offline_Territory_Breakup_Master_Delete", bm, delete)["Status"]);
-            Assert.Equal("No Records Found.", (string)Call("Get_Offline_TerritoryBreakUp_Details_Get_BM", bm, new { TerritoryBreakupId = "0" })["StatusMsg"]);
+            Assert.Equal("Territory Breakup not Deleted.", (string)service.Call("Offline_Territory_Breakup_Master_Delete", rm, delete)["StatusMsg"]);
+            Assert.Equal("success", (string)service.Call("Offline_Territory_Breakup_Master_Delete", bm, delete)["Status"]);
+            Assert.Equal("No Records Found.", (string)service.Call("Get_Offline_TerritoryBreakUp_Details_Get_BM", bm, new { TerritoryBreakupId = "0" })["StatusMsg"]);
 
-            Call("Offline_Territory_Market_Detail_Save", bm, Market(bm, "Cidco"));
-            string market = (string)Call("Get_Offline_Territory_Market_Detail", bm, new { TerritoryMarketDetailId = "0" })["responseData"][0]["TerritoryMarketDetailId"];
-            Assert.Equal("success", (string)Call("Offline_Territory_Market_Detail_Delete", bm, new { TerritoryMarketdetailId = market })["Status"]);
-            Assert.True((bool)Call("Get_Offline_Territory_Market_Detail", bm, new { TerritoryMarketDetailId = market })["responseData"][0]["IsDelete"]);
+            service.Call("Offline_Territory_Market_Detail_Save", bm, Market(bm, "Cidco"));
+            string market = (string)service.Call("Get_Offline_Territory_Market_Detail", bm, new { TerritoryMarketDetailId = "0" })["responseData"][0]["TerritoryMarketDetailId"];
+            Assert.Equal("success", (string)service.Call("Offline_Territory_Market_Detail_Delete", bm, new { TerritoryMarketdetailId = market })["Status"]);
+            Assert.True((bool)service.Call("Get_Offline_Territory_Market_Detail", bm, new { TerritoryMarketDetailId = market })["responseData"][0]["IsDelete"]);
         }
     }
 }

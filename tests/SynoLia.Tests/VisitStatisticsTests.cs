@@ -16,42 +16,36 @@ namespace SynoLia.Tests
             this.service = service;
         }
 
-        class Employee { public long Id; public string Session; }
-
-        Employee Nsm, Zm, Rm, Bm1, Bm2;
+        JObject Nsm, Zm, Rm, Bm1, Bm2;
         long State;
 
         /// <summary>A team NSM > ZM > RM > two BMs, signed in, in a state of its own.</summary>
         void Team()
         {
-            State = Id("INSERT INTO StateMaster (StateName) VALUES ('Stat state')");
+            State = service.Insert("INSERT INTO StateMaster (StateName) VALUES ('Stat state')");
             Nsm = Sign_In("NSM", 0);
-            Zm = Sign_In("ZM", Nsm.Id);
-            Rm = Sign_In("RM", Zm.Id);
-            Bm1 = Sign_In("BM", Rm.Id);
-            Bm2 = Sign_In("BM", Rm.Id);
+            Zm = Sign_In("ZM", Nsm.Id());
+            Rm = Sign_In("RM", Zm.Id());
+            Bm1 = Sign_In("BM", Rm.Id());
+            Bm2 = Sign_In("BM", Rm.Id());
         }
 
-        Employee Sign_In(string designation, long parentId)
+        /// <summary>A signed-in employee in the team's state.</summary>
+        JObject Sign_In(string designation, long parentId)
         {
-            string code = ServiceFixture.New_Code(designation);
-            long id = service.Add_Employee(code, designation, parentId);
-            service.Sql("UPDATE EmployeeMaster SET StateId = @p0 WHERE EmployeeId = @p1", State, id);
-            service.Call("Service1", "Create_Password_For_FirstTime", new { EmpCode = code, Password = "Stat@123" });
-            JToken login = service.Call("Service1", "Validate_Employee_Login", new { EmpCode = code, Password = "Stat@123", DeviceID = "D1" })[0];
-            return new Employee { Id = id, Session = (string)login["SessionId"] };
+            JObject employee = service.Sign_In_Employee(designation, parentId);
+            service.Sql("UPDATE EmployeeMaster SET StateId = @p0 WHERE EmployeeId = @p1", State, employee.Id());
+            return employee;
         }
-
-        long Id(string sql, params object[] values) => Convert.ToInt64(service.Sql(sql + "; SELECT LAST_INSERT_ID();", values));
 
         /// <summary>A plan of the BM on the day with that many lines, the first ones visited (meeting finished); gives the first line.</summary>
-        long Plan(Employee bm, DateTime day, int lines, int visited)
+        long Plan(JObject bm, DateTime day, int lines, int visited)
         {
-            long plan = Id("INSERT INTO TourPlan (EmployeeId, TourPlanName, TourPlanDate) VALUES (@p0, 'Stat', @p1)", bm.Id, day);
+            long plan = service.Insert("INSERT INTO TourPlan (EmployeeId, TourPlanName, TourPlanDate) VALUES (@p0, 'Stat', @p1)", bm.Id(), day);
             long first = 0;
             for (int i = 0; i < lines; i++)
             {
-                long line = Id("INSERT INTO TourPlanDetail (TourPlanId, BusinessPartnerId, VisitStatus, IsMeetingFinished) VALUES (@p0, 0, @p1, @p1 > 0)",
+                long line = service.Insert("INSERT INTO TourPlanDetail (TourPlanId, BusinessPartnerId, VisitStatus, IsMeetingFinished) VALUES (@p0, 0, @p1, @p1 > 0)",
                     plan, i < visited ? 4 : 0);
                 if (first == 0) first = line;
             }
@@ -59,22 +53,13 @@ namespace SynoLia.Tests
         }
 
         /// <summary>The manager joins the BM's line (joint field work).</summary>
-        void Join(Employee manager, long line) =>
+        void Join(JObject manager, long line) =>
             service.Sql("INSERT INTO TourPlanDetailEmployee (TourPlanDetailId, TourPlanId, EmployeeId, IsApproved) " +
-                        "SELECT TourPlanDetailId, TourPlanId, @p0, 1 FROM TourPlanDetail WHERE TourPlanDetailId = @p1", manager.Id, line);
+                        "SELECT TourPlanDetailId, TourPlanId, @p0, 1 FROM TourPlanDetail WHERE TourPlanDetailId = @p1", manager.Id(), line);
 
-        void Order(Employee bm, DateTime day, decimal amount) =>
+        void Order(JObject bm, DateTime day, decimal amount) =>
             service.Sql("INSERT INTO Orders (OrderNo, EmployeeId, TotalAmount, OrderViaEmployee, CreatedDateTime) VALUES (@p0, @p1, @p2, 1, @p3)",
-                ServiceFixture.New_Code("ST"), bm.Id, amount, day.AddHours(10));
-
-        JToken Call(string operation, Employee by, object fields = null, string serviceName = "Service1")
-        {
-            JObject request = fields == null ? new JObject() : JObject.FromObject(fields);
-            request["EmployeeId"] = by.Id.ToString();
-            request["SessionID"] = by.Session;
-            request["DeviceID"] = "D1";
-            return service.Call(serviceName, operation, request.ToString())[0];
-        }
+                ServiceFixture.New_Code("ST"), bm.Id(), amount, day.AddHours(10));
 
         static JToken[] Rows(JToken answer)
         {
@@ -82,7 +67,7 @@ namespace SynoLia.Tests
             return answer["responseData"].ToArray();
         }
 
-        static JToken Row(JToken answer, Employee of) => Rows(answer).Single(r => (string)r["EmployeeId"] == of.Id.ToString());
+        static JToken Row(JToken answer, JObject of) => Rows(answer).Single(r => (string)r["EmployeeId"] == of.Id().ToString());
 
         /// <summary>Lines / visited lines / orders / order value / attendance.</summary>
         static string Figures(JToken row) => $"{row["TotalBP"]}/{row["VisitBP"]}/{row["OrderCnt"]}/{row["OrderValue"]}/{row["Attendance"]}";
@@ -101,22 +86,22 @@ namespace SynoLia.Tests
             foreach (var (operation, by) in new[] { ("Get_1_Days_TourVisit_Statistics_4_RM", Rm), ("Get_1_Days_TourVisit_Statistics_By_ZM_4_BM", Zm),
                                                     ("Get_1_Days_TourVisit_Statistics_By_NSM_4_BM", Nsm) })
             {
-                JToken answer = Call(operation, by);
+                JToken answer = service.Call(operation, by);
                 Assert.Equal("3/2/1/1500.00/P", Figures(Row(answer, Bm1)));
                 Assert.Equal("1/0/0/0.00/A", Figures(Row(answer, Bm2)));
             }
-            Assert.Equal("1/1/0/0.00/P", Figures(Row(Call("Get_1_Days_TourVisit_Statistics_By_ZM_4_RM", Zm), Rm)));
-            Assert.Equal("1/1/0/0.00/P", Figures(Row(Call("Get_1_Days_TourVisit_Statistics_By_NSM_4_ZM_Wise_RM", Nsm, new { ZMEmployeeId = Zm.Id }), Rm)));
+            Assert.Equal("1/1/0/0.00/P", Figures(Row(service.Call("Get_1_Days_TourVisit_Statistics_By_ZM_4_RM", Zm), Rm)));
+            Assert.Equal("1/1/0/0.00/P", Figures(Row(service.Call("Get_1_Days_TourVisit_Statistics_By_NSM_4_ZM_Wise_RM", Nsm, new { ZMEmployeeId = Zm.Id() }), Rm)));
 
             // Five days (two back, two ahead), the ZM's seen by the NSM and the RM's own; ten days of a BM, today the last.
             bool sunday = today.DayOfWeek == DayOfWeek.Sunday;
-            JToken[] zmDays = Rows(Call("Get_5_Days_TourVisit_Statistics_By_NSM_4_ZM", Nsm, new { ZMEmployeeId = Zm.Id }));
+            JToken[] zmDays = Rows(service.Call("Get_5_Days_TourVisit_Statistics_By_NSM_4_ZM", Nsm, new { ZMEmployeeId = Zm.Id() }));
             Assert.Equal(Enumerable.Range(-2, 5).Select(d => today.AddDays(d).Day.ToString()), zmDays.Select(r => (string)r["sDay"]));
             Assert.Equal("1/1/0/0.00/P", Figures(zmDays[2]));
-            JToken[] rmDays = Rows(Call("Get_5_Days_TourVisit_Statistics_4_RM", Rm));
+            JToken[] rmDays = Rows(service.Call("Get_5_Days_TourVisit_Statistics_4_RM", Rm));
             Assert.Equal(5, rmDays.Length);
             Assert.Equal(sunday ? "0/0/0/0/WO" : "1/1/0/0.00/P", Figures(rmDays[2]));
-            JToken[] bmDays = Rows(Call("Get_10_Days_TourVisit_Statistics", Bm1, null, "visit"));
+            JToken[] bmDays = Rows(service.Call("Get_10_Days_TourVisit_Statistics", Bm1, null, "visit"));
             Assert.Equal(Enumerable.Range(-9, 10).Select(d => today.AddDays(d).Day.ToString()), bmDays.Select(r => (string)r["sDay"]));
             Assert.Equal(sunday ? "3/2/1/1500.00/WO" : "3/2/1/1500.00/P", Figures(bmDays[9]));
         }
@@ -130,8 +115,8 @@ namespace SynoLia.Tests
             Join(Rm, Plan(Bm1, june3, 2, 1));
             Order(Bm1, june3, 700);
             service.Sql("INSERT INTO BusinessPartnerMaster (Code, BusinessName, CustomerTypeId, EmployeeId) VALUES (@p0, 'Stat shop', 1, @p1), (@p2, 'Stat shop', 1, @p1)",
-                ServiceFixture.New_Code("SP"), Bm1.Id, ServiceFixture.New_Code("SP"));
-            service.Sql("INSERT INTO EmployeeLeave (EmployeeId, StartDate, EndDate) VALUES (@p0, '2025-06-04', '2025-06-04'), (@p1, '2025-06-04', '2025-06-04')", Bm1.Id, Rm.Id);
+                ServiceFixture.New_Code("SP"), Bm1.Id(), ServiceFixture.New_Code("SP"));
+            service.Sql("INSERT INTO EmployeeLeave (EmployeeId, StartDate, EndDate) VALUES (@p0, '2025-06-04', '2025-06-04'), (@p1, '2025-06-04', '2025-06-04')", Bm1.Id(), Rm.Id());
             service.Sql("INSERT INTO HolidayMaster (HolidayName, HolidayDate, StateId) VALUES ('Stat holiday', '2025-06-05', @p0)", State);
         }
 
@@ -150,20 +135,20 @@ namespace SynoLia.Tests
         {
             June();
             var month = new { Month = "6", Year = "2025" };
-            JToken own = Call("Get_Monthwise_TourVisit_Statistics_By_BM", Bm1, month);
+            JToken own = service.Call("Get_Monthwise_TourVisit_Statistics_By_BM", Bm1, month);
             Month(Rows(own), own, "2", "1");
             Assert.Equal("1/700.00", Rows(own)[2]["OrderCnt"] + "/" + Rows(own)[2]["OrderValue"]);
-            JToken rmOwn = Call("getRMMonthly_TourVisit_Report", Rm, month);
+            JToken rmOwn = service.Call("getRMMonthly_TourVisit_Report", Rm, month);
             Month(Rows(rmOwn), rmOwn, "1", "1");
 
-            var bms = new { Month = "6", Year = "2025", EntityType = "BM", Team = new[] { new { EmployeeId = Bm1.Id.ToString() } } };
-            var rms = new { Month = "6", Year = "2025", EntityType = "RM", Team = new[] { new { EmployeeId = Rm.Id.ToString() } } };
+            var bms = new { Month = "6", Year = "2025", EntityType = "BM", Team = new[] { new { EmployeeId = Bm1.Id().ToString() } } };
+            var rms = new { Month = "6", Year = "2025", EntityType = "RM", Team = new[] { new { EmployeeId = Rm.Id().ToString() } } };
             foreach (var (operation, by, request, of, lines) in new[] {
                 ("Get_Monthwise_TourVisit_Statistics_By_RM", Rm, (object)bms, Bm1, "2"), ("Get_Monthwise_TourVisit_Statistics_By_ZM", Zm, bms, Bm1, "2"),
                 ("Get_Monthwise_TourVisit_Statistics_By_NSM_4_RMBM", Nsm, bms, Bm1, "2"),
                 ("Get_Monthwise_TourVisit_Statistics_By_ZMRM", Zm, rms, Rm, "1"), ("Get_Monthwise_TourVisit_Statistics_By_NSM_4_RMBM", Nsm, rms, Rm, "1") })
             {
-                JToken employee = Row(Call(operation, by, request), of);
+                JToken employee = Row(service.Call(operation, by, request), of);
                 Month(employee["MonthWise"].ToArray(), employee, lines, "1");
             }
         }
@@ -172,33 +157,33 @@ namespace SynoLia.Tests
         public void Bm_statistics_and_calls_count_the_stored_visits_orders_and_retailers()
         {
             June();
-            JToken statistics = Call("Get_BM_Statictics", Bm1, new { iYear = "2025", iMonth = "6" });
+            JToken statistics = service.Call("Get_BM_Statictics", Bm1, new { iYear = "2025", iMonth = "6" });
             Assert.Equal("success", (string)statistics["Status"]);
             Assert.Equal("2 1 1 1 1", $"{statistics["TotalBusinessPartners"]} {statistics["TotalOrders"]} {statistics["TotalVisits"]} {statistics["TotalMonthlyVisit"]} {statistics["TotalMonthlyOrders"]}");
             Assert.Equal(12, statistics["responseData"].Count());
             Assert.Equal("Jun 700.00", statistics["responseData"][5]["MonthName"] + " " + statistics["responseData"][5]["OrderAmount"]);
             Assert.Equal("0.00", (string)statistics["responseData"][6]["OrderAmount"]);
 
-            JToken[] calls = Rows(Call("Get_BM_Calls_Statictics", Bm1, new { iYear = "2025", iMonth = "6" }));
+            JToken[] calls = Rows(service.Call("Get_BM_Calls_Statictics", Bm1, new { iYear = "2025", iMonth = "6" }));
             Assert.Equal(30, calls.Length);
             Assert.Equal("3 2 1 1", $"{calls[2]["VisitDate"]} {calls[2]["TotalBM"]} {calls[2]["TotalMeetingFinished"]} {calls[2]["TotalMeetingPending"]}");
             Assert.Equal("0", (string)calls[3]["TotalBM"]);
-            JToken[] year = Rows(Call("Get_BM_Calls_Statictics", Bm1, new { iYear = "2025", iMonth = "0" }));
+            JToken[] year = Rows(service.Call("Get_BM_Calls_Statictics", Bm1, new { iYear = "2025", iMonth = "0" }));
             Assert.Equal(new[] { "0", "0", "0", "0", "0", "2", "0" }, year.Take(7).Select(m => (string)m["TotalBM"]));
         }
 
         [Fact]
         public void A_missing_field_or_a_wrong_session_gets_the_operations_error()
         {
-            Employee bm = Sign_In("BM", 0);
-            Assert.Equal("DeviceID Missing", (string)service.Call("Service1", "Get_1_Days_TourVisit_Statistics_4_RM", new { EmployeeId = bm.Id, SessionID = bm.Session })[0]["StatusMsg"]);
-            Assert.Equal("SessionId Missing", (string)service.Call("visit", "Get_10_Days_TourVisit_Statistics", new { EmployeeId = bm.Id, DeviceID = "D1" })[0]["StatusMsg"]);
-            Assert.Equal("ZMEmployeeId Missing", (string)Call("Get_5_Days_TourVisit_Statistics_By_NSM_4_ZM", bm)["StatusMsg"]);
-            Assert.Equal("Month Missing", (string)Call("Get_Monthwise_TourVisit_Statistics_By_BM", bm, new { Year = "2025" })["StatusMsg"]);
-            Assert.Equal("Year Missing", (string)Call("Get_BM_Statictics", bm, new { iMonth = "6" })["StatusMsg"]);
-            Assert.Equal("No Records Found.", (string)Call("Get_1_Days_TourVisit_Statistics_By_ZM_4_RM", bm)["StatusMsg"]);
-            bm.Session = "not-the-session";
-            Assert.Equal("Invalid SessionId or SessionId is not valid.", (string)Call("getRMMonthly_TourVisit_Report", bm, new { Month = "6", Year = "2025" })["StatusMsg"]);
+            JObject bm = Sign_In("BM", 0);
+            Assert.Equal("DeviceID Missing", (string)service.Call("Service1", "Get_1_Days_TourVisit_Statistics_4_RM", new { EmployeeId = bm.Id(), SessionID = (string)bm["SessionID"] })[0]["StatusMsg"]);
+            Assert.Equal("SessionId Missing", (string)service.Call("visit", "Get_10_Days_TourVisit_Statistics", new { EmployeeId = bm.Id(), DeviceID = "D1" })[0]["StatusMsg"]);
+            Assert.Equal("ZMEmployeeId Missing", (string)service.Call("Get_5_Days_TourVisit_Statistics_By_NSM_4_ZM", bm)["StatusMsg"]);
+            Assert.Equal("Month Missing", (string)service.Call("Get_Monthwise_TourVisit_Statistics_By_BM", bm, new { Year = "2025" })["StatusMsg"]);
+            Assert.Equal("Year Missing", (string)service.Call("Get_BM_Statictics", bm, new { iMonth = "6" })["StatusMsg"]);
+            Assert.Equal("No Records Found.", (string)service.Call("Get_1_Days_TourVisit_Statistics_By_ZM_4_RM", bm)["StatusMsg"]);
+            bm["SessionID"] = "not-the-session";
+            Assert.Equal("Invalid SessionId or SessionId is not valid.", (string)service.Call("getRMMonthly_TourVisit_Report", bm, new { Month = "6", Year = "2025" })["StatusMsg"]);
         }
     }
 }

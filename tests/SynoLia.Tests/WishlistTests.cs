@@ -17,7 +17,7 @@ namespace SynoLia.Tests
 
         long[] Add_Products(string name)
         {
-            long category = Retail.Insert(service, "INSERT INTO ProductCategory (CategoryName) VALUES (@p0)", name);
+            long category = service.Insert("INSERT INTO ProductCategory (CategoryName) VALUES (@p0)", name);
             long first = Retail.Product(service, name + " Cream", category, 0, 0, 0, offer: true);
             service.Sql("INSERT INTO ProductImage (ProductId, ProductImageName) VALUES (@p0, 'cream.jpg')", first);
             return new[] { first, Retail.Product(service, name + " Gel", category, 0, 0, 0) };
@@ -28,12 +28,12 @@ namespace SynoLia.Tests
         {
             string name = ServiceFixture.New_Code("W");
             long[] products = Add_Products(name);
-            JObject bp = Retail.Retailer(service, 1);
+            JObject bp = service.Sign_In_Retailer();
             foreach (long product in products.Concat(products))
                 Assert.Equal("success", (string)service.Call("retailerapp", "Product_Wishlist_Save", bp.With(new { ProductId = product }))[0]["Status"]);
 
             JToken list = service.Call("retailerapp", "Product_Wishlist_Get_By_BusinessPartnerId", bp)[0]["responseData"];
-            Assert.Equal(new[] { name + " Gel", name + " Cream" }, Retail.Names(list, "ProductName"));
+            Assert.Equal(new[] { name + " Gel", name + " Cream" }, list.Names("ProductName"));
             Assert.EndsWith("admin/media/product/cream.jpg", (string)list[1]["Images"][0]);
             Assert.Equal(120.0, (double)list[1]["MRP"]);
             Assert.Equal(name, (string)list[1]["CategoryName"]);
@@ -44,7 +44,7 @@ namespace SynoLia.Tests
         public void A_deleted_wish_no_longer_lists()
         {
             long[] products = Add_Products(ServiceFixture.New_Code("W"));
-            JObject bp = Retail.Retailer(service, 1);
+            JObject bp = service.Sign_In_Retailer();
             foreach (long product in products)
                 service.Call("retailerapp", "Product_Wishlist_Save", bp.With(new { ProductId = product }));
 
