@@ -20,13 +20,13 @@ public static class Helper
     static readonly Random random = new Random();
 
     /// <summary>
-    /// The request's plain fields become the one row of Tables[0]; each array of objects in it (an empty one too)
-    /// becomes a further table, in their order.
+    /// The request's plain fields become the one row of Tables[0], as the text they were sent as;
+    /// each array of objects in it (an empty one too) becomes a further table, in their order.
     /// </summary>
     public static DataSet convertJsonStringToDataSet(string jsonString)
     {
         DataSet ds = new DataSet();
-        JObject request = JObject.Parse(jsonString);
+        JObject request = Newtonsoft.Json.JsonConvert.DeserializeObject<JObject>(jsonString, new Newtonsoft.Json.JsonSerializerSettings { DateParseHandling = Newtonsoft.Json.DateParseHandling.None });
         DataTable fields = ds.Tables.Add("Table");
         DataRow row = fields.NewRow();
         fields.Rows.Add(row);

@@ -143,13 +143,7 @@ END$$
 -- One retailer with the names of its customer type and places.
 CREATE OR REPLACE PROCEDURE BusinessPartnerMaster_Get(IN p_BusinessPartnerId BIGINT)
 BEGIN
-    SELECT bp.*, ct.CustomerTypeName, s.StateName, c.CityName, ca.CityAreaName
-    FROM BusinessPartnerMaster bp
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = bp.CustomerTypeId
-    LEFT JOIN StateMaster s ON s.StateId = bp.StateId
-    LEFT JOIN CityMaster c ON c.CityId = bp.CityId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = bp.CityAreaId
-    WHERE bp.BusinessPartnerId = p_BusinessPartnerId;
+    SELECT * FROM BusinessPartnerWithNames WHERE BusinessPartnerId = p_BusinessPartnerId;
 END$$
 
 -- 1 when the employee is a BM (designation 1).
@@ -183,17 +177,13 @@ CREATE OR REPLACE PROCEDURE BusinessPartnerMaster_Get_List_4_App_By_EmployeeId(I
 BEGIN
     DECLARE v_Size INT DEFAULT IF(IFNULL(p_PageSize, 0) > 0, p_PageSize, 25);
     DECLARE v_Skip INT DEFAULT (GREATEST(IFNULL(p_PageIndex, 1), 1) - 1) * v_Size;
-    SELECT COUNT(*) OVER () AS RecordCount, bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, ct.CustomerTypeName,
-           bp.BusinessName, bp.EmailId, bp.Latitude, bp.Longitude, s.StateName, c.CityName, bp.Landmark, ca.CityAreaName AS AreaName,
+    SELECT COUNT(*) OVER () AS RecordCount, bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.CustomerTypeName,
+           bp.BusinessName, bp.EmailId, bp.Latitude, bp.Longitude, bp.StateName, bp.CityName, bp.Landmark, bp.CityAreaName AS AreaName,
            bp.Phone1, bp.IsApproved, bp.BestDaytoVisit, bp.IsDelete
-    FROM BusinessPartnerMaster bp
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = bp.CustomerTypeId
-    LEFT JOIN StateMaster s ON s.StateId = bp.StateId
-    LEFT JOIN CityMaster c ON c.CityId = bp.CityId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = bp.CityAreaId
+    FROM BusinessPartnerWithNames bp
     WHERE bp.EmployeeId = p_EmployeeId AND bp.Status = 1
       AND (IFNULL(p_BusinessPartnerId, 0) = 0 OR bp.BusinessPartnerId = p_BusinessPartnerId)
-      AND (IFNULL(p_SearchText, '') = '' OR CONCAT_WS(' ', bp.Code, bp.BusinessName, bp.FirstName, bp.LastName, bp.Phone1, ca.CityAreaName)
+      AND (IFNULL(p_SearchText, '') = '' OR CONCAT_WS(' ', bp.Code, bp.BusinessName, bp.FirstName, bp.LastName, bp.Phone1, bp.CityAreaName)
            LIKE CONCAT('%', p_SearchText, '%'))
     ORDER BY bp.BusinessName, bp.BusinessPartnerId
     LIMIT v_Skip, v_Size;
@@ -207,14 +197,10 @@ CREATE OR REPLACE PROCEDURE BusinessPartnerMaster_Get_List_4_App_By_EmployeeId_F
 BEGIN
     DECLARE v_Size INT DEFAULT IF(IFNULL(p_PageSize, 0) > 0, p_PageSize, 25);
     DECLARE v_Skip INT DEFAULT (GREATEST(IFNULL(p_PageIndex, 1), 1) - 1) * v_Size;
-    SELECT COUNT(*) OVER () AS RecordCount, bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, ct.CustomerTypeName,
-           bp.BusinessName, bp.EmailId, s.StateName, c.CityName, bp.Landmark, ca.CityAreaName AS AreaName, bp.Phone1,
+    SELECT COUNT(*) OVER () AS RecordCount, bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.CustomerTypeName,
+           bp.BusinessName, bp.EmailId, bp.StateName, bp.CityName, bp.Landmark, bp.CityAreaName AS AreaName, bp.Phone1,
            bp.IsApproved, bp.BestDaytoVisit
-    FROM BusinessPartnerMaster bp
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = bp.CustomerTypeId
-    LEFT JOIN StateMaster s ON s.StateId = bp.StateId
-    LEFT JOIN CityMaster c ON c.CityId = bp.CityId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = bp.CityAreaId
+    FROM BusinessPartnerWithNames bp
     WHERE bp.EmployeeId = p_EmployeeId AND bp.Status = 1
       AND (IFNULL(p_BusinessPartnerId, 0) = 0 OR bp.BusinessPartnerId = p_BusinessPartnerId)
       AND (IFNULL(p_BusinessPartnerName, '') = '' OR bp.BusinessName LIKE CONCAT('%', p_BusinessPartnerName, '%'))
@@ -237,12 +223,9 @@ END$$
 -- All the employee's active retailers, without paging.
 CREATE OR REPLACE PROCEDURE BusinessPartnerMaster_Get_All_List_4_App_By_EmployeeId(IN p_EmployeeId BIGINT)
 BEGIN
-    SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.BusinessName, ct.CustomerTypeName, bp.EmailId,
-           ca.CityAreaName AS AreaName, s.StateName
-    FROM BusinessPartnerMaster bp
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = bp.CustomerTypeId
-    LEFT JOIN StateMaster s ON s.StateId = bp.StateId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = bp.CityAreaId
+    SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.BusinessName, bp.CustomerTypeName, bp.EmailId,
+           bp.CityAreaName AS AreaName, bp.StateName
+    FROM BusinessPartnerWithNames bp
     WHERE bp.EmployeeId = p_EmployeeId AND bp.Status = 1
     ORDER BY bp.BusinessName, bp.BusinessPartnerId;
 END$$
@@ -250,14 +233,11 @@ END$$
 -- The employee's active retailers to pick for a field visit, matching SearchText when it is set.
 CREATE OR REPLACE PROCEDURE BusinessPartnerMaster_Get_List_4_App_By_EmployeeId_4_FieldVisit(IN p_EmployeeId BIGINT, IN p_SearchText VARCHAR(200))
 BEGIN
-    SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, ct.CustomerTypeName, bp.BusinessName, bp.Phone1,
-           bp.IsApproved, bp.CustomerTypeId, ca.CityAreaName AS AreaName, s.StateName
-    FROM BusinessPartnerMaster bp
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = bp.CustomerTypeId
-    LEFT JOIN StateMaster s ON s.StateId = bp.StateId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = bp.CityAreaId
+    SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.CustomerTypeName, bp.BusinessName, bp.Phone1,
+           bp.IsApproved, bp.CustomerTypeId, bp.CityAreaName AS AreaName, bp.StateName
+    FROM BusinessPartnerWithNames bp
     WHERE bp.EmployeeId = p_EmployeeId AND bp.Status = 1
-      AND (IFNULL(p_SearchText, '') = '' OR CONCAT_WS(' ', bp.Code, bp.BusinessName, bp.FirstName, bp.LastName, bp.Phone1, ca.CityAreaName)
+      AND (IFNULL(p_SearchText, '') = '' OR CONCAT_WS(' ', bp.Code, bp.BusinessName, bp.FirstName, bp.LastName, bp.Phone1, bp.CityAreaName)
            LIKE CONCAT('%', p_SearchText, '%'))
     ORDER BY bp.BusinessName, bp.BusinessPartnerId;
 END$$
@@ -271,14 +251,12 @@ BEGIN
         UNION ALL
         SELECT e.EmployeeId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
     )
-    SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, ct.CustomerTypeName, bp.BusinessName, bp.Phone1,
+    SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.CustomerTypeName, bp.BusinessName, bp.Phone1,
            bp.IsApproved, bp.CustomerTypeId
-    FROM BusinessPartnerMaster bp
+    FROM BusinessPartnerWithNames bp
     JOIN team t ON t.EmployeeId = bp.EmployeeId
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = bp.CustomerTypeId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = bp.CityAreaId
     WHERE bp.Status = 1
-      AND (IFNULL(p_SearchText, '') = '' OR CONCAT_WS(' ', bp.Code, bp.BusinessName, bp.FirstName, bp.LastName, bp.Phone1, ca.CityAreaName)
+      AND (IFNULL(p_SearchText, '') = '' OR CONCAT_WS(' ', bp.Code, bp.BusinessName, bp.FirstName, bp.LastName, bp.Phone1, bp.CityAreaName)
            LIKE CONCAT('%', p_SearchText, '%'))
     ORDER BY bp.BusinessName, bp.BusinessPartnerId;
 END$$
@@ -286,10 +264,8 @@ END$$
 -- The BM's retailers waiting for the parent's approval.
 CREATE OR REPLACE PROCEDURE BusinessPartnerMaster_Get_Pending_List_4_App_By_EmployeeId(IN p_EmployeeId BIGINT)
 BEGIN
-    SELECT bp.BusinessPartnerId, bp.FirstName, bp.LastName, bp.BusinessName, ct.CustomerTypeName, ca.CityAreaName AS AreaName
-    FROM BusinessPartnerMaster bp
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = bp.CustomerTypeId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = bp.CityAreaId
+    SELECT bp.BusinessPartnerId, bp.FirstName, bp.LastName, bp.BusinessName, bp.CustomerTypeName, bp.CityAreaName AS AreaName
+    FROM BusinessPartnerWithNames bp
     WHERE bp.EmployeeId = p_EmployeeId AND bp.Status = 1 AND bp.IsApproved = 0
     ORDER BY bp.BusinessPartnerId;
 END$$

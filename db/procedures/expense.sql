@@ -27,22 +27,18 @@ BEGIN
 END$$
 
 -- ---------------------------------------------------------------- the travel of a line
--- v1: the line (retailer or stockist, meeting option), its start and end, the first and last
--- places of its trail, the kilometres travelled, and the day's allowance (DA): the rate of the
--- employee's designation at the kind of place that the plan's travels (other expenses with a
--- travel type) reach, the highest; without such a travel, the rate at the first kind of place (HQ).
-CREATE OR REPLACE PROCEDURE Tour_Travel_Details_Get_By_DateTime_And_EmployeeId(IN p_EmployeeId BIGINT, IN p_TourPlanId BIGINT,
-    IN p_TourPlanDetailsId BIGINT)
+-- The line (retailer or stockist, meeting option), its start and end, its trail (every place, or with
+-- p_WholeTrail 0 the first and last places only), the kilometres travelled, and the day's allowance
+-- (DA): the rate of the employee's designation at the kind of place that the plan's travels (other
+-- expenses with a travel type) reach, the highest; without such a travel, the rate at the first kind
+-- of place (HQ).
+CREATE OR REPLACE PROCEDURE Tour_Travel_Details(IN p_EmployeeId BIGINT, IN p_TourPlanId BIGINT, IN p_TourPlanDetailsId BIGINT,
+    IN p_WholeTrail TINYINT(1))
 BEGIN
     DECLARE v_DA DECIMAL(18,2);
-    SELECT tp.TourPlanName, IF(d.IsStockist = 1, s.StockistName, bp.BusinessName) AS BusinessName,
-           IF(d.IsStockist = 1, s.StockistName, bp.FirstName) AS FirstName, IF(d.IsStockist = 1, '', bp.LastName) AS LastName,
-           IF(d.IsStockist = 1, s.StockistCode, bp.Code) AS Code, ct.CustomerTypeName, mo.OptionName
-    FROM TourPlanDetail d
+    SELECT tp.TourPlanName, d.BusinessName, d.FirstName, d.LastName, d.Code, d.CustomerTypeName, mo.OptionName
+    FROM TourPlanDetailParty d
     JOIN TourPlan tp ON tp.TourPlanId = d.TourPlanId
-    LEFT JOIN BusinessPartnerMaster bp ON d.IsStockist = 0 AND bp.BusinessPartnerId = d.BusinessPartnerId
-    LEFT JOIN StockistMaster s ON d.IsStockist = 1 AND s.StockistId = d.BusinessPartnerId
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = d.CustomerTypeId
     LEFT JOIN BMMeetingOptions mo ON mo.BMMeetingOptionsId = d.BMMeetingOptionId
     WHERE d.TourPlanDetailId = p_TourPlanDetailsId AND d.TourPlanId = p_TourPlanId;
 
@@ -51,8 +47,9 @@ BEGIN
 
     SELECT l.Latitude, l.Longitude FROM VisitDetailLatitudeLongitude l
     WHERE l.TourPlanDetailId = p_TourPlanDetailsId
-      AND l.VisitDetailLatLongId IN ((SELECT MIN(VisitDetailLatLongId) FROM VisitDetailLatitudeLongitude WHERE TourPlanDetailId = p_TourPlanDetailsId),
-                                     (SELECT MAX(VisitDetailLatLongId) FROM VisitDetailLatitudeLongitude WHERE TourPlanDetailId = p_TourPlanDetailsId))
+      AND (p_WholeTrail = 1
+           OR l.VisitDetailLatLongId IN ((SELECT MIN(VisitDetailLatLongId) FROM VisitDetailLatitudeLongitude WHERE TourPlanDetailId = p_TourPlanDetailsId),
+                                         (SELECT MAX(VisitDetailLatLongId) FROM VisitDetailLatitudeLongitude WHERE TourPlanDetailId = p_TourPlanDetailsId)))
     ORDER BY l.VisitDetailLatLongId;
 
     SELECT IFNULL(SUM(KMTravelled), 0) AS KM FROM VisitDetailLatitudeLongitude WHERE TourPlanDetailId = p_TourPlanDetailsId;
@@ -68,40 +65,18 @@ BEGIN
     SELECT IFNULL(v_DA, 0) AS DA;
 END$$
 
+-- v1: the travel of a line with the first and last places of its trail.
+CREATE OR REPLACE PROCEDURE Tour_Travel_Details_Get_By_DateTime_And_EmployeeId(IN p_EmployeeId BIGINT, IN p_TourPlanId BIGINT,
+    IN p_TourPlanDetailsId BIGINT)
+BEGIN
+    CALL Tour_Travel_Details(p_EmployeeId, p_TourPlanId, p_TourPlanDetailsId, 0);
+END$$
+
 -- v2: the same, with the whole trail of the line (its first and last places and the way between).
 CREATE OR REPLACE PROCEDURE Tour_Travel_Details_Get_By_DateTime_And_EmployeeId_v2(IN p_EmployeeId BIGINT, IN p_TourPlanId BIGINT,
     IN p_TourPlanDetailsId BIGINT)
 BEGIN
-    DECLARE v_DA DECIMAL(18,2);
-    SELECT tp.TourPlanName, IF(d.IsStockist = 1, s.StockistName, bp.BusinessName) AS BusinessName,
-           IF(d.IsStockist = 1, s.StockistName, bp.FirstName) AS FirstName, IF(d.IsStockist = 1, '', bp.LastName) AS LastName,
-           IF(d.IsStockist = 1, s.StockistCode, bp.Code) AS Code, ct.CustomerTypeName, mo.OptionName
-    FROM TourPlanDetail d
-    JOIN TourPlan tp ON tp.TourPlanId = d.TourPlanId
-    LEFT JOIN BusinessPartnerMaster bp ON d.IsStockist = 0 AND bp.BusinessPartnerId = d.BusinessPartnerId
-    LEFT JOIN StockistMaster s ON d.IsStockist = 1 AND s.StockistId = d.BusinessPartnerId
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = d.CustomerTypeId
-    LEFT JOIN BMMeetingOptions mo ON mo.BMMeetingOptionsId = d.BMMeetingOptionId
-    WHERE d.TourPlanDetailId = p_TourPlanDetailsId AND d.TourPlanId = p_TourPlanId;
-
-    SELECT DATE_FORMAT(TourStartDateTime, '%d/%m/%Y %H:%i:%s') AS TourStartDateTime FROM TourPlanDetail WHERE TourPlanDetailId = p_TourPlanDetailsId;
-    SELECT DATE_FORMAT(TourEndDateTime, '%d/%m/%Y %H:%i:%s') AS TourEndDateTime FROM TourPlanDetail WHERE TourPlanDetailId = p_TourPlanDetailsId;
-
-    SELECT Latitude, Longitude FROM VisitDetailLatitudeLongitude
-    WHERE TourPlanDetailId = p_TourPlanDetailsId
-    ORDER BY VisitDetailLatLongId;
-
-    SELECT IFNULL(SUM(KMTravelled), 0) AS KM FROM VisitDetailLatitudeLongitude WHERE TourPlanDetailId = p_TourPlanDetailsId;
-
-    SET v_DA = (SELECT MAX(r.DailyAllowance) FROM ExpenseRate r
-                JOIN EmployeeMaster e ON e.DesignationId = r.DesignationId
-                JOIN TourPlanOtherExpense o ON o.TourPlanId = p_TourPlanId AND o.TravelType = CAST(r.LocationFilterId AS CHAR)
-                WHERE e.EmployeeId = p_EmployeeId);
-    IF v_DA IS NULL THEN
-        SET v_DA = (SELECT r.DailyAllowance FROM ExpenseRate r JOIN EmployeeMaster e ON e.DesignationId = r.DesignationId
-                    WHERE e.EmployeeId = p_EmployeeId ORDER BY r.LocationFilterId LIMIT 1);
-    END IF;
-    SELECT IFNULL(v_DA, 0) AS DA;
+    CALL Tour_Travel_Details(p_EmployeeId, p_TourPlanId, p_TourPlanDetailsId, 1);
 END$$
 
 -- The amount for the kilometres travelled at the rate of the designation and kind of place.
@@ -138,25 +113,15 @@ BEGIN
 END$$
 
 -- ---------------------------------------------------------------- other expenses
+-- The other expenses of a plan, and one other expense, with their names (TourPlanOtherExpenseWithNames).
 CREATE OR REPLACE PROCEDURE TourPlan_OtherExpense_Get_By_TourPlanId(IN p_TourPlanId BIGINT)
 BEGIN
-    SELECT o.TourPlanOtherExpenseId, o.TourPlanId, o.ExpenseTypeId, et.ExpenseTypeName, o.RecieptNo, o.ExpenseAmount, o.ApprovedAmount,
-           o.Remark, o.ExpenseRecieptImageName, o.TravelType, IFNULL(tt.TravelTypeName, '') AS TravelTypeName, o.TravelMode, o.CreatedDateTime
-    FROM TourPlanOtherExpense o
-    LEFT JOIN ExpenseTypeMaster et ON et.ExpenseTypeId = o.ExpenseTypeId
-    LEFT JOIN TravelType tt ON CAST(tt.TravelTypeId AS CHAR) = o.TravelType
-    WHERE o.TourPlanId = p_TourPlanId
-    ORDER BY o.TourPlanOtherExpenseId;
+    SELECT * FROM TourPlanOtherExpenseWithNames WHERE TourPlanId = p_TourPlanId ORDER BY TourPlanOtherExpenseId;
 END$$
 
 CREATE OR REPLACE PROCEDURE TourPlan_OtherExpense_Get(IN p_TourPlanOtherExpenseId BIGINT)
 BEGIN
-    SELECT o.TourPlanOtherExpenseId, o.TourPlanId, o.ExpenseTypeId, et.ExpenseTypeName, o.RecieptNo, o.ExpenseAmount, o.ApprovedAmount,
-           o.Remark, o.ExpenseRecieptImageName, o.TravelType, IFNULL(tt.TravelTypeName, '') AS TravelTypeName, o.TravelMode, o.CreatedDateTime
-    FROM TourPlanOtherExpense o
-    LEFT JOIN ExpenseTypeMaster et ON et.ExpenseTypeId = o.ExpenseTypeId
-    LEFT JOIN TravelType tt ON CAST(tt.TravelTypeId AS CHAR) = o.TravelType
-    WHERE o.TourPlanOtherExpenseId = p_TourPlanOtherExpenseId;
+    SELECT * FROM TourPlanOtherExpenseWithNames WHERE TourPlanOtherExpenseId = p_TourPlanOtherExpenseId;
 END$$
 
 -- Saves an other expense (new when the id is 0); a save without a new receipt image keeps the
@@ -267,8 +232,7 @@ BEGIN
     LEFT JOIN OtherFieldWork o ON o.OtherFieldWorkId = tp.OtherFieldWorkId
     LEFT JOIN TerritoryMarketDetail m ON m.TerritoryMarketDetailId = tp.TerritoryMarketDetailId
     LEFT JOIN TourPlanExpense x ON x.TourPlanId = tp.TourPlanId AND x.EmployeeId = p_EmployeeId
-    WHERE (tp.EmployeeId = p_EmployeeId
-           OR EXISTS (SELECT 1 FROM TourPlanEmployee te WHERE te.TourPlanId = tp.TourPlanId AND te.EmployeeId = p_EmployeeId))
+    WHERE TourPlan_Of_Employee(tp.TourPlanId, p_EmployeeId)
       AND MONTH(tp.TourPlanDate) = p_TourPlanMonth AND YEAR(tp.TourPlanDate) = p_TourPlanYear
     ORDER BY tp.TourPlanDate, tp.TourPlanId;
 END$$
@@ -279,8 +243,7 @@ BEGIN
     SELECT tp.TourPlanId, tp.TourPlanName, tp.TourPlanDate,
            (SELECT COUNT(*) FROM TourPlanDetailEmployee de WHERE de.TourPlanId = tp.TourPlanId AND de.EmployeeId = p_EmployeeId) AS BPCount
     FROM TourPlan tp
-    WHERE (tp.EmployeeId = p_EmployeeId
-           OR EXISTS (SELECT 1 FROM TourPlanEmployee te WHERE te.TourPlanId = tp.TourPlanId AND te.EmployeeId = p_EmployeeId))
+    WHERE TourPlan_Of_Employee(tp.TourPlanId, p_EmployeeId)
       AND MONTH(tp.TourPlanDate) = p_TourPlanMonth AND YEAR(tp.TourPlanDate) = p_TourPlanYear
     ORDER BY tp.TourPlanDate, tp.TourPlanId;
 END$$
@@ -300,8 +263,7 @@ CREATE OR REPLACE PROCEDURE TourPlan_Get_TotalOtherExpenses_Monthwise_By_BM(IN p
 BEGIN
     SELECT IFNULL(SUM(o.ApprovedAmount), 0) AS TotalOtherExpense
     FROM TourPlanOtherExpense o JOIN TourPlan tp ON tp.TourPlanId = o.TourPlanId
-    WHERE (tp.EmployeeId = p_EmployeeId
-           OR EXISTS (SELECT 1 FROM TourPlanEmployee te WHERE te.TourPlanId = tp.TourPlanId AND te.EmployeeId = p_EmployeeId))
+    WHERE TourPlan_Of_Employee(tp.TourPlanId, p_EmployeeId)
       AND MONTH(tp.TourPlanDate) = p_TourPlanMonth AND YEAR(tp.TourPlanDate) = p_TourPlanYear;
 END$$
 

@@ -119,14 +119,10 @@ BEGIN
         SELECT e.EmployeeId, e.HeadQuaterId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId
         WHERE t.Level < 10
     )
-    SELECT s.StockistId, s.StockistCode, s.StockistName, s.HeadQuaterId, h.HQName, s.Address1, s.Address2, s.Address3,
-           s.StateId, st.StateName, s.CityId, ci.CityName, s.CityAreaId, ca.CityAreaName AS AreaName, s.PinCode, s.ContactNo,
+    SELECT s.StockistId, s.StockistCode, s.StockistName, s.HeadQuaterId, s.HQName, s.Address1, s.Address2, s.Address3,
+           s.StateId, s.StateName, s.CityId, s.CityName, s.CityAreaId, s.CityAreaName AS AreaName, s.PinCode, s.ContactNo,
            s.Status, s.CreatedDateTime
-    FROM StockistMaster s
-    LEFT JOIN HQMaster h ON h.HeadQuaterId = s.HeadQuaterId
-    LEFT JOIN StateMaster st ON st.StateId = s.StateId
-    LEFT JOIN CityMaster ci ON ci.CityId = s.CityId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = s.CityAreaId
+    FROM StockistWithNames s
     WHERE s.HeadQuaterId IN (SELECT HeadQuaterId FROM team)
       AND (IFNULL(p_StockistId, 0) = 0 OR s.StockistId = p_StockistId)
     ORDER BY s.StockistName;

@@ -92,7 +92,7 @@ BEGIN
     SELECT o.OrderId, o.OrderNo, o.CreatedDateTime, o.StockistId, s.StockistName, s.Email, s.ContactNo, o.TotalAmount,
            o.OrderStatusId, os.OrderStatusName, o.IsOrderFinished, o.Remark, o.OrderViaEmployee, o.PlaceByNetPrice,
            o.TourPlanDetailId, tp.TourPlanName, o.EmployeeId, o.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName,
-           ct.CustomerTypeName, bp.BusinessName, ca.CityAreaName AS AreaName, (bp.CustomerTypeId = 2) AS IsStockist,
+           bp.CustomerTypeName, bp.BusinessName, bp.CityAreaName AS AreaName, (bp.CustomerTypeId = 2) AS IsStockist,
            c.InvoiceNo, c.InvoiceValue, c.KoyeInvoiceValue, c.KoyeInvoiceValue AS NorlavelInvoiceValue,
            (SELECT GROUP_CONCAT(i.InvoiceImage ORDER BY i.OrderInvoiceImageId) FROM OrderInvoiceImage i
             WHERE i.OrderInvoiceClaimId = c.OrderInvoiceClaimId) AS InvoiceImage,
@@ -103,9 +103,7 @@ BEGIN
     LEFT JOIN OrderStatusMaster os ON os.OrderStatusId = o.OrderStatusId
     LEFT JOIN TourPlanDetail td ON td.TourPlanDetailId = o.TourPlanDetailId
     LEFT JOIN TourPlan tp ON tp.TourPlanId = td.TourPlanId
-    LEFT JOIN BusinessPartnerMaster bp ON bp.BusinessPartnerId = o.BusinessPartnerId
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = bp.CustomerTypeId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = bp.CityAreaId
+    LEFT JOIN BusinessPartnerWithNames bp ON bp.BusinessPartnerId = o.BusinessPartnerId
     LEFT JOIN OrderInvoiceClaim c ON c.OrderInvoiceClaimId =
         (SELECT MAX(c2.OrderInvoiceClaimId) FROM OrderInvoiceClaim c2 WHERE c2.OrderId = o.OrderId)
     WHERE o.EmployeeId = p_EmployeeId
@@ -166,16 +164,12 @@ END$$
 -- The active stockists of the employee's headquarters (all of them with StockistId 0).
 CREATE OR REPLACE PROCEDURE StockistMaster_Get_4_App(IN p_StockistId BIGINT, IN p_EmployeeId BIGINT)
 BEGIN
-    SELECT s.StockistId, s.StockistCode, s.StockistName, s.HeadQuaterId, h.HQName, s.Address1, s.Address2, s.Address3,
-           s.StateId, st.StateName, s.CityId, ci.CityName, s.CityAreaId, ca.CityAreaName AS AreaName, s.PinCode,
+    SELECT s.StockistId, s.StockistCode, s.StockistName, s.HeadQuaterId, s.HQName, s.Address1, s.Address2, s.Address3,
+           s.StateId, s.StateName, s.CityId, s.CityName, s.CityAreaId, s.CityAreaName AS AreaName, s.PinCode,
            s.ContactNo, s.Email, s.CreatedDateTime
-    FROM StockistMaster s
-    JOIN EmployeeMaster e ON e.EmployeeId = p_EmployeeId AND e.HeadQuaterId = s.HeadQuaterId
-    LEFT JOIN HQMaster h ON h.HeadQuaterId = s.HeadQuaterId
-    LEFT JOIN StateMaster st ON st.StateId = s.StateId
-    LEFT JOIN CityMaster ci ON ci.CityId = s.CityId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = s.CityAreaId
-    WHERE s.Status = 1 AND (IFNULL(p_StockistId, 0) = 0 OR s.StockistId = p_StockistId)
+    FROM StockistWithNames s
+    WHERE s.HeadQuaterId = (SELECT HeadQuaterId FROM EmployeeMaster WHERE EmployeeId = p_EmployeeId)
+      AND s.Status = 1 AND (IFNULL(p_StockistId, 0) = 0 OR s.StockistId = p_StockistId)
     ORDER BY s.StockistName;
 END$$
 

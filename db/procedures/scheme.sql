@@ -97,26 +97,27 @@ BEGIN
     ORDER BY m.EligibilityCriteriaPrice, m.SchemeId;
 END$$
 
--- The active schemes that have not ended, with their type.
-CREATE OR REPLACE PROCEDURE SchemeMaster_Get_4_BMRMZM()
+-- The schemes of the two procedures below: all of them (p_AllTypes 1), or those for the customer type.
+CREATE OR REPLACE PROCEDURE SchemeMaster_Get_Running(IN p_AllTypes TINYINT(1), IN p_CustomerTypeId INT)
 BEGIN
     SELECT m.SchemeId, m.SchemeName, m.SchemeDescription, m.SchemePhoto, m.EligibilityCriteriaPrice,
            m.ValidFrom, m.ValidTo, m.SchemeTypeId, t.SchemeTypeName
     FROM SchemeMaster m
     LEFT JOIN SchemeTypeMaster t ON t.SchemeTypeId = m.SchemeTypeId
-    WHERE m.Status = 1 AND m.ValidTo >= CURDATE()
+    WHERE m.Status = 1 AND m.ValidTo >= CURDATE() AND (p_AllTypes = 1 OR IFNULL(m.CustomerTypeId, 0) IN (0, p_CustomerTypeId))
     ORDER BY m.ValidFrom, m.SchemeId;
 END$$
 
--- The active schemes that have not ended, for the customer type (schemes without one are for all).
+-- The active schemes that have not ended, with their type.
+CREATE OR REPLACE PROCEDURE SchemeMaster_Get_4_BMRMZM()
+BEGIN
+    CALL SchemeMaster_Get_Running(1, NULL);
+END$$
+
+-- ... for the customer type (schemes without one are for all).
 CREATE OR REPLACE PROCEDURE SchemeMaster_Get_4_BusinessPartner(IN p_CustomerTypeId INT, IN p_BusinessPartnerId BIGINT)
 BEGIN
-    SELECT m.SchemeId, m.SchemeName, m.SchemeDescription, m.SchemePhoto, m.EligibilityCriteriaPrice,
-           m.ValidFrom, m.ValidTo, m.SchemeTypeId, t.SchemeTypeName
-    FROM SchemeMaster m
-    LEFT JOIN SchemeTypeMaster t ON t.SchemeTypeId = m.SchemeTypeId
-    WHERE m.Status = 1 AND m.ValidTo >= CURDATE() AND IFNULL(m.CustomerTypeId, 0) IN (0, p_CustomerTypeId)
-    ORDER BY m.ValidFrom, m.SchemeId;
+    CALL SchemeMaster_Get_Running(0, p_CustomerTypeId);
 END$$
 
 CREATE OR REPLACE PROCEDURE Order_Stockist_Save(IN p_OrderId BIGINT, IN p_StockistId BIGINT)

@@ -27,11 +27,18 @@ RETURN (SELECT COUNT(*) FROM Orders WHERE EmployeeId = p_EmployeeId AND CreatedD
 CREATE OR REPLACE FUNCTION Statistics_Order_Value(p_EmployeeId BIGINT, p_From DATE, p_To DATE) RETURNS DECIMAL(18,2) READS SQL DATA
 RETURN (SELECT IFNULL(SUM(TotalAmount), 0) FROM Orders WHERE EmployeeId = p_EmployeeId AND CreatedDateTime >= p_From AND CreatedDateTime < p_To + INTERVAL 1 DAY)$$
 
+-- The day of the year, month and day given (NULL when there is no such day), and the first day of a month.
+CREATE OR REPLACE FUNCTION Statistics_Day(p_Year INT, p_Month INT, p_Day INT) RETURNS DATE DETERMINISTIC
+RETURN STR_TO_DATE(CONCAT_WS('-', p_Year, p_Month, p_Day), '%Y-%m-%d')$$
+
+CREATE OR REPLACE FUNCTION Statistics_Month(p_Year INT, p_Month INT) RETURNS DATE DETERMINISTIC
+RETURN MAKEDATE(p_Year, 1) + INTERVAL (p_Month - 1) MONTH$$
+
 -- ---------------------------------------------------------------- attendance, leave, holidays
 -- More than 0 when the employee was present on the day (a visited line, or an outing).
 CREATE OR REPLACE PROCEDURE BM_Reports_Attendance_Statistics(IN p_Day INT, IN p_Month INT, IN p_Year INT, IN p_EmployeeId BIGINT)
 BEGIN
-    DECLARE v_Date DATE DEFAULT STR_TO_DATE(CONCAT_WS('-', p_Year, p_Month, p_Day), '%Y-%m-%d');
+    DECLARE v_Date DATE DEFAULT Statistics_Day(p_Year, p_Month, p_Day);
     SELECT Statistics_Lines(p_EmployeeId, v_Date, v_Date, 1)
            + (SELECT COUNT(*) FROM Visit WHERE EmployeeId = p_EmployeeId AND VisitDate = v_Date) AS Attendance;
 END$$
@@ -75,7 +82,7 @@ BEGIN
     FROM EmployeeMaster e
     LEFT JOIN SetHQLocation l ON l.EmployeeId = e.EmployeeId
     JOIN HolidayMaster h ON h.StateId = COALESCE(l.StateId, e.StateId)
-    WHERE e.EmployeeId = p_EmployeeId AND h.HolidayDate = STR_TO_DATE(CONCAT_WS('-', p_Year, p_Month, p_Day), '%Y-%m-%d');
+    WHERE e.EmployeeId = p_EmployeeId AND h.HolidayDate = Statistics_Day(p_Year, p_Month, p_Day);
 END$$
 
 -- ---------------------------------------------------------------- teams
@@ -109,7 +116,7 @@ END$$
 CREATE OR REPLACE PROCEDURE TourVisitEmployeeBusinessPartnerCount_1Days_JoinFieldWork_By_RM(IN p_EmployeeId BIGINT, IN p_Day INT,
     IN p_Month INT, IN p_Year INT)
 BEGIN
-    DECLARE v_Date DATE DEFAULT STR_TO_DATE(CONCAT_WS('-', p_Year, p_Month, p_Day), '%Y-%m-%d');
+    DECLARE v_Date DATE DEFAULT Statistics_Day(p_Year, p_Month, p_Day);
     SELECT s.* FROM (
         SELECT DAY(v_Date) AS Rownumber, Statistics_Lines(p_EmployeeId, v_Date, v_Date, 0) AS TotalBP,
                Statistics_Lines(p_EmployeeId, v_Date, v_Date, 1) AS VisitBP, DAY(v_Date) AS iDay, MONTH(v_Date) AS iMonth,
@@ -124,7 +131,7 @@ END$$
 -- An employee's day, always a row (the month reports call it for each day of the month).
 CREATE OR REPLACE PROCEDURE TourVisitEmployeeBusinessPartnerCount_Monthwise(IN p_EmployeeId BIGINT, IN p_Day INT, IN p_Month INT, IN p_Year INT)
 BEGIN
-    DECLARE v_Date DATE DEFAULT STR_TO_DATE(CONCAT_WS('-', p_Year, p_Month, p_Day), '%Y-%m-%d');
+    DECLARE v_Date DATE DEFAULT Statistics_Day(p_Year, p_Month, p_Day);
     SELECT DAY(v_Date) AS Rownumber, Statistics_Lines(p_EmployeeId, v_Date, v_Date, 0) AS TotalBP,
            Statistics_Lines(p_EmployeeId, v_Date, v_Date, 1) AS VisitBP, DAY(v_Date) AS iDay, MONTH(v_Date) AS iMonth,
            YEAR(v_Date) AS iYear, p_EmployeeId AS EmployeeId, Statistics_Orders(p_EmployeeId, v_Date, v_Date) AS OrderCnt,
@@ -146,7 +153,7 @@ END$$
 CREATE OR REPLACE PROCEDURE TourVisitEmployeeBusinessPartnerCount_5Days_By_NSM_4_ZM_14fc7b38(IN p_ZMEmployeeId BIGINT, IN p_Day INT,
     IN p_Month INT, IN p_Year INT)
 BEGIN
-    DECLARE v_Date DATE DEFAULT STR_TO_DATE(CONCAT_WS('-', p_Year, p_Month, p_Day), '%Y-%m-%d');
+    DECLARE v_Date DATE DEFAULT Statistics_Day(p_Year, p_Month, p_Day);
     SELECT DAY(v_Date) AS Rownumber, Statistics_Lines(e.EmployeeId, v_Date, v_Date, 0) AS TotalBP,
            Statistics_Lines(e.EmployeeId, v_Date, v_Date, 1) AS VisitBP, DAY(v_Date) AS iDay, MONTH(v_Date) AS iMonth, YEAR(v_Date) AS iYear,
            e.EmployeeId, TRIM(CONCAT(e.FirstName, ' ', IFNULL(e.LastName, ''))) AS EmpName, e.EmployeeCode,
@@ -156,10 +163,10 @@ END$$
 
 -- The day of each active employee of a designation (1 BM, 2 RM) at any level under the manager,
 -- numbered by name (Rownumber 1, 2, ...).
--- The BMs under an RM.
-CREATE OR REPLACE PROCEDURE TourVisitEmployeeBusinessPartnerCount_1Days_By_RM(IN p_EmployeeId BIGINT, IN p_Day INT, IN p_Month INT, IN p_Year INT)
+CREATE OR REPLACE PROCEDURE TourVisitEmployeeBusinessPartnerCount_1Days_Team(IN p_EmployeeId BIGINT, IN p_Day INT, IN p_Month INT, IN p_Year INT,
+    IN p_DesignationId INT)
 BEGIN
-    DECLARE v_Date DATE DEFAULT STR_TO_DATE(CONCAT_WS('-', p_Year, p_Month, p_Day), '%Y-%m-%d');
+    DECLARE v_Date DATE DEFAULT Statistics_Day(p_Year, p_Month, p_Day);
     WITH RECURSIVE team AS (
         SELECT EmployeeId, 1 AS Level FROM EmployeeMaster WHERE ParentEmployeeId = p_EmployeeId
         UNION ALL
@@ -171,8 +178,14 @@ BEGIN
            TRIM(CONCAT(e.FirstName, ' ', IFNULL(e.LastName, ''))) AS EmpName, e.EmployeeCode,
            Statistics_Orders(e.EmployeeId, v_Date, v_Date) AS OrderCnt, Statistics_Order_Value(e.EmployeeId, v_Date, v_Date) AS OrderValue
     FROM team t JOIN EmployeeMaster e ON e.EmployeeId = t.EmployeeId
-    WHERE e.DesignationId = 1 AND e.Status = 1
+    WHERE e.DesignationId = p_DesignationId AND e.Status = 1
     ORDER BY Rownumber;
+END$$
+
+-- The BMs under an RM.
+CREATE OR REPLACE PROCEDURE TourVisitEmployeeBusinessPartnerCount_1Days_By_RM(IN p_EmployeeId BIGINT, IN p_Day INT, IN p_Month INT, IN p_Year INT)
+BEGIN
+    CALL TourVisitEmployeeBusinessPartnerCount_1Days_Team(p_EmployeeId, p_Day, p_Month, p_Year, 1);
 END$$
 
 -- The BMs under a ZM.
@@ -190,20 +203,7 @@ END$$
 -- The RMs under a ZM.
 CREATE OR REPLACE PROCEDURE TourVisitEmployeeBusinessPartnerCount_1Days_By_ZM_4_RM(IN p_EmployeeId BIGINT, IN p_Day INT, IN p_Month INT, IN p_Year INT)
 BEGIN
-    DECLARE v_Date DATE DEFAULT STR_TO_DATE(CONCAT_WS('-', p_Year, p_Month, p_Day), '%Y-%m-%d');
-    WITH RECURSIVE team AS (
-        SELECT EmployeeId, 1 AS Level FROM EmployeeMaster WHERE ParentEmployeeId = p_EmployeeId
-        UNION ALL
-        SELECT e.EmployeeId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
-    )
-    SELECT ROW_NUMBER() OVER (ORDER BY e.FirstName, e.LastName, e.EmployeeId) AS Rownumber,
-           Statistics_Lines(e.EmployeeId, v_Date, v_Date, 0) AS TotalBP, Statistics_Lines(e.EmployeeId, v_Date, v_Date, 1) AS VisitBP,
-           DAY(v_Date) AS iDay, MONTH(v_Date) AS iMonth, YEAR(v_Date) AS iYear, e.EmployeeId,
-           TRIM(CONCAT(e.FirstName, ' ', IFNULL(e.LastName, ''))) AS EmpName, e.EmployeeCode,
-           Statistics_Orders(e.EmployeeId, v_Date, v_Date) AS OrderCnt, Statistics_Order_Value(e.EmployeeId, v_Date, v_Date) AS OrderValue
-    FROM team t JOIN EmployeeMaster e ON e.EmployeeId = t.EmployeeId
-    WHERE e.DesignationId = 2 AND e.Status = 1
-    ORDER BY Rownumber;
+    CALL TourVisitEmployeeBusinessPartnerCount_1Days_Team(p_EmployeeId, p_Day, p_Month, p_Year, 2);
 END$$
 
 -- ---------------------------------------------------------------- BM statistics and calls
@@ -227,14 +227,14 @@ END$$
 -- The number of the employee's visits in the month.
 CREATE OR REPLACE PROCEDURE Get_BM_Visited_Total(IN p_EmployeeId BIGINT, IN p_Year INT, IN p_Month INT)
 BEGIN
-    DECLARE v_From DATE DEFAULT MAKEDATE(p_Year, 1) + INTERVAL (p_Month - 1) MONTH;
+    DECLARE v_From DATE DEFAULT Statistics_Month(p_Year, p_Month);
     SELECT Statistics_Lines(p_EmployeeId, v_From, LAST_DAY(v_From), 1) AS TotalMonthlyVisit;
 END$$
 
 -- The number of the orders the employee took in the month.
 CREATE OR REPLACE PROCEDURE Get_BM_Monthly_Order_Total(IN p_EmployeeId BIGINT, IN p_Year INT, IN p_Month INT)
 BEGIN
-    DECLARE v_From DATE DEFAULT MAKEDATE(p_Year, 1) + INTERVAL (p_Month - 1) MONTH;
+    DECLARE v_From DATE DEFAULT Statistics_Month(p_Year, p_Month);
     SELECT Statistics_Orders(p_EmployeeId, v_From, LAST_DAY(v_From)) AS TotalMonthlyOrders;
 END$$
 
@@ -242,7 +242,7 @@ END$$
 -- whose meeting is finished, and the others (pending), in three results.
 CREATE OR REPLACE PROCEDURE Get_BM_Calls_Statictics(IN p_EmployeeId BIGINT, IN p_Year INT, IN p_Month INT, IN p_days INT)
 BEGIN
-    DECLARE v_From DATE DEFAULT MAKEDATE(p_Year, 1) + INTERVAL (p_Month - 1) MONTH;
+    DECLARE v_From DATE DEFAULT Statistics_Month(p_Year, p_Month);
     WITH RECURSIVE days AS (SELECT v_From AS VisitDate UNION ALL SELECT VisitDate + INTERVAL 1 DAY FROM days WHERE VisitDate < v_From + INTERVAL (p_days - 1) DAY)
     SELECT VisitDate, Statistics_Lines(p_EmployeeId, VisitDate, VisitDate, 0) AS TotalBM FROM days ORDER BY VisitDate;
     WITH RECURSIVE days AS (SELECT v_From AS VisitDate UNION ALL SELECT VisitDate + INTERVAL 1 DAY FROM days WHERE VisitDate < v_From + INTERVAL (p_days - 1) DAY)
@@ -256,8 +256,8 @@ END$$
 CREATE OR REPLACE PROCEDURE Get_BM_Calls_Statictics_year(IN p_EmployeeId BIGINT, IN p_Year INT)
 BEGIN
     WITH RECURSIVE months AS (SELECT 1 AS m UNION ALL SELECT m + 1 FROM months WHERE m < 12)
-    SELECT m AS MonthName, Statistics_Lines(p_EmployeeId, MAKEDATE(p_Year, 1) + INTERVAL (m - 1) MONTH,
-                                            LAST_DAY(MAKEDATE(p_Year, 1) + INTERVAL (m - 1) MONTH), 0) AS TotalBM
+    SELECT m AS MonthName, Statistics_Lines(p_EmployeeId, Statistics_Month(p_Year, m),
+                                            LAST_DAY(Statistics_Month(p_Year, m)), 0) AS TotalBM
     FROM months ORDER BY m;
 END$$
 

@@ -1,9 +1,15 @@
 -- Tour plans of a BM (job J06): save, duplicate checks, lists, deletes, deviations, plans made during
 -- a field visit, and the search of retailers and stockists to plan. See db/schema/tourplan.sql: the
 -- employee of a v1 plan is TourPlan.EmployeeId, the employees of a v2 plan are in TourPlanEmployee;
--- "the employee's plans" below are both. A line is a stockist (StockistMaster) when IsStockist is set.
+-- "the employee's plans" below are both (TourPlan_Of_Employee). A line is a stockist (StockistMaster) when
+-- IsStockist is set (the view TourPlanDetailParty joins a line to its retailer or stockist).
 -- Lists of ids or area names that the C# quotes ('12','13') are matched as whole quoted items.
 DELIMITER $$
+
+-- 1 when the plan is the employee's: its v1 employee (TourPlan.EmployeeId) or linked to it (TourPlanEmployee).
+CREATE OR REPLACE FUNCTION TourPlan_Of_Employee(p_TourPlanId BIGINT, p_EmployeeId BIGINT) RETURNS INT READS SQL DATA
+RETURN EXISTS (SELECT 1 FROM TourPlan WHERE TourPlanId = p_TourPlanId AND EmployeeId = p_EmployeeId)
+    OR EXISTS (SELECT 1 FROM TourPlanEmployee WHERE TourPlanId = p_TourPlanId AND EmployeeId = p_EmployeeId)$$
 
 -- ---------------------------------------------------------------- saving a plan
 -- A plan (a day) is saved, new when the id is 0; gives its id. The v1 app sends the employee, place
@@ -134,8 +140,7 @@ CREATE OR REPLACE PROCEDURE TourPlan_CheckDuplicate(IN p_TourPlanId BIGINT, IN p
 BEGIN
     SELECT COUNT(*) AS TourPlanCount FROM TourPlan tp
     WHERE tp.TourPlanDate = p_TourPlanDate AND tp.TourPlanId <> IFNULL(p_TourPlanId, 0)
-      AND (tp.EmployeeId = p_EmployeeId
-           OR EXISTS (SELECT 1 FROM TourPlanEmployee te WHERE te.TourPlanId = tp.TourPlanId AND te.EmployeeId = p_EmployeeId));
+      AND TourPlan_Of_Employee(tp.TourPlanId, p_EmployeeId);
 END$$
 
 -- v2: the id of another plan that the employee has on the day (0: none).
@@ -144,8 +149,7 @@ CREATE OR REPLACE PROCEDURE TourPlan_CheckDuplicate_v2(IN p_TourPlanId BIGINT, I
 BEGIN
     SELECT IFNULL(MIN(tp.TourPlanId), 0) AS TourPlanId FROM TourPlan tp
     WHERE tp.TourPlanDate = p_TourPlanDate AND tp.TourPlanId <> IFNULL(p_TourPlanId, 0)
-      AND (tp.EmployeeId = p_EmployeeId
-           OR EXISTS (SELECT 1 FROM TourPlanEmployee te WHERE te.TourPlanId = tp.TourPlanId AND te.EmployeeId = p_EmployeeId));
+      AND TourPlan_Of_Employee(tp.TourPlanId, p_EmployeeId);
 END$$
 
 -- The employee's plan of the day (none: no row), for a deviation.
@@ -153,8 +157,7 @@ CREATE OR REPLACE PROCEDURE TourPlan_Exists_4_Deviation(IN p_EmployeeId BIGINT, 
 BEGIN
     SELECT tp.TourPlanId FROM TourPlan tp
     WHERE tp.TourPlanDate = p_TourPlanDate
-      AND (tp.EmployeeId = p_EmployeeId
-           OR EXISTS (SELECT 1 FROM TourPlanEmployee te WHERE te.TourPlanId = tp.TourPlanId AND te.EmployeeId = p_EmployeeId))
+      AND TourPlan_Of_Employee(tp.TourPlanId, p_EmployeeId)
     ORDER BY tp.TourPlanId LIMIT 1;
 END$$
 
@@ -168,8 +171,7 @@ CREATE OR REPLACE PROCEDURE TourPlan_Get_By_Date_And_EmployeeId_new(IN p_TourPla
 BEGIN
     SELECT tp.TourPlanId, tp.TourPlanName, tp.TourPlanDate, tp.TourPlanType FROM TourPlan tp
     WHERE tp.TourPlanDate = STR_TO_DATE(p_TourPlanDate, '%d/%m/%Y')
-      AND (tp.EmployeeId = p_EmployeeId
-           OR EXISTS (SELECT 1 FROM TourPlanEmployee te WHERE te.TourPlanId = tp.TourPlanId AND te.EmployeeId = p_EmployeeId))
+      AND TourPlan_Of_Employee(tp.TourPlanId, p_EmployeeId)
     ORDER BY tp.TourPlanId LIMIT 1;
 END$$
 
@@ -185,8 +187,7 @@ BEGIN
     SELECT o.OtherFieldWorkName, tp.TourPlanId FROM TourPlan tp
     JOIN OtherFieldWork o ON o.OtherFieldWorkId = tp.OtherFieldWorkId
     WHERE tp.TourPlanDate = p_TourPlanDate AND tp.TourPlanType = 1
-      AND (tp.EmployeeId = p_EmployeeId
-           OR EXISTS (SELECT 1 FROM TourPlanEmployee te WHERE te.TourPlanId = tp.TourPlanId AND te.EmployeeId = p_EmployeeId));
+      AND TourPlan_Of_Employee(tp.TourPlanId, p_EmployeeId);
 END$$
 
 -- How many plans of other work the employee has on the day.
@@ -196,8 +197,7 @@ BEGIN
     SELECT COUNT(*) AS OtherFieldWorkCount FROM TourPlan tp
     WHERE DAY(tp.TourPlanDate) = p_TourPlanDay AND MONTH(tp.TourPlanDate) = p_TourPlanMonth AND YEAR(tp.TourPlanDate) = p_TourPlanYear
       AND tp.TourPlanType = 1
-      AND (tp.EmployeeId = p_EmployeeId
-           OR EXISTS (SELECT 1 FROM TourPlanEmployee te WHERE te.TourPlanId = tp.TourPlanId AND te.EmployeeId = p_EmployeeId));
+      AND TourPlan_Of_Employee(tp.TourPlanId, p_EmployeeId);
 END$$
 
 -- ---------------------------------------------------------------- lists and a plan
@@ -292,12 +292,8 @@ END$$
 CREATE OR REPLACE PROCEDURE TourPlan_Detail_Get_by_TourPlanId_4_APP_4_Edit(IN p_TourPlanId BIGINT)
 BEGIN
     SELECT d.TourPlanDetailId, d.TourPlanId, d.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.BusinessName,
-           bp.CustomerTypeId, ct.CustomerTypeName, bp.BestDaytoVisit, d.IsApproved, ca.CityAreaName AS AreaName, st.StateName
-    FROM TourPlanDetail d
-    JOIN BusinessPartnerMaster bp ON bp.BusinessPartnerId = d.BusinessPartnerId
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = bp.CustomerTypeId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = bp.CityAreaId
-    LEFT JOIN StateMaster st ON st.StateId = bp.StateId
+           bp.CustomerTypeId, bp.CustomerTypeName, bp.BestDaytoVisit, d.IsApproved, bp.CityAreaName AS AreaName, bp.StateName
+    FROM TourPlanDetail d JOIN BusinessPartnerWithNames bp ON bp.BusinessPartnerId = d.BusinessPartnerId
     WHERE d.TourPlanId = p_TourPlanId AND d.IsStockist = 0
     ORDER BY d.TourPlanDetailId;
 END$$
@@ -306,13 +302,9 @@ END$$
 CREATE OR REPLACE PROCEDURE TourPlan_Detail_Get_by_TourPlanId_4_APP(IN p_TourPlanId BIGINT)
 BEGIN
     SELECT d.TourPlanDetailId, d.TourPlanId, d.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.BusinessName,
-           bp.CustomerTypeId, ct.CustomerTypeName, bp.IsApproved AS BPIsApproved, d.IsApproved, bp.Latitude, bp.Longitude,
-           bp.Phone1 AS Mobile, ca.CityAreaName AS AreaName, st.StateName, d.VisitStatus, d.IsMeetingFinished
-    FROM TourPlanDetail d
-    JOIN BusinessPartnerMaster bp ON bp.BusinessPartnerId = d.BusinessPartnerId
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = bp.CustomerTypeId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = bp.CityAreaId
-    LEFT JOIN StateMaster st ON st.StateId = bp.StateId
+           bp.CustomerTypeId, bp.CustomerTypeName, bp.IsApproved AS BPIsApproved, d.IsApproved, bp.Latitude, bp.Longitude,
+           bp.Phone1 AS Mobile, bp.CityAreaName AS AreaName, bp.StateName, d.VisitStatus, d.IsMeetingFinished
+    FROM TourPlanDetail d JOIN BusinessPartnerWithNames bp ON bp.BusinessPartnerId = d.BusinessPartnerId
     WHERE d.TourPlanId = p_TourPlanId AND d.IsStockist = 0
     ORDER BY d.TourPlanDetailId;
 END$$
@@ -320,17 +312,10 @@ END$$
 -- v2: the employee's lines of a plan (retailers and stockists), with the employee's status of each.
 CREATE OR REPLACE PROCEDURE TourPlan_Detail_Get_by_TourPlanId_4_APP_4_Edit_BM(IN p_TourPlanId BIGINT, IN p_EmployeeId BIGINT)
 BEGIN
-    SELECT d.TourPlanDetailId, d.TourPlanId, d.BusinessPartnerId, IF(d.IsStockist = 1, s.StockistCode, bp.Code) AS Code,
-           IF(d.IsStockist = 1, s.StockistName, bp.FirstName) AS FirstName, IF(d.IsStockist = 1, '', bp.LastName) AS LastName,
-           IF(d.IsStockist = 1, s.StockistName, bp.BusinessName) AS BusinessName, d.CustomerTypeId, ct.CustomerTypeName, d.IsStockist,
-           de.IsApproved, ca.CityAreaName AS AreaName, st.StateName
-    FROM TourPlanDetail d
+    SELECT d.TourPlanDetailId, d.TourPlanId, d.BusinessPartnerId, d.Code, d.FirstName, d.LastName, d.BusinessName, d.CustomerTypeId,
+           d.CustomerTypeName, d.IsStockist, de.IsApproved, d.AreaName, d.StateName
+    FROM TourPlanDetailParty d
     JOIN TourPlanDetailEmployee de ON de.TourPlanDetailId = d.TourPlanDetailId AND de.EmployeeId = p_EmployeeId
-    LEFT JOIN BusinessPartnerMaster bp ON d.IsStockist = 0 AND bp.BusinessPartnerId = d.BusinessPartnerId
-    LEFT JOIN StockistMaster s ON d.IsStockist = 1 AND s.StockistId = d.BusinessPartnerId
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = d.CustomerTypeId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = IF(d.IsStockist = 1, s.CityAreaId, bp.CityAreaId)
-    LEFT JOIN StateMaster st ON st.StateId = IF(d.IsStockist = 1, s.StateId, bp.StateId)
     WHERE d.TourPlanId = p_TourPlanId
     ORDER BY d.TourPlanDetailId;
 END$$
@@ -338,19 +323,11 @@ END$$
 -- v2: the employee's lines of a plan, to visit them.
 CREATE OR REPLACE PROCEDURE TourPlan_Detail_Get_by_TourPlanId_4_APP_v2_BM_NEW(IN p_TourPlanId BIGINT, IN p_EmployeeId BIGINT)
 BEGIN
-    SELECT d.TourPlanDetailId, d.TourPlanId, d.BusinessPartnerId, IF(d.IsStockist = 1, s.StockistCode, bp.Code) AS Code,
-           IF(d.IsStockist = 1, s.StockistName, bp.FirstName) AS FirstName, IF(d.IsStockist = 1, '', bp.LastName) AS LastName,
-           IF(d.IsStockist = 1, s.StockistName, bp.BusinessName) AS BusinessName, d.CustomerTypeId AS CustomerType,
-           IF(d.IsStockist = 1, 1, bp.IsApproved) AS BPIsApproved, bp.Latitude, bp.Longitude,
-           IF(d.IsStockist = 1, s.ContactNo, bp.Phone1) AS Mobile, ct.CustomerTypeName, GREATEST(d.IsMeetingFinished, de.IsMeetingFinished) AS IsMeetingFinished,
-           ca.CityAreaName AS AreaName, st.StateName, de.IsApproved
-    FROM TourPlanDetail d
+    SELECT d.TourPlanDetailId, d.TourPlanId, d.BusinessPartnerId, d.Code, d.FirstName, d.LastName, d.BusinessName,
+           d.CustomerTypeId AS CustomerType, d.BPIsApproved, d.Latitude, d.Longitude, d.Mobile, d.CustomerTypeName,
+           GREATEST(d.IsMeetingFinished, de.IsMeetingFinished) AS IsMeetingFinished, d.AreaName, d.StateName, de.IsApproved
+    FROM TourPlanDetailParty d
     JOIN TourPlanDetailEmployee de ON de.TourPlanDetailId = d.TourPlanDetailId AND de.EmployeeId = p_EmployeeId
-    LEFT JOIN BusinessPartnerMaster bp ON d.IsStockist = 0 AND bp.BusinessPartnerId = d.BusinessPartnerId
-    LEFT JOIN StockistMaster s ON d.IsStockist = 1 AND s.StockistId = d.BusinessPartnerId
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = d.CustomerTypeId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = IF(d.IsStockist = 1, s.CityAreaId, bp.CityAreaId)
-    LEFT JOIN StateMaster st ON st.StateId = IF(d.IsStockist = 1, s.StateId, bp.StateId)
     WHERE d.TourPlanId = p_TourPlanId
     ORDER BY d.TourPlanDetailId;
 END$$
@@ -377,8 +354,7 @@ BEGIN
     DECLARE v_DateFor DATE;
     SET v_DateFor = (SELECT MIN(tp.TourPlanDate) FROM TourPlan tp
                      WHERE tp.TourPlanDate < CURDATE() - INTERVAL 3 DAY
-                       AND (tp.EmployeeId = p_EmployeeId
-                            OR EXISTS (SELECT 1 FROM TourPlanEmployee te WHERE te.TourPlanId = tp.TourPlanId AND te.EmployeeId = p_EmployeeId))
+                       AND TourPlan_Of_Employee(tp.TourPlanId, p_EmployeeId)
                        AND EXISTS (SELECT 1 FROM TourPlanDetail d LEFT JOIN TourPlanDetailEmployee de ON de.TourPlanDetailId = d.TourPlanDetailId AND de.EmployeeId = p_EmployeeId
                                    WHERE d.TourPlanId = tp.TourPlanId AND GREATEST(d.IsMeetingFinished, IFNULL(de.IsMeetingFinished, 0)) = 1)
                        AND NOT EXISTS (SELECT 1 FROM TourPlanExpense x WHERE x.TourPlanId = tp.TourPlanId AND x.EmployeeId = p_EmployeeId AND x.IsClaimed = 1));
@@ -444,23 +420,21 @@ BEGIN
 END$$
 
 -- ---------------------------------------------------------------- retailers and stockists to plan
+-- 1 when a retailer (its customer type, best days to visit and area) matches a search of the retailers
+-- to plan: of the customer type asked (0: all), for the day asked (or with no best day set) and in the
+-- areas named (a comma list; empty: all).
+CREATE OR REPLACE FUNCTION TourPlan_Search_Matches(p_CustomerTypeId INT, p_BestDaytoVisit VARCHAR(100), p_CityAreaName VARCHAR(100),
+    p_CustomerType INT, p_Day VARCHAR(100), p_AreaName VARCHAR(4000)) RETURNS INT DETERMINISTIC
+RETURN (IFNULL(p_CustomerType, 0) = 0 OR p_CustomerTypeId = p_CustomerType)
+   AND (IFNULL(p_Day, '') = '' OR IFNULL(p_BestDaytoVisit, '') = '' OR FIND_IN_SET(p_Day, REPLACE(p_BestDaytoVisit, ' ', '')) > 0)
+   AND (IFNULL(p_AreaName, '') = '' OR FIND_IN_SET(p_CityAreaName, p_AreaName) > 0)$$
+
 -- The retailers kept by the employee: of a customer type (0: all), for the day (or with no best day
--- set) and in the areas named (a comma list; empty: all).
+-- set) and in the areas named (a comma list; empty: all); as for a list of one BM (..._4_RMZM below).
 CREATE OR REPLACE PROCEDURE TourPlan_Search_BusinessPartner(IN p_EmployeeId BIGINT, IN p_CustomerType INT, IN p_BestDaytoVisit VARCHAR(100),
     IN p_AreaName VARCHAR(4000))
 BEGIN
-    SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.BusinessName, bp.CustomerTypeId, ct.CustomerTypeName,
-           bp.BestDaytoVisit, bp.IsApproved, ca.CityAreaName AS AreaName, st.StateName, bp.EmployeeId AS BMId
-    FROM BusinessPartnerMaster bp
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = bp.CustomerTypeId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = bp.CityAreaId
-    LEFT JOIN StateMaster st ON st.StateId = bp.StateId
-    WHERE bp.EmployeeId = p_EmployeeId AND bp.Status = 1
-      AND (IFNULL(p_CustomerType, 0) = 0 OR bp.CustomerTypeId = p_CustomerType)
-      AND (IFNULL(p_BestDaytoVisit, '') = '' OR IFNULL(bp.BestDaytoVisit, '') = ''
-           OR FIND_IN_SET(p_BestDaytoVisit, REPLACE(bp.BestDaytoVisit, ' ', '')) > 0)
-      AND (IFNULL(p_AreaName, '') = '' OR FIND_IN_SET(ca.CityAreaName, p_AreaName) > 0)
-    ORDER BY bp.BusinessName;
+    CALL TourPlan_Search_BusinessPartner_4_RMZM(CONCAT('''', p_EmployeeId, ''''), p_CustomerType, p_BestDaytoVisit, p_AreaName);
 END$$
 
 -- The same for the retailers kept by the employee's team (the employee and all below).
@@ -472,17 +446,11 @@ BEGIN
         UNION ALL
         SELECT e.EmployeeId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
     )
-    SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.BusinessName, bp.CustomerTypeId, ct.CustomerTypeName,
-           bp.BestDaytoVisit, bp.IsApproved, ca.CityAreaName AS AreaName, st.StateName, bp.EmployeeId AS BMId
-    FROM BusinessPartnerMaster bp
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = bp.CustomerTypeId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = bp.CityAreaId
-    LEFT JOIN StateMaster st ON st.StateId = bp.StateId
+    SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.BusinessName, bp.CustomerTypeId, bp.CustomerTypeName,
+           bp.BestDaytoVisit, bp.IsApproved, bp.CityAreaName AS AreaName, bp.StateName, bp.EmployeeId AS BMId
+    FROM BusinessPartnerWithNames bp
     WHERE bp.EmployeeId IN (SELECT EmployeeId FROM team) AND bp.Status = 1
-      AND (IFNULL(p_CustomerType, 0) = 0 OR bp.CustomerTypeId = p_CustomerType)
-      AND (IFNULL(p_BestDaytoVisit, '') = '' OR IFNULL(bp.BestDaytoVisit, '') = ''
-           OR FIND_IN_SET(p_BestDaytoVisit, REPLACE(bp.BestDaytoVisit, ' ', '')) > 0)
-      AND (IFNULL(p_AreaName, '') = '' OR FIND_IN_SET(ca.CityAreaName, p_AreaName) > 0)
+      AND TourPlan_Search_Matches(bp.CustomerTypeId, bp.BestDaytoVisit, bp.CityAreaName, p_CustomerType, p_BestDaytoVisit, p_AreaName)
     ORDER BY bp.BusinessName;
 END$$
 
@@ -495,18 +463,12 @@ BEGIN
         UNION ALL
         SELECT e.EmployeeId, e.HeadQuaterId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
     )
-    SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.BusinessName, bp.CustomerTypeId, ct.CustomerTypeName,
-           bp.BestDaytoVisit, bp.IsApproved, ca.CityAreaName AS AreaName, st.StateName, bp.EmployeeId AS BMId
-    FROM BusinessPartnerMaster bp
+    SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.BusinessName, bp.CustomerTypeId, bp.CustomerTypeName,
+           bp.BestDaytoVisit, bp.IsApproved, bp.CityAreaName AS AreaName, bp.StateName, bp.EmployeeId AS BMId
+    FROM BusinessPartnerWithNames bp
     JOIN EmployeeMaster k ON k.EmployeeId = bp.EmployeeId
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = bp.CustomerTypeId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = bp.CityAreaId
-    LEFT JOIN StateMaster st ON st.StateId = bp.StateId
     WHERE k.HeadQuaterId IN (SELECT HeadQuaterId FROM team) AND bp.Status = 1
-      AND (IFNULL(p_CustomerType, 0) = 0 OR bp.CustomerTypeId = p_CustomerType)
-      AND (IFNULL(p_BestDaytoVisit, '') = '' OR IFNULL(bp.BestDaytoVisit, '') = ''
-           OR FIND_IN_SET(p_BestDaytoVisit, REPLACE(bp.BestDaytoVisit, ' ', '')) > 0)
-      AND (IFNULL(p_AreaName, '') = '' OR FIND_IN_SET(ca.CityAreaName, p_AreaName) > 0)
+      AND TourPlan_Search_Matches(bp.CustomerTypeId, bp.BestDaytoVisit, bp.CityAreaName, p_CustomerType, p_BestDaytoVisit, p_AreaName)
     ORDER BY bp.BusinessName;
 END$$
 
@@ -514,47 +476,30 @@ END$$
 CREATE OR REPLACE PROCEDURE TourPlan_Search_BusinessPartner_4_RMZM(IN p_EmployeeId VARCHAR(4000), IN p_CustomerType INT,
     IN p_BestDaytoVisit VARCHAR(100), IN p_AreaName VARCHAR(4000))
 BEGIN
-    SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.BusinessName, bp.CustomerTypeId, ct.CustomerTypeName,
-           bp.BestDaytoVisit, bp.IsApproved, ca.CityAreaName AS AreaName, st.StateName, bp.EmployeeId AS BMId
-    FROM BusinessPartnerMaster bp
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = bp.CustomerTypeId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = bp.CityAreaId
-    LEFT JOIN StateMaster st ON st.StateId = bp.StateId
+    SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.BusinessName, bp.CustomerTypeId, bp.CustomerTypeName,
+           bp.BestDaytoVisit, bp.IsApproved, bp.CityAreaName AS AreaName, bp.StateName, bp.EmployeeId AS BMId
+    FROM BusinessPartnerWithNames bp
     WHERE LOCATE(CONCAT(',''', bp.EmployeeId, ''','), CONCAT(',', REPLACE(p_EmployeeId, ' ', ''), ',')) > 0 AND bp.Status = 1
-      AND (IFNULL(p_CustomerType, 0) = 0 OR bp.CustomerTypeId = p_CustomerType)
-      AND (IFNULL(p_BestDaytoVisit, '') = '' OR IFNULL(bp.BestDaytoVisit, '') = ''
-           OR FIND_IN_SET(p_BestDaytoVisit, REPLACE(bp.BestDaytoVisit, ' ', '')) > 0)
-      AND (IFNULL(p_AreaName, '') = '' OR FIND_IN_SET(ca.CityAreaName, p_AreaName) > 0)
+      AND TourPlan_Search_Matches(bp.CustomerTypeId, bp.BestDaytoVisit, bp.CityAreaName, p_CustomerType, p_BestDaytoVisit, p_AreaName)
     ORDER BY bp.BusinessName;
 END$$
 
--- The retailers kept by the employee in the areas listed ('Area 1','Area 2'; empty: all).
+-- The retailers kept by the employee in the areas listed ('Area 1','Area 2'; empty: all): as for a list
+-- of one BM (..._By_Parent below).
 CREATE OR REPLACE PROCEDURE TourPlan_Search_BusinessPartner_By_Area(IN p_EmployeeId BIGINT, IN p_AreaName VARCHAR(4000))
 BEGIN
-    SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.BusinessName, bp.CustomerTypeId, ct.CustomerTypeName,
-           bp.IsApproved, ca.CityAreaName AS AreaName, st.StateName, bp.EmployeeId AS BMId
-    FROM BusinessPartnerMaster bp
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = bp.CustomerTypeId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = bp.CityAreaId
-    LEFT JOIN StateMaster st ON st.StateId = bp.StateId
-    WHERE bp.EmployeeId = p_EmployeeId AND bp.Status = 1
-      AND (IFNULL(p_AreaName, '') = ''
-           OR LOCATE(CONCAT(',''', REPLACE(ca.CityAreaName, '''', ''''''), ''','), CONCAT(',', p_AreaName, ',')) > 0)
-    ORDER BY bp.BusinessName;
+    CALL TourPlan_Search_BusinessPartner_By_Area_By_Parent(CONCAT('''', p_EmployeeId, ''''), p_AreaName);
 END$$
 
 -- The same for the BMs listed ('12','13'), with the BM of each.
 CREATE OR REPLACE PROCEDURE TourPlan_Search_BusinessPartner_By_Area_By_Parent(IN p_BMEmployeeIds VARCHAR(4000), IN p_AreaName VARCHAR(4000))
 BEGIN
-    SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.BusinessName, bp.CustomerTypeId, ct.CustomerTypeName,
-           bp.IsApproved, ca.CityAreaName AS AreaName, st.StateName, bp.EmployeeId AS BMId
-    FROM BusinessPartnerMaster bp
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = bp.CustomerTypeId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = bp.CityAreaId
-    LEFT JOIN StateMaster st ON st.StateId = bp.StateId
+    SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.BusinessName, bp.CustomerTypeId, bp.CustomerTypeName,
+           bp.IsApproved, bp.CityAreaName AS AreaName, bp.StateName, bp.EmployeeId AS BMId
+    FROM BusinessPartnerWithNames bp
     WHERE LOCATE(CONCAT(',''', bp.EmployeeId, ''','), CONCAT(',', REPLACE(p_BMEmployeeIds, ' ', ''), ',')) > 0 AND bp.Status = 1
       AND (IFNULL(p_AreaName, '') = ''
-           OR LOCATE(CONCAT(',''', REPLACE(ca.CityAreaName, '''', ''''''), ''','), CONCAT(',', p_AreaName, ',')) > 0)
+           OR LOCATE(CONCAT(',''', REPLACE(bp.CityAreaName, '''', ''''''), ''','), CONCAT(',', p_AreaName, ',')) > 0)
     ORDER BY bp.BusinessName;
 END$$
 
@@ -585,13 +530,9 @@ BEGIN
         UNION ALL
         SELECT e.EmployeeId, e.HeadQuaterId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
     )
-    SELECT s.StockistId, s.StockistCode, s.StockistName, s.HeadQuaterId, h.HQName, s.StateId, st.StateName, s.CityId, ci.CityName,
-           s.CityAreaId, ca.CityAreaName AS AreaName, s.ContactNo
-    FROM StockistMaster s
-    LEFT JOIN HQMaster h ON h.HeadQuaterId = s.HeadQuaterId
-    LEFT JOIN StateMaster st ON st.StateId = s.StateId
-    LEFT JOIN CityMaster ci ON ci.CityId = s.CityId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = s.CityAreaId
+    SELECT s.StockistId, s.StockistCode, s.StockistName, s.HeadQuaterId, s.HQName, s.StateId, s.StateName, s.CityId, s.CityName,
+           s.CityAreaId, s.CityAreaName AS AreaName, s.ContactNo
+    FROM StockistWithNames s
     WHERE s.Status = 1 AND s.HeadQuaterId IN (SELECT HeadQuaterId FROM team)
       AND (IFNULL(p_StockistId, 0) = 0 OR s.StockistId = p_StockistId)
     ORDER BY s.StockistName;
@@ -600,14 +541,9 @@ END$$
 -- The active stockists of the headquarters of the BMs listed ('12','13'), once for each BM.
 CREATE OR REPLACE PROCEDURE StockistMaster_Get_4_App_by_RMZM(IN p_BMEmployeeIds VARCHAR(4000))
 BEGIN
-    SELECT s.StockistId, s.StockistCode, s.StockistName, s.HeadQuaterId, h.HQName, s.StateId, st.StateName, s.CityId, ci.CityName,
-           s.CityAreaId, ca.CityAreaName AS AreaName, s.ContactNo, e.EmployeeId AS BMId
-    FROM StockistMaster s
-    JOIN EmployeeMaster e ON e.HeadQuaterId = s.HeadQuaterId
-    LEFT JOIN HQMaster h ON h.HeadQuaterId = s.HeadQuaterId
-    LEFT JOIN StateMaster st ON st.StateId = s.StateId
-    LEFT JOIN CityMaster ci ON ci.CityId = s.CityId
-    LEFT JOIN CityAreaMaster ca ON ca.CityAreaId = s.CityAreaId
+    SELECT s.StockistId, s.StockistCode, s.StockistName, s.HeadQuaterId, s.HQName, s.StateId, s.StateName, s.CityId, s.CityName,
+           s.CityAreaId, s.CityAreaName AS AreaName, s.ContactNo, e.EmployeeId AS BMId
+    FROM StockistWithNames s JOIN EmployeeMaster e ON e.HeadQuaterId = s.HeadQuaterId
     WHERE s.Status = 1 AND LOCATE(CONCAT(',''', e.EmployeeId, ''','), CONCAT(',', REPLACE(p_BMEmployeeIds, ' ', ''), ',')) > 0
     ORDER BY s.StockistName, e.EmployeeId;
 END$$

@@ -14,8 +14,7 @@ BEGIN
     SELECT tp.TourPlanId, tp.TourPlanName, tp.TourPlanDate, tp.IsApproved,
            (SELECT COUNT(*) FROM TourPlanDetail d WHERE d.TourPlanId = tp.TourPlanId) AS BPCount
     FROM TourPlan tp
-    WHERE (tp.EmployeeId = p_EmployeeId
-           OR EXISTS (SELECT 1 FROM TourPlanEmployee te WHERE te.TourPlanId = tp.TourPlanId AND te.EmployeeId = p_EmployeeId))
+    WHERE TourPlan_Of_Employee(tp.TourPlanId, p_EmployeeId)
       AND MONTH(tp.TourPlanDate) = p_TourPlanMonth AND YEAR(tp.TourPlanDate) = p_TourPlanYear
     ORDER BY tp.TourPlanDate;
 END$$
@@ -47,16 +46,11 @@ BEGIN
 END$$
 
 -- ---------------------------------------------------------------- v1: plans of the RM
--- The month's plans of an employee (a BM searched by the RM; the expense claims list their own).
+-- The month's plans of an employee (a BM searched by the RM; the expense claims list their own), as
+-- TourPlan_Get_By_Month_And_EmployeeId_4_App gives them.
 CREATE OR REPLACE PROCEDURE TourPlan_Get_By_RM_From_BMID_TourMonthYear(IN p_EmployeeId BIGINT, IN p_TourPlanMonth INT, IN p_TourPlanYear INT)
 BEGIN
-    SELECT tp.TourPlanId, tp.TourPlanName, tp.TourPlanDate, tp.IsApproved,
-           (SELECT COUNT(*) FROM TourPlanDetail d WHERE d.TourPlanId = tp.TourPlanId) AS BPCount
-    FROM TourPlan tp
-    WHERE (tp.EmployeeId = p_EmployeeId
-           OR EXISTS (SELECT 1 FROM TourPlanEmployee te WHERE te.TourPlanId = tp.TourPlanId AND te.EmployeeId = p_EmployeeId))
-      AND MONTH(tp.TourPlanDate) = p_TourPlanMonth AND YEAR(tp.TourPlanDate) = p_TourPlanYear
-    ORDER BY tp.TourPlanDate;
+    CALL TourPlan_Get_By_Month_And_EmployeeId_4_App(p_EmployeeId, p_TourPlanMonth, p_TourPlanYear);
 END$$
 
 -- The plans of the month that an RM joins, with the lines the RM visits.
@@ -134,17 +128,12 @@ END$$
 -- The lines of a plan with the status of the line for the parent's team member in it.
 CREATE OR REPLACE PROCEDURE TourPlan_Detail_Get_By_TourPlanId_v2(IN p_TourPlanId BIGINT, IN p_EmployeeId BIGINT)
 BEGIN
-    SELECT d.TourPlanDetailId, d.BusinessPartnerId, IF(d.IsStockist = 1, s.StockistCode, bp.Code) AS Code,
-           IF(d.IsStockist = 1, s.StockistName, bp.FirstName) AS FirstName, IF(d.IsStockist = 1, '', bp.LastName) AS LastName,
-           IF(d.IsStockist = 1, s.StockistName, bp.BusinessName) AS BusinessName, tp.PreferredDay,
-           ct.CustomerTypeName, d.CustomerTypeId AS CustomerType, de.IsApproved AS TPDEIsApproved
+    SELECT d.TourPlanDetailId, d.BusinessPartnerId, d.Code, d.FirstName, d.LastName, d.BusinessName, tp.PreferredDay,
+           d.CustomerTypeName, d.CustomerTypeId AS CustomerType, de.IsApproved AS TPDEIsApproved
     FROM TourPlanDetailEmployee de
     JOIN EmployeeMaster e ON e.EmployeeId = de.EmployeeId AND e.ParentEmployeeId = p_EmployeeId
-    JOIN TourPlanDetail d ON d.TourPlanDetailId = de.TourPlanDetailId
+    JOIN TourPlanDetailParty d ON d.TourPlanDetailId = de.TourPlanDetailId
     JOIN TourPlan tp ON tp.TourPlanId = d.TourPlanId
-    LEFT JOIN BusinessPartnerMaster bp ON d.IsStockist = 0 AND bp.BusinessPartnerId = d.BusinessPartnerId
-    LEFT JOIN StockistMaster s ON d.IsStockist = 1 AND s.StockistId = d.BusinessPartnerId
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = d.CustomerTypeId
     WHERE de.TourPlanId = p_TourPlanId
     ORDER BY d.TourPlanDetailId;
 END$$
@@ -170,35 +159,30 @@ BEGIN
 END$$
 
 -- ---------------------------------------------------------------- v2: the RM on a BM's plan
+-- The lines of a plan (with the plan's preferred day) that the employee (an RM) is on (p_On 1) or is
+-- not on (p_On 0).
+CREATE OR REPLACE PROCEDURE TourPlan_Detail_Get_4_RM(IN p_TourPlanId BIGINT, IN p_EmployeeId BIGINT, IN p_On TINYINT(1))
+BEGIN
+    SELECT d.TourPlanDetailId, d.BusinessPartnerId, d.Code, d.FirstName, d.LastName, d.BusinessName, tp.PreferredDay,
+           d.CustomerTypeName, d.CustomerTypeId AS CustomerType
+    FROM TourPlanDetailParty d JOIN TourPlan tp ON tp.TourPlanId = d.TourPlanId
+    WHERE d.TourPlanId = p_TourPlanId
+      AND EXISTS (SELECT 1 FROM TourPlanDetailEmployee de WHERE de.TourPlanDetailId = d.TourPlanDetailId AND de.EmployeeId = p_EmployeeId) = p_On
+    ORDER BY d.TourPlanDetailId;
+END$$
+
 -- Lines of the BM's plan that the RM visits with the BM ...
 CREATE OR REPLACE PROCEDURE TourPlan_Detail_Get_By_TourPlanId_v2_RM_1(IN p_TourPlanId BIGINT, IN p_EmployeeId BIGINT, IN p_BMEmployeeId BIGINT)
 BEGIN
-    SELECT d.TourPlanDetailId, d.BusinessPartnerId, IF(d.IsStockist = 1, s.StockistCode, bp.Code) AS Code,
-           IF(d.IsStockist = 1, s.StockistName, bp.FirstName) AS FirstName, IF(d.IsStockist = 1, '', bp.LastName) AS LastName,
-           IF(d.IsStockist = 1, s.StockistName, bp.BusinessName) AS BusinessName, tp.PreferredDay,
-           ct.CustomerTypeName, d.CustomerTypeId AS CustomerType
-    FROM TourPlanDetail d
-    JOIN TourPlan tp ON tp.TourPlanId = d.TourPlanId
-    LEFT JOIN BusinessPartnerMaster bp ON d.IsStockist = 0 AND bp.BusinessPartnerId = d.BusinessPartnerId
-    LEFT JOIN StockistMaster s ON d.IsStockist = 1 AND s.StockistId = d.BusinessPartnerId
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = d.CustomerTypeId
-    WHERE d.TourPlanId = p_TourPlanId
-      AND EXISTS (SELECT 1 FROM TourPlanDetailEmployee de WHERE de.TourPlanDetailId = d.TourPlanDetailId AND de.EmployeeId = p_EmployeeId)
-    ORDER BY d.TourPlanDetailId;
+    CALL TourPlan_Detail_Get_4_RM(p_TourPlanId, p_EmployeeId, 1);
 END$$
 
 -- ... the BM's lines that the RM does not visit ...
 CREATE OR REPLACE PROCEDURE TourPlan_Detail_Get_By_TourPlanId_v2_RM_2(IN p_TourPlanId BIGINT, IN p_EmployeeId BIGINT, IN p_BMEmployeeId BIGINT)
 BEGIN
-    SELECT d.TourPlanDetailId, d.BusinessPartnerId, IF(d.IsStockist = 1, s.StockistCode, bp.Code) AS Code,
-           IF(d.IsStockist = 1, s.StockistName, bp.FirstName) AS FirstName, IF(d.IsStockist = 1, '', bp.LastName) AS LastName,
-           IF(d.IsStockist = 1, s.StockistName, bp.BusinessName) AS BusinessName, tp.PreferredDay,
-           ct.CustomerTypeName, d.CustomerTypeId AS CustomerType
-    FROM TourPlanDetail d
-    JOIN TourPlan tp ON tp.TourPlanId = d.TourPlanId
-    LEFT JOIN BusinessPartnerMaster bp ON d.IsStockist = 0 AND bp.BusinessPartnerId = d.BusinessPartnerId
-    LEFT JOIN StockistMaster s ON d.IsStockist = 1 AND s.StockistId = d.BusinessPartnerId
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = d.CustomerTypeId
+    SELECT d.TourPlanDetailId, d.BusinessPartnerId, d.Code, d.FirstName, d.LastName, d.BusinessName, tp.PreferredDay,
+           d.CustomerTypeName, d.CustomerTypeId AS CustomerType
+    FROM TourPlanDetailParty d JOIN TourPlan tp ON tp.TourPlanId = d.TourPlanId
     WHERE d.TourPlanId = p_TourPlanId
       AND EXISTS (SELECT 1 FROM TourPlanDetailEmployee de WHERE de.TourPlanDetailId = d.TourPlanDetailId AND de.EmployeeId = p_BMEmployeeId)
       AND NOT EXISTS (SELECT 1 FROM TourPlanDetailEmployee de WHERE de.TourPlanDetailId = d.TourPlanDetailId AND de.EmployeeId = p_EmployeeId)
@@ -208,33 +192,16 @@ END$$
 -- ... and all other lines of the plan, for the RM's edit.
 CREATE OR REPLACE PROCEDURE TourPlan_Detail_Get_By_TourPlanId_v2_RM_1_N(IN p_TourPlanId BIGINT, IN p_EmployeeId BIGINT, IN p_BMEmployeeId BIGINT)
 BEGIN
-    SELECT d.TourPlanDetailId, d.BusinessPartnerId, IF(d.IsStockist = 1, s.StockistCode, bp.Code) AS Code,
-           IF(d.IsStockist = 1, s.StockistName, bp.FirstName) AS FirstName, IF(d.IsStockist = 1, '', bp.LastName) AS LastName,
-           IF(d.IsStockist = 1, s.StockistName, bp.BusinessName) AS BusinessName, tp.PreferredDay,
-           ct.CustomerTypeName, d.CustomerTypeId AS CustomerType
-    FROM TourPlanDetail d
-    JOIN TourPlan tp ON tp.TourPlanId = d.TourPlanId
-    LEFT JOIN BusinessPartnerMaster bp ON d.IsStockist = 0 AND bp.BusinessPartnerId = d.BusinessPartnerId
-    LEFT JOIN StockistMaster s ON d.IsStockist = 1 AND s.StockistId = d.BusinessPartnerId
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = d.CustomerTypeId
-    WHERE d.TourPlanId = p_TourPlanId
-      AND NOT EXISTS (SELECT 1 FROM TourPlanDetailEmployee de WHERE de.TourPlanDetailId = d.TourPlanDetailId AND de.EmployeeId = p_EmployeeId)
-    ORDER BY d.TourPlanDetailId;
+    CALL TourPlan_Detail_Get_4_RM(p_TourPlanId, p_EmployeeId, 0);
 END$$
 
 -- Every line of a plan, with the highest status any employee has on it.
 CREATE OR REPLACE PROCEDURE TourPlan_Detail_Get_By_TourPlanId_v2_RM_GET(IN p_TourPlanId BIGINT)
 BEGIN
-    SELECT d.TourPlanDetailId, d.BusinessPartnerId, IF(d.IsStockist = 1, s.StockistCode, bp.Code) AS Code,
-           IF(d.IsStockist = 1, s.StockistName, bp.FirstName) AS FirstName, IF(d.IsStockist = 1, '', bp.LastName) AS LastName,
-           IF(d.IsStockist = 1, s.StockistName, bp.BusinessName) AS BusinessName, tp.PreferredDay,
-           ct.CustomerTypeName, d.CustomerTypeId AS CustomerType,
+    SELECT d.TourPlanDetailId, d.BusinessPartnerId, d.Code, d.FirstName, d.LastName, d.BusinessName, tp.PreferredDay,
+           d.CustomerTypeName, d.CustomerTypeId AS CustomerType,
            IFNULL((SELECT MAX(de.IsApproved) FROM TourPlanDetailEmployee de WHERE de.TourPlanDetailId = d.TourPlanDetailId), 0) AS TPDEIsApproved
-    FROM TourPlanDetail d
-    JOIN TourPlan tp ON tp.TourPlanId = d.TourPlanId
-    LEFT JOIN BusinessPartnerMaster bp ON d.IsStockist = 0 AND bp.BusinessPartnerId = d.BusinessPartnerId
-    LEFT JOIN StockistMaster s ON d.IsStockist = 1 AND s.StockistId = d.BusinessPartnerId
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = d.CustomerTypeId
+    FROM TourPlanDetailParty d JOIN TourPlan tp ON tp.TourPlanId = d.TourPlanId
     WHERE d.TourPlanId = p_TourPlanId
     ORDER BY d.TourPlanDetailId;
 END$$
@@ -242,16 +209,11 @@ END$$
 -- The lines of a plan that an RM has, with the RM's status of each (for the ZM).
 CREATE OR REPLACE PROCEDURE TourPlan_Detail_Get_By_TourPlanId_v2_RM_GET_ZM(IN p_TourPlanId BIGINT, IN p_RMEmployeeId BIGINT)
 BEGIN
-    SELECT d.TourPlanDetailId, d.BusinessPartnerId, IF(d.IsStockist = 1, s.StockistCode, bp.Code) AS Code,
-           IF(d.IsStockist = 1, s.StockistName, bp.FirstName) AS FirstName, IF(d.IsStockist = 1, '', bp.LastName) AS LastName,
-           IF(d.IsStockist = 1, s.StockistName, bp.BusinessName) AS BusinessName, tp.PreferredDay,
-           ct.CustomerTypeName, d.CustomerTypeId AS CustomerType, de.IsApproved AS TPDEIsApproved
+    SELECT d.TourPlanDetailId, d.BusinessPartnerId, d.Code, d.FirstName, d.LastName, d.BusinessName, tp.PreferredDay,
+           d.CustomerTypeName, d.CustomerTypeId AS CustomerType, de.IsApproved AS TPDEIsApproved
     FROM TourPlanDetailEmployee de
-    JOIN TourPlanDetail d ON d.TourPlanDetailId = de.TourPlanDetailId
+    JOIN TourPlanDetailParty d ON d.TourPlanDetailId = de.TourPlanDetailId
     JOIN TourPlan tp ON tp.TourPlanId = d.TourPlanId
-    LEFT JOIN BusinessPartnerMaster bp ON d.IsStockist = 0 AND bp.BusinessPartnerId = d.BusinessPartnerId
-    LEFT JOIN StockistMaster s ON d.IsStockist = 1 AND s.StockistId = d.BusinessPartnerId
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = d.CustomerTypeId
     WHERE de.TourPlanId = p_TourPlanId AND de.EmployeeId = p_RMEmployeeId
     ORDER BY d.TourPlanDetailId;
 END$$
@@ -259,15 +221,10 @@ END$$
 -- The lines of a BM's plan with the BM's status of each (the RM views it).
 CREATE OR REPLACE PROCEDURE View_TourPlan_By_RM_v2(IN p_TourPlanId BIGINT, IN p_BMEmployeeId BIGINT)
 BEGIN
-    SELECT d.TourPlanDetailId, d.BusinessPartnerId, IF(d.IsStockist = 1, s.StockistCode, bp.Code) AS Code,
-           IF(d.IsStockist = 1, s.StockistName, bp.FirstName) AS FirstName, IF(d.IsStockist = 1, '', bp.LastName) AS LastName,
-           IF(d.IsStockist = 1, s.StockistName, bp.BusinessName) AS BusinessName,
-           ct.CustomerTypeName, d.CustomerTypeId AS CustomerType, de.IsApproved AS TPDEIsApproved
+    SELECT d.TourPlanDetailId, d.BusinessPartnerId, d.Code, d.FirstName, d.LastName, d.BusinessName,
+           d.CustomerTypeName, d.CustomerTypeId AS CustomerType, de.IsApproved AS TPDEIsApproved
     FROM TourPlanDetailEmployee de
-    JOIN TourPlanDetail d ON d.TourPlanDetailId = de.TourPlanDetailId
-    LEFT JOIN BusinessPartnerMaster bp ON d.IsStockist = 0 AND bp.BusinessPartnerId = d.BusinessPartnerId
-    LEFT JOIN StockistMaster s ON d.IsStockist = 1 AND s.StockistId = d.BusinessPartnerId
-    LEFT JOIN CustomerTypeMaster ct ON ct.CustomerTypeId = d.CustomerTypeId
+    JOIN TourPlanDetailParty d ON d.TourPlanDetailId = de.TourPlanDetailId
     WHERE de.TourPlanId = p_TourPlanId AND de.EmployeeId = p_BMEmployeeId
     ORDER BY d.TourPlanDetailId;
 END$$
@@ -327,26 +284,28 @@ BEGIN
     ORDER BY tp.TourPlanDate;
 END$$
 
--- The BM of a plan: linked to it, or whose lines the plan's lines join (joint field work).
-CREATE OR REPLACE PROCEDURE GetBMEmployeeId_By_TourPlan_v2(IN p_TourPlanId BIGINT)
+-- The employee whose plan a plan is with: linked to it, or whose lines the plan's lines join (joint
+-- field work); a BM, or with p_DesignationId 2 a BM or an RM (the plan's own first, then the BM).
+CREATE OR REPLACE PROCEDURE TourPlan_Get_Joint_EmployeeId(IN p_TourPlanId BIGINT, IN p_DesignationId INT)
 BEGIN
     SELECT te.EmployeeId FROM TourPlanEmployee te
-    JOIN EmployeeMaster e ON e.EmployeeId = te.EmployeeId AND e.DesignationId = 1
-    WHERE te.TourPlanId = p_TourPlanId
-       OR te.TourPlanId IN (SELECT bd.TourPlanId FROM TourPlanDetail rd JOIN TourPlanDetail bd ON bd.TourPlanDetailId = rd.JointTourPlanDetailId
-                            WHERE rd.TourPlanId = p_TourPlanId)
-    ORDER BY te.TourPlanId = p_TourPlanId DESC, te.TourPlanEmployeeId LIMIT 1;
-END$$
-
--- The employee (BM or RM) whose plan a ZM's plan is with: linked to it, or whose lines its lines join.
-CREATE OR REPLACE PROCEDURE TourPlan_Get_By_ZM_From_TourPlanId(IN p_TourPlanId BIGINT)
-BEGIN
-    SELECT te.EmployeeId FROM TourPlanEmployee te
-    JOIN EmployeeMaster e ON e.EmployeeId = te.EmployeeId AND e.DesignationId IN (1, 2)
+    JOIN EmployeeMaster e ON e.EmployeeId = te.EmployeeId AND e.DesignationId IN (1, p_DesignationId)
     WHERE te.TourPlanId = p_TourPlanId
        OR te.TourPlanId IN (SELECT bd.TourPlanId FROM TourPlanDetail rd JOIN TourPlanDetail bd ON bd.TourPlanDetailId = rd.JointTourPlanDetailId
                             WHERE rd.TourPlanId = p_TourPlanId)
     ORDER BY te.TourPlanId = p_TourPlanId DESC, e.DesignationId, te.TourPlanEmployeeId LIMIT 1;
+END$$
+
+-- The BM of a plan.
+CREATE OR REPLACE PROCEDURE GetBMEmployeeId_By_TourPlan_v2(IN p_TourPlanId BIGINT)
+BEGIN
+    CALL TourPlan_Get_Joint_EmployeeId(p_TourPlanId, 1);
+END$$
+
+-- The employee (BM or RM) whose plan a ZM's plan is with.
+CREATE OR REPLACE PROCEDURE TourPlan_Get_By_ZM_From_TourPlanId(IN p_TourPlanId BIGINT)
+BEGIN
+    CALL TourPlan_Get_Joint_EmployeeId(p_TourPlanId, 2);
 END$$
 
 -- The month's plans of a BM, for the RM who plans joint work.
@@ -361,16 +320,10 @@ BEGIN
     ORDER BY tp.TourPlanDate;
 END$$
 
--- The month's plans of an RM, for the ZM who plans joint work.
+-- The month's plans of an RM, for the ZM who plans joint work (as those of a BM above).
 CREATE OR REPLACE PROCEDURE TourPlan_Get_By_RM_From_BMID_TourMonthYear_v2_zm(IN p_EmployeeId BIGINT, IN p_TourPlanMonth INT, IN p_TourPlanYear INT, IN p_RMEmployeeId BIGINT)
 BEGIN
-    SELECT tp.TourPlanId, tp.TourPlanName, tp.TourPlanDate, te.IsApproved,
-           (SELECT COUNT(*) FROM TourPlanDetailEmployee de JOIN TourPlanDetail d ON d.TourPlanDetailId = de.TourPlanDetailId
-            WHERE de.TourPlanId = tp.TourPlanId AND de.EmployeeId = p_RMEmployeeId) AS BusinessPartnerCount
-    FROM TourPlan tp
-    JOIN TourPlanEmployee te ON te.TourPlanId = tp.TourPlanId AND te.EmployeeId = p_RMEmployeeId
-    WHERE MONTH(tp.TourPlanDate) = p_TourPlanMonth AND YEAR(tp.TourPlanDate) = p_TourPlanYear
-    ORDER BY tp.TourPlanDate;
+    CALL TourPlan_Get_By_RM_From_BMID_TourMonthYear_v2(p_EmployeeId, p_TourPlanMonth, p_TourPlanYear, p_RMEmployeeId);
 END$$
 
 -- ---------------------------------------------------------------- v2: plans saved by RM and ZM
@@ -426,9 +379,7 @@ END$$
 CREATE OR REPLACE PROCEDURE TourPlan_Details_Employee_Save_By_RMZM(IN p_TourPlanDetailId BIGINT, IN p_EmployeeId BIGINT, IN p_IsApproved INT,
     IN p_TourPlanId BIGINT, IN p_ParentEmployeeId BIGINT)
 BEGIN
-    INSERT INTO TourPlanDetailEmployee (TourPlanDetailId, TourPlanId, EmployeeId, IsApproved)
-    SELECT d.TourPlanDetailId, d.TourPlanId, p_EmployeeId, IFNULL(p_IsApproved, 0) FROM TourPlanDetail d WHERE d.TourPlanDetailId = p_TourPlanDetailId
-    ON DUPLICATE KEY UPDATE IsApproved = IFNULL(p_IsApproved, 0);
+    CALL TourPlan_Details_Employee_Save_v2(p_TourPlanDetailId, p_EmployeeId, p_IsApproved, p_TourPlanId);
 END$$
 
 DELIMITER ;

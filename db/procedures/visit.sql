@@ -139,8 +139,7 @@ BEGIN
     JOIN TourPlan o ON o.TourPlanId = d.TourPlanId
     JOIN TourPlan p ON p.TourPlanDate = o.TourPlanDate
     WHERE d.TourPlanDetailId = p_TourPlanDetailId
-      AND (p.EmployeeId = p_EmployeeId
-           OR EXISTS (SELECT 1 FROM TourPlanEmployee te WHERE te.TourPlanId = p.TourPlanId AND te.EmployeeId = p_EmployeeId));
+      AND TourPlan_Of_Employee(p.TourPlanId, p_EmployeeId);
 END$$
 
 CREATE OR REPLACE PROCEDURE TourPlan_Detail_Get_By_TourPlanDetailId(IN p_TourPlanDetailId BIGINT)
@@ -190,7 +189,7 @@ END$$
 CREATE OR REPLACE PROCEDURE Visit_Get_By_EmployeeId(IN p_EmployeeId BIGINT)
 BEGIN
     SELECT d.TourPlanDetailId, tp.TourPlanId, d.VisitId, IFNULL(v.VisitDate, tp.TourPlanDate) AS VisitDate,
-           d.BusinessPartnerId, d.IsStockist, IFNULL(bp.BusinessName, s.StockistName) AS BusinessName, v.TravelMode, v.VehicleRegistrationNo,
+           d.BusinessPartnerId, d.IsStockist, d.BusinessName, v.TravelMode, v.VehicleRegistrationNo,
            d.VisitStatus, d.IsMeetingFinished, d.BMMeetingOptionId, mo.OptionName, d.OtherRemark, d.VisitMeetingPersonName, d.IsMeetingWithOwner,
            DATE_FORMAT(d.TourStartDateTime, '%d/%m/%Y %H:%i:%s') AS TourStartDateTime,
            DATE_FORMAT(d.TourEndDateTime, '%d/%m/%Y %H:%i:%s') AS TourEndDateTime,
@@ -200,11 +199,9 @@ BEGIN
             ORDER BY l.VisitDetailLatLongId DESC LIMIT 1) AS Longitude,
            (SELECT IFNULL(SUM(l.KMTravelled), 0) FROM VisitDetailLatitudeLongitude l WHERE l.TourPlanDetailId = d.TourPlanDetailId) AS KMTravelled
     FROM TourPlan tp
-    JOIN TourPlanDetail d ON d.TourPlanId = tp.TourPlanId
+    JOIN TourPlanDetailParty d ON d.TourPlanId = tp.TourPlanId
     LEFT JOIN Visit v ON v.VisitId = d.VisitId
     LEFT JOIN BMMeetingOptions mo ON mo.BMMeetingOptionsId = d.BMMeetingOptionId
-    LEFT JOIN BusinessPartnerMaster bp ON bp.BusinessPartnerId = d.BusinessPartnerId AND d.IsStockist = 0
-    LEFT JOIN StockistMaster s ON s.StockistId = d.BusinessPartnerId AND d.IsStockist = 1
     WHERE (tp.EmployeeId = p_EmployeeId
            OR EXISTS (SELECT 1 FROM TourPlanDetailEmployee de WHERE de.TourPlanDetailId = d.TourPlanDetailId AND de.EmployeeId = p_EmployeeId))
       AND (d.VisitStatus > 0 OR d.VisitId IS NOT NULL)
