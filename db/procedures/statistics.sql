@@ -54,7 +54,7 @@ CREATE OR REPLACE PROCEDURE EmployeeLeave_Details_Get_By_EmployeeId(IN p_Employe
 BEGIN
     SELECT EmployeeLeaveId, EmployeeId, DATE_FORMAT(StartDate, '%d-%m-%Y') AS StartDate, DATE_FORMAT(EndDate, '%d-%m-%Y') AS EndDate,
            DATEDIFF(EndDate, StartDate) + 1 AS NoOfDays, Reason
-    FROM EmployeeLeave WHERE EmployeeId = p_EmployeeId ORDER BY StartDate;
+    FROM EmployeeLeave l WHERE EmployeeId = p_EmployeeId ORDER BY l.StartDate;
 END$$
 
 -- The number of the employee's leaves that cover the day ("d-M-yyyy", with or without leading zeros).
