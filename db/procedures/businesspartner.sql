@@ -246,11 +246,7 @@ END$$
 -- the RM's or ZM's team (the employees below, at any depth) and his own, for a field visit.
 CREATE OR REPLACE PROCEDURE BusinessPartnerMaster_Get_List_4_App_By_EmployeeId_4_Fi_89ae3457(IN p_EmployeeId BIGINT, IN p_SearchText VARCHAR(200))
 BEGIN
-    WITH RECURSIVE team AS (
-        SELECT EmployeeId, 0 AS Level FROM EmployeeMaster WHERE EmployeeId = p_EmployeeId
-        UNION ALL
-        SELECT e.EmployeeId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
-    )
+    WITH team AS (SELECT EmployeeId, HeadQuaterId FROM EmployeeTeam WHERE ManagerId = p_EmployeeId)
     SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.CustomerTypeName, bp.BusinessName, bp.Phone1,
            bp.IsApproved, bp.CustomerTypeId
     FROM BusinessPartnerWithNames bp
@@ -316,11 +312,7 @@ END$$
 -- The areas of the retailers of the employee's team (the employees below him, at any depth).
 CREATE OR REPLACE PROCEDURE BusinessPartnerMaster_AreaName_Get_By_ParentEmployeeId(IN p_EmployeeId BIGINT)
 BEGIN
-    WITH RECURSIVE team AS (
-        SELECT EmployeeId, 1 AS Level FROM EmployeeMaster WHERE ParentEmployeeId = p_EmployeeId
-        UNION ALL
-        SELECT e.EmployeeId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
-    )
+    WITH team AS (SELECT EmployeeId, HeadQuaterId FROM EmployeeTeam WHERE ManagerId = p_EmployeeId AND Level > 0)
     SELECT DISTINCT ca.CityAreaName AS AreaName, bp.CityAreaId, c.CityName, bp.IsApproved, bp.EmployeeId
     FROM BusinessPartnerMaster bp
     JOIN team t ON t.EmployeeId = bp.EmployeeId
@@ -334,11 +326,7 @@ END$$
 -- him, at any depth), whoever keeps them there now.
 CREATE OR REPLACE PROCEDURE BusinessPartnerMaster_AreaName_Get_By_Parent_HeadQuater(IN p_EmployeeId BIGINT)
 BEGIN
-    WITH RECURSIVE team AS (
-        SELECT EmployeeId, HeadQuaterId, 1 AS Level FROM EmployeeMaster WHERE ParentEmployeeId = p_EmployeeId
-        UNION ALL
-        SELECT e.EmployeeId, e.HeadQuaterId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
-    )
+    WITH team AS (SELECT EmployeeId, HeadQuaterId FROM EmployeeTeam WHERE ManagerId = p_EmployeeId AND Level > 0)
     SELECT DISTINCT ca.CityAreaName AS AreaName, bp.CityAreaId AS AreaId, c.CityName, bp.IsApproved, bp.EmployeeId, e.HeadQuaterId
     FROM BusinessPartnerMaster bp
     JOIN EmployeeMaster e ON e.EmployeeId = bp.EmployeeId

@@ -217,11 +217,7 @@ END$$
 -- The employees of one designation (all when none is given) at any level under the parent.
 CREATE OR REPLACE PROCEDURE EmployeeMaster_Get_By_ParentEployeeID_4_API(IN p_ParentEmployeeId BIGINT, IN p_DesignationName VARCHAR(50))
 BEGIN
-    WITH RECURSIVE team AS (
-        SELECT EmployeeId, 1 AS Level FROM EmployeeMaster WHERE ParentEmployeeId = p_ParentEmployeeId
-        UNION ALL
-        SELECT e.EmployeeId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
-    )
+    WITH team AS (SELECT EmployeeId, HeadQuaterId FROM EmployeeTeam WHERE ManagerId = p_ParentEmployeeId AND Level > 0)
     SELECT e.EmployeeId, e.EmployeeCode, e.FirstName, e.LastName,
            CONCAT(TRIM(CONCAT(e.FirstName, ' ', IFNULL(e.LastName, ''))), ' (', e.EmployeeCode, ')') AS EmployeeDetail,
            e.DesignationId, d.DesignationName, e.ParentEmployeeId, e.HeadQuaterId, h.HQName, e.Status
@@ -236,11 +232,7 @@ END$$
 -- The BMs at any level under the employee, headquarters-wise.
 CREATE OR REPLACE PROCEDURE BusinessManager_List_Get_by_Parent_EmployeeId_N_Headquater(IN p_EmployeeId BIGINT)
 BEGIN
-    WITH RECURSIVE team AS (
-        SELECT EmployeeId, 1 AS Level FROM EmployeeMaster WHERE ParentEmployeeId = p_EmployeeId
-        UNION ALL
-        SELECT e.EmployeeId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
-    )
+    WITH team AS (SELECT EmployeeId, HeadQuaterId FROM EmployeeTeam WHERE ManagerId = p_EmployeeId AND Level > 0)
     SELECT e.EmployeeId, e.EmployeeCode, TRIM(CONCAT(e.FirstName, ' ', IFNULL(e.LastName, ''))) AS EmployeeName,
            CONCAT(IFNULL(h.HQName, ''), ' - ', TRIM(CONCAT(e.FirstName, ' ', IFNULL(e.LastName, ''))), ' (', e.EmployeeCode, ')') AS EmployeeDetail,
            e.HeadQuaterId, h.HQName, h.HQCode, e.ParentEmployeeId
@@ -256,11 +248,7 @@ END$$
 -- BMs when none is given) at any level under the employee, headquarters-wise.
 CREATE OR REPLACE PROCEDURE BusinessManager_List_Get_by_Parent_EmployeeId_N_Headquater_4_NSM(IN p_EmployeeId BIGINT, IN p_EntityType VARCHAR(50))
 BEGIN
-    WITH RECURSIVE team AS (
-        SELECT EmployeeId, 1 AS Level FROM EmployeeMaster WHERE ParentEmployeeId = p_EmployeeId
-        UNION ALL
-        SELECT e.EmployeeId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
-    )
+    WITH team AS (SELECT EmployeeId, HeadQuaterId FROM EmployeeTeam WHERE ManagerId = p_EmployeeId AND Level > 0)
     SELECT e.EmployeeId, e.EmployeeCode, TRIM(CONCAT(e.FirstName, ' ', IFNULL(e.LastName, ''))) AS EmployeeName,
            CONCAT(IFNULL(h.HQName, ''), ' - ', TRIM(CONCAT(e.FirstName, ' ', IFNULL(e.LastName, ''))), ' (', e.EmployeeCode, ')') AS EmployeeDetail,
            e.DesignationId, d.DesignationName, e.HeadQuaterId, h.HQName, h.HQCode, e.ParentEmployeeId

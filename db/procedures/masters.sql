@@ -113,12 +113,7 @@ END$$
 -- The stockists of the headquarters of the employee and of the employees under them (p_StockistId 0: all of them).
 CREATE OR REPLACE PROCEDURE StockistMaster_Get_4_App_HQs(IN p_StockistId BIGINT, IN p_EmployeeId BIGINT)
 BEGIN
-    WITH RECURSIVE team AS (
-        SELECT EmployeeId, HeadQuaterId, 0 AS Level FROM EmployeeMaster WHERE EmployeeId = p_EmployeeId
-        UNION ALL
-        SELECT e.EmployeeId, e.HeadQuaterId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId
-        WHERE t.Level < 10
-    )
+    WITH team AS (SELECT EmployeeId, HeadQuaterId FROM EmployeeTeam WHERE ManagerId = p_EmployeeId)
     SELECT s.StockistId, s.StockistCode, s.StockistName, s.HeadQuaterId, s.HQName, s.Address1, s.Address2, s.Address3,
            s.StateId, s.StateName, s.CityId, s.CityName, s.CityAreaId, s.CityAreaName AS AreaName, s.PinCode, s.ContactNo,
            s.Status, s.CreatedDateTime

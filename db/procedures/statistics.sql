@@ -89,11 +89,7 @@ END$$
 -- The active BMs at any level under the RM.
 CREATE OR REPLACE PROCEDURE Total_BM_FINDOUT_BY_RM(IN p_EmployeeId BIGINT)
 BEGIN
-    WITH RECURSIVE team AS (
-        SELECT EmployeeId, 1 AS Level FROM EmployeeMaster WHERE ParentEmployeeId = p_EmployeeId
-        UNION ALL
-        SELECT e.EmployeeId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
-    )
+    WITH team AS (SELECT EmployeeId, HeadQuaterId FROM EmployeeTeam WHERE ManagerId = p_EmployeeId AND Level > 0)
     SELECT e.EmployeeId, e.EmployeeCode, TRIM(CONCAT(e.FirstName, ' ', IFNULL(e.LastName, ''))) AS EmpName, e.HeadQuaterId
     FROM team t JOIN EmployeeMaster e ON e.EmployeeId = t.EmployeeId
     WHERE e.DesignationId = 1 AND e.Status = 1
@@ -167,11 +163,7 @@ CREATE OR REPLACE PROCEDURE TourVisitEmployeeBusinessPartnerCount_1Days_Team(IN 
     IN p_DesignationId INT)
 BEGIN
     DECLARE v_Date DATE DEFAULT Statistics_Day(p_Year, p_Month, p_Day);
-    WITH RECURSIVE team AS (
-        SELECT EmployeeId, 1 AS Level FROM EmployeeMaster WHERE ParentEmployeeId = p_EmployeeId
-        UNION ALL
-        SELECT e.EmployeeId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
-    )
+    WITH team AS (SELECT EmployeeId, HeadQuaterId FROM EmployeeTeam WHERE ManagerId = p_EmployeeId AND Level > 0)
     SELECT ROW_NUMBER() OVER (ORDER BY e.FirstName, e.LastName, e.EmployeeId) AS Rownumber,
            Statistics_Lines(e.EmployeeId, v_Date, v_Date, 0) AS TotalBP, Statistics_Lines(e.EmployeeId, v_Date, v_Date, 1) AS VisitBP,
            DAY(v_Date) AS iDay, MONTH(v_Date) AS iMonth, YEAR(v_Date) AS iYear, e.EmployeeId,

@@ -100,11 +100,7 @@ END$$
 -- The approved breakups of a parent (RM, ZM) and of the team under him, where he travels.
 CREATE OR REPLACE PROCEDURE TerritoryBreakup_Get_By_Parent(IN p_TerritoryBreakupId BIGINT, IN p_EmployeeId BIGINT)
 BEGIN
-    WITH RECURSIVE team AS (
-        SELECT EmployeeId, 0 AS Level FROM EmployeeMaster WHERE EmployeeId = p_EmployeeId
-        UNION ALL
-        SELECT e.EmployeeId, t.Level + 1 FROM team t JOIN EmployeeMaster e ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
-    )
+    WITH team AS (SELECT EmployeeId, HeadQuaterId FROM EmployeeTeam WHERE ManagerId = p_EmployeeId)
     SELECT b.TerritoryBreakupId, b.TerritoryBreakupName, b.TerritoryTypeId, b.IsHillstation, b.EmployeeId
     FROM TerritoryBreakup b
     WHERE b.EmployeeId IN (SELECT EmployeeId FROM team) AND b.Status = 1 AND b.Isapproved = 1

@@ -441,11 +441,7 @@ END$$
 CREATE OR REPLACE PROCEDURE TourPlan_Search_BusinessPartner_By_Parent(IN p_EmployeeId BIGINT, IN p_CustomerType INT,
     IN p_BestDaytoVisit VARCHAR(100), IN p_AreaName VARCHAR(4000))
 BEGIN
-    WITH RECURSIVE team AS (
-        SELECT EmployeeId, 0 AS Level FROM EmployeeMaster WHERE EmployeeId = p_EmployeeId
-        UNION ALL
-        SELECT e.EmployeeId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
-    )
+    WITH team AS (SELECT EmployeeId, HeadQuaterId FROM EmployeeTeam WHERE ManagerId = p_EmployeeId)
     SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.BusinessName, bp.CustomerTypeId, bp.CustomerTypeName,
            bp.BestDaytoVisit, bp.IsApproved, bp.CityAreaName AS AreaName, bp.StateName, bp.EmployeeId AS BMId
     FROM BusinessPartnerWithNames bp
@@ -458,11 +454,7 @@ END$$
 CREATE OR REPLACE PROCEDURE TourPlan_Search_BusinessPartner_By_Parent_HeadQuater(IN p_EmployeeId BIGINT, IN p_CustomerType INT,
     IN p_BestDaytoVisit VARCHAR(100), IN p_AreaName VARCHAR(4000))
 BEGIN
-    WITH RECURSIVE team AS (
-        SELECT EmployeeId, HeadQuaterId, 0 AS Level FROM EmployeeMaster WHERE EmployeeId = p_EmployeeId
-        UNION ALL
-        SELECT e.EmployeeId, e.HeadQuaterId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
-    )
+    WITH team AS (SELECT EmployeeId, HeadQuaterId FROM EmployeeTeam WHERE ManagerId = p_EmployeeId)
     SELECT bp.BusinessPartnerId, bp.Code, bp.FirstName, bp.LastName, bp.BusinessName, bp.CustomerTypeId, bp.CustomerTypeName,
            bp.BestDaytoVisit, bp.IsApproved, bp.CityAreaName AS AreaName, bp.StateName, bp.EmployeeId AS BMId
     FROM BusinessPartnerWithNames bp
@@ -525,11 +517,7 @@ END$$
 -- The active stockists of the headquarters of the employee's team (p_StockistId 0: all of them).
 CREATE OR REPLACE PROCEDURE StockistMaster_Get_4_App_By_Parent(IN p_StockistId BIGINT, IN p_EmployeeId BIGINT)
 BEGIN
-    WITH RECURSIVE team AS (
-        SELECT EmployeeId, HeadQuaterId, 0 AS Level FROM EmployeeMaster WHERE EmployeeId = p_EmployeeId
-        UNION ALL
-        SELECT e.EmployeeId, e.HeadQuaterId, t.Level + 1 FROM EmployeeMaster e JOIN team t ON e.ParentEmployeeId = t.EmployeeId WHERE t.Level < 10
-    )
+    WITH team AS (SELECT EmployeeId, HeadQuaterId FROM EmployeeTeam WHERE ManagerId = p_EmployeeId)
     SELECT s.StockistId, s.StockistCode, s.StockistName, s.HeadQuaterId, s.HQName, s.StateId, s.StateName, s.CityId, s.CityName,
            s.CityAreaId, s.CityAreaName AS AreaName, s.ContactNo
     FROM StockistWithNames s

@@ -42,3 +42,14 @@ SELECT o.TourPlanOtherExpenseId, o.TourPlanId, o.ExpenseTypeId, et.ExpenseTypeNa
 FROM TourPlanOtherExpense o
 LEFT JOIN ExpenseTypeMaster et ON et.ExpenseTypeId = o.ExpenseTypeId
 LEFT JOIN TravelType tt ON CAST(tt.TravelTypeId AS CHAR) = o.TravelType;
+
+-- Every employee (ManagerId) with the employees below them at any depth (Level 1, 2, ...) and
+-- themself (Level 0).
+CREATE OR REPLACE VIEW EmployeeTeam AS
+WITH RECURSIVE team AS (
+    SELECT EmployeeId AS ManagerId, EmployeeId, HeadQuaterId, 0 AS Level FROM EmployeeMaster
+    UNION ALL
+    SELECT t.ManagerId, e.EmployeeId, e.HeadQuaterId, t.Level + 1 FROM team t JOIN EmployeeMaster e ON e.ParentEmployeeId = t.EmployeeId
+    WHERE t.Level < 10
+)
+SELECT ManagerId, EmployeeId, HeadQuaterId, Level FROM team;
