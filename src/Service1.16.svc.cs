@@ -305,9 +305,9 @@ namespace SynoLia
                             if (IsExists <= 0)
                             {
 
-                                string[] parmName_1 = { "@TourPlanId", "@TourPlanName", "@EmployeeId", "@PreferredDay", "@TourPlanDate", "@Remark", "@StateId", "@CityId", "@CityAreaId", "@CustomerTypeId", "@RMEmployeeId", "@ZMEmployeeId" };
+                                string[] parmName_1 = { "@TourPlanId", "@TourPlanName", "@EmployeeId", "@PreferredDay", "@TourPlanDate", "@Remark", "@StateId", "@CityId", "@CityAreaId", "@CustomerTypeId", "@RMEmployeeId", "@ZMEmployeeId", "@WeekOfMonth" };
                                 object[] parmValue_1 = { iTourPlanId, strTourPlanName, strBMEmployeeId, strPreferredDay,
-                                dtTourPlanDate, strRemark, iStateId, iCityId, iCityAreaId,iCustomerTypeId, 0, 0};
+                                dtTourPlanDate, strRemark, iStateId, iCityId, iCityAreaId,iCustomerTypeId, 0, 0, iWeekOfMonth};
 
                                 collectionOfParameters = new List<SqlParameter>();
                                 collectionOfParameters = SqlHelper.Set_SQL_Parameters(parmName_1, parmValue_1);

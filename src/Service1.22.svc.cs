@@ -277,7 +277,7 @@ namespace SynoLia
                                 foreach (DataRow dr in dsMonthlyTP.Tables[0].Rows)
                                 {
                                     globRow = new Dictionary<string, object>();
-                                    globRow.Add("TourPlanDate", dr["TourPlanDate"] == DBNull.Value ? "" : Convert.ToDateTime(dr["TourPlanDate"]).ToString("dd /MM/yyyy"));
+                                    globRow.Add("TourPlanDate", dr["TourPlanDate"] == DBNull.Value ? "" : Convert.ToDateTime(dr["TourPlanDate"]).ToString("dd/MM/yyyy"));
                                     globRow.Add("BusinessPartnerCount", dr["BusinessPartnerCount"] == DBNull.Value ? "" : Convert.ToString(dr["BusinessPartnerCount"]));
                                     globRow.Add("TourPlanName", dr["TourPlanName"] == DBNull.Value ? "" : Convert.ToString(dr["TourPlanName"]));
                                     globRow.Add("TourPlanId", dr["TourPlanId"] == DBNull.Value ? "" : Convert.ToString(dr["TourPlanId"]));

@@ -227,8 +227,8 @@ namespace SynoLia
                             if(TourPlanId_Temp == 0)
                             {
                                 // save tour plan
-                                string[] strPNames1 = { "@TourPlanId", "@TourPlanName", "@PreferredDay", "@TourPlanDate", "@TourPlanType", "@TerritoryMarketDetailId", "@OtherFieldWorkId" };
-                                object[] strPValues1 = { 0, strTourPlanNumber, strPreferredDay, oTourPlanDate, TourPlanType, TerritoryMarketDetailId, 0 };
+                                string[] strPNames1 = { "@TourPlanId", "@TourPlanName", "@PreferredDay", "@TourPlanDate", "@TourPlanType", "@TerritoryMarketDetailId", "@OtherFieldWorkId", "@WeekOfMonth" };
+                                object[] strPValues1 = { 0, strTourPlanNumber, strPreferredDay, oTourPlanDate, TourPlanType, TerritoryMarketDetailId, 0, WeekFour };
 
                                 // fetch the records from database
                                 lstParameters = new List<System.Data.SqlClient.SqlParameter>();

@@ -223,7 +223,7 @@ namespace SynoLia
                                                         DictTBP.Add("BusinessPartnerId", dr["BusinessPartnerId"] == DBNull.Value ? "" : dr["BusinessPartnerId"]);
                                                         DictTBP.Add("FirstName", dr["FirstName"] == DBNull.Value ? "" : dr["FirstName"]);
                                                         DictTBP.Add("LastName", dr["LastName"] == DBNull.Value ? "" : dr["LastName"]);
-                                                        DictTBP.Add("BusinessName", dr["LastName"] == DBNull.Value ? "" : dr["LastName"]);
+                                                        DictTBP.Add("BusinessName", dr["BusinessName"] == DBNull.Value ? "" : dr["BusinessName"]);
                                                         DictTBP.Add("CustomerTypeId", dr["CustomerTypeId"] == DBNull.Value ? "" : dr["CustomerTypeId"]);
                                                         DictTBP.Add("AreaName", dr["AreaName"] == DBNull.Value ? dr["StateName"] : dr["AreaName"]);
                                                         DictTBP.Add("TourPlanId", objIsTourPlanValue.ToString());

@@ -508,8 +508,8 @@ namespace SynoLia
                             {
                                 if (tourPlanType == 2)
                                 {
-                                    string[] parameterName11 = new string[] { "@EmployeeId", "@TPlanDate", "@TPName", "@BeatId", "@OtherFieldWorkId", "@Remark", "@IsJointFieldWork", "@BMTourPlanId" };
-                                    object[] parameterValue11 = new object[] { employeeId, tourPlanDateTime, tourPlanName, territoryMarketDetailId, officeWorkId, otherFieldWorkRemark, false, 0 };
+                                    string[] parameterName11 = new string[] { "@EmployeeId", "@TPlanDate", "@TPName", "@BeatId", "@OtherFieldWorkId", "@Remark", "@IsJointFieldWork", "@BMTourPlanId", "@WeekOfMonth" };
+                                    object[] parameterValue11 = new object[] { employeeId, tourPlanDateTime, tourPlanName, territoryMarketDetailId, officeWorkId, otherFieldWorkRemark, false, 0, weekOfMonth };
                                     parameters = new List<SqlParameter>();
                                     parameters = SqlHelper.Set_SQL_Parameters(parameterName11, parameterValue11);
 
@@ -518,10 +518,10 @@ namespace SynoLia
                                 else
                                 {
                                     string[] parameterName10 = new string[] { "@TourPlanId", "@TourPlanName", "@PreferredDay", "@TourPlanDate", "@TourPlanType"
-                                        ,"@TerritoryMarketDetailId","@OtherFieldWorkId","@OtherFieldWorkRemark"};
+                                        ,"@TerritoryMarketDetailId","@OtherFieldWorkId","@OtherFieldWorkRemark","@WeekOfMonth"};
 
                                     object[] parameterValue10 = new object[] { tourPlanId, tourPlanName, dayOfWeek, tourPlanDateTime, tourPlanType,
-                                        territoryMarketDetailId, officeWorkId, otherFieldWorkRemark };
+                                        territoryMarketDetailId, officeWorkId, otherFieldWorkRemark, weekOfMonth };
                                     parameters = new List<SqlParameter>();
                                     parameters = SqlHelper.Set_SQL_Parameters(parameterName10, parameterValue10);
 

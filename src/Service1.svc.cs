@@ -333,6 +333,7 @@ namespace SynoLia
                             string password = dsEmployee.Tables[0].Rows[0]["Password"].ToString();
                             string mobno = dsEmployee.Tables[0].Rows[0]["ContactNo"].ToString();
                             string sPassword = CryptorEngine.Decrypt(password, true);
+                            Helper.Call_SMS_URL("https://2factor.in/API/R1/?module=TRANS_SMS&apikey=<SMS_API_KEY>&to=" + mobno + "&from=KNHKON&templatename=GALDEMEX&var1=" + employeeName + "&var2=" + sPassword + "");
 
                             dtrow = new Dictionary<string, object>();
                             dtrow.Add("Status", "success");
@@ -399,6 +400,7 @@ namespace SynoLia
                             string password = dsRetailer.Tables[0].Rows[0]["Password"].ToString();
                             string mobno = dsRetailer.Tables[0].Rows[0]["ContactNo"].ToString();
                             string sPassword = CryptorEngine.Decrypt(password, true);
+                            Helper.Call_SMS_URL("https://2factor.in/API/R1/?module=TRANS_SMS&apikey=<SMS_API_KEY>&to=" + mobno + "&from=KNHKON&templatename=GALDEMEX&var1=" + employeeName + "&var2=" + sPassword + "");
 
                             dtrow = new Dictionary<string, object>();
                             dtrow.Add("Status", "success");

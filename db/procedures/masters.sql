@@ -12,7 +12,7 @@ END$$
 CREATE OR REPLACE PROCEDURE StateMaster_Get_4_APP(IN p_StateId BIGINT)
 BEGIN
     SELECT StateId, StateName, Status FROM StateMaster
-    WHERE IFNULL(p_StateId, 0) = 0 OR StateId = p_StateId
+    WHERE Status = 1 AND (IFNULL(p_StateId, 0) = 0 OR StateId = p_StateId)
     ORDER BY StateName;
 END$$
 
@@ -72,7 +72,7 @@ BEGIN
     ORDER BY ProductName;
 END$$
 
--- Products of a category, subcategory and brand (each optional) whose name, code, category,
+-- Active products of a category, subcategory and brand (each optional) whose name, code, category,
 -- subcategory or brand holds the keyword; IsWishlist tells whether the business partner keeps
 -- the product on the wishlist (the employee app passes the id as sent: '' for none).
 CREATE OR REPLACE PROCEDURE ProductMaster_Get_By_CategoryId_SubCategoryId_BrandId(IN p_CategoryId BIGINT, IN p_SubCategoryId BIGINT,
@@ -88,7 +88,8 @@ BEGIN
     LEFT JOIN ProductCategory c ON c.CategoryId = p.CategoryId
     LEFT JOIN ProductSubcategory s ON s.SubCategoryId = p.SubCategoryId
     LEFT JOIN ProductBrand b ON b.BrandId = p.BrandId
-    WHERE (IFNULL(p_CategoryId, 0) = 0 OR p.CategoryId = p_CategoryId)
+    WHERE p.Status = 1
+      AND (IFNULL(p_CategoryId, 0) = 0 OR p.CategoryId = p_CategoryId)
       AND (IFNULL(p_SubCategoryId, 0) = 0 OR p.SubCategoryId = p_SubCategoryId)
       AND (IFNULL(p_BrandId, 0) = 0 OR p.BrandId = p_BrandId)
       AND (IFNULL(p_SearchKeyword, '') = ''

@@ -112,8 +112,8 @@ BEGIN
     ORDER BY o.OrderId DESC;
 END$$
 
--- The orders of a retailer in a month, with the latest invoice claim of each; the retailer app
--- fills InvoiceStatus from the claim's dates.
+-- The orders of a retailer in a month, with the latest invoice claim of each and its status by the
+-- rule the retailer app applies to the claim's dates.
 CREATE OR REPLACE PROCEDURE Order_Get_By_BusinessPartnerId(IN p_BusinessPartnerId BIGINT, IN p_Month INT, IN p_Year INT)
 BEGIN
     SELECT o.OrderId, o.OrderNo, o.CreatedDateTime, o.StockistId, s.StockistName, o.TotalAmount, o.Remark,
@@ -121,7 +121,10 @@ BEGIN
            c.InvoiceNo, c.InvoiceValue, DATE_FORMAT(c.InvoiceClaimDateTime, '%d/%m/%Y') AS InvoiceClaimDateTime,
            DATE_FORMAT(c.ClaimApproveByRM, '%d/%m/%Y') AS ClaimApprovebyRM, DATE_FORMAT(c.ClaimApproveByZM, '%d/%m/%Y') AS ClaimApproveByZM,
            DATE_FORMAT(c.ClaimRejectByRM, '%d/%m/%Y') AS ClaimRejectbyRM, DATE_FORMAT(c.ClaimRejectByZM, '%d/%m/%Y') AS ClaimRejectByZM,
-           NULL AS InvoiceStatus
+           CASE WHEN c.InvoiceClaimDateTime IS NULL THEN ''
+                WHEN c.ClaimApproveByRM IS NOT NULL AND c.ClaimApproveByZM IS NOT NULL THEN 'Success'
+                WHEN c.ClaimRejectByRM IS NOT NULL OR c.ClaimRejectByZM IS NOT NULL THEN 'Reject'
+                ELSE 'Pending' END AS InvoiceStatus
     FROM Orders o
     LEFT JOIN StockistMaster s ON s.StockistId = o.StockistId
     LEFT JOIN OrderStatusMaster os ON os.OrderStatusId = o.OrderStatusId

@@ -330,28 +330,31 @@ END$$
 -- A plan (a day) is saved: new when the id is 0; gives its id. Its employees are linked apart.
 CREATE OR REPLACE PROCEDURE TourPlan_Save_v2(IN p_TourPlanId BIGINT, IN p_TourPlanName VARCHAR(200), IN p_PreferredDay VARCHAR(20),
     IN p_TourPlanDate DATE, IN p_TourPlanType INT, IN p_TerritoryMarketDetailId BIGINT, IN p_OtherFieldWorkId INT,
-    IN p_OtherFieldWorkRemark VARCHAR(1000))
+    IN p_OtherFieldWorkRemark VARCHAR(1000), IN p_WeekOfMonth INT)
 BEGIN
+    -- where the caller computes no week of month, the rule of DateTime.GetWeekOfMonth() (weeks start on Sunday)
+    DECLARE v_WeekOfMonth INT DEFAULT IFNULL(p_WeekOfMonth,
+        (DAY(p_TourPlanDate) + DAYOFWEEK(p_TourPlanDate - INTERVAL DAY(p_TourPlanDate) - 1 DAY) - 2) DIV 7 + 1);
     IF IFNULL(p_TourPlanId, 0) > 0 THEN
         UPDATE TourPlan SET TourPlanName = p_TourPlanName, PreferredDay = p_PreferredDay, TourPlanDate = p_TourPlanDate,
                TourPlanType = p_TourPlanType, TerritoryMarketDetailId = p_TerritoryMarketDetailId,
-               OtherFieldWorkId = p_OtherFieldWorkId, OtherFieldWorkRemark = IFNULL(p_OtherFieldWorkRemark, '')
+               OtherFieldWorkId = p_OtherFieldWorkId, OtherFieldWorkRemark = IFNULL(p_OtherFieldWorkRemark, ''), WeekOfMonth = v_WeekOfMonth
         WHERE TourPlanId = p_TourPlanId;
         SELECT p_TourPlanId AS TourPlanId;
     ELSE
-        INSERT INTO TourPlan (TourPlanName, PreferredDay, TourPlanDate, TourPlanType, TerritoryMarketDetailId, OtherFieldWorkId, OtherFieldWorkRemark)
-        VALUES (p_TourPlanName, p_PreferredDay, p_TourPlanDate, p_TourPlanType, p_TerritoryMarketDetailId, p_OtherFieldWorkId, IFNULL(p_OtherFieldWorkRemark, ''));
+        INSERT INTO TourPlan (TourPlanName, PreferredDay, TourPlanDate, WeekOfMonth, TourPlanType, TerritoryMarketDetailId, OtherFieldWorkId, OtherFieldWorkRemark)
+        VALUES (p_TourPlanName, p_PreferredDay, p_TourPlanDate, v_WeekOfMonth, p_TourPlanType, p_TerritoryMarketDetailId, p_OtherFieldWorkId, IFNULL(p_OtherFieldWorkRemark, ''));
         SELECT LAST_INSERT_ID() AS TourPlanId;
     END IF;
 END$$
 
 -- An RM or ZM creates a plan of the own (type 2) for a day, linked to the employee; gives its id.
 CREATE OR REPLACE PROCEDURE Create_TourPlan(IN p_EmployeeId BIGINT, IN p_TPlanDate DATE, IN p_TPName VARCHAR(200), IN p_BeatId BIGINT,
-    IN p_OtherFieldWorkId INT, IN p_Remark VARCHAR(1000), IN p_IsJointFieldWork TINYINT(1), IN p_BMTourPlanId BIGINT)
+    IN p_OtherFieldWorkId INT, IN p_Remark VARCHAR(1000), IN p_IsJointFieldWork TINYINT(1), IN p_BMTourPlanId BIGINT, IN p_WeekOfMonth INT)
 BEGIN
     DECLARE v_TourPlanId BIGINT;
-    INSERT INTO TourPlan (TourPlanName, PreferredDay, TourPlanDate, TourPlanType, TerritoryMarketDetailId, OtherFieldWorkId, OtherFieldWorkRemark)
-    VALUES (p_TPName, DAYNAME(p_TPlanDate), p_TPlanDate, 2, p_BeatId, p_OtherFieldWorkId, IFNULL(p_Remark, ''));
+    INSERT INTO TourPlan (TourPlanName, PreferredDay, TourPlanDate, WeekOfMonth, TourPlanType, TerritoryMarketDetailId, OtherFieldWorkId, OtherFieldWorkRemark)
+    VALUES (p_TPName, DAYNAME(p_TPlanDate), p_TPlanDate, p_WeekOfMonth, 2, p_BeatId, p_OtherFieldWorkId, IFNULL(p_Remark, ''));
     SET v_TourPlanId = LAST_INSERT_ID();
     INSERT INTO TourPlanEmployee (TourPlanId, EmployeeId, IsApproved) VALUES (v_TourPlanId, p_EmployeeId, 0);
     SELECT v_TourPlanId AS TourPlanId;

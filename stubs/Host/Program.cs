@@ -1,7 +1,8 @@
 // A stand-in doing IIS's part for the service: it creates an ASP.NET application domain over the
 // site folder (src/, the folder holding Web.config), so that WebConfigurationManager reads Web.config
 // and Server.MapPath resolves under the site folder, and opens in that domain a WebServiceHost for
-// each of the three services at its .svc address. It also starts the SMTP and SMS stand-ins.
+// each of the three services at its .svc address, and serves the site folder's files on the same port.
+// It also starts the SMTP and SMS stand-ins.
 //
 // Usage: mono src/bin/Host.exe [siteFolder] [port] [smtpPort] [smsPort]
 //   siteFolder defaults to the parent of the folder holding Host.exe (src/), port to 8090,
@@ -11,6 +12,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Runtime.Serialization.Json;
 using System.ServiceModel;
@@ -79,7 +81,38 @@ namespace SynoLiaHost
                 hosts.Add(host);
                 addresses.Add(address);
             }
+            ServeFiles(port);
             return addresses.ToArray();
+        }
+
+        // IIS's static files: a GET of any other address answers the file at that path under the site
+        // folder (a double slash as one), when its type is known and it is not in bin/, else 404.
+        static void ServeFiles(int port)
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            new Thread(() => { while (true) { var context = listener.GetContext(); ThreadPool.QueueUserWorkItem(_ => ServeFile(context)); } }) { IsBackground = true }.Start();
+        }
+
+        static void ServeFile(HttpListenerContext context)
+        {
+            string site = HttpRuntime.AppDomainAppPath;
+            string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).Replace('\\', '/');
+            string file = Path.GetFullPath(Path.Combine(site, path.TrimStart('/')));
+            string type = MimeMapping.GetMimeMapping(file);
+            using (HttpListenerResponse response = context.Response)
+            {
+                if (!file.StartsWith(site) || !File.Exists(file) || type == "application/octet-stream" || path.Split('/').Contains("bin", StringComparer.OrdinalIgnoreCase))
+                {
+                    response.StatusCode = 404;
+                    return;
+                }
+                byte[] bytes = File.ReadAllBytes(file);
+                response.ContentType = type;
+                response.ContentLength64 = bytes.Length;
+                response.OutputStream.Write(bytes, 0, bytes.Length);
+            }
         }
     }
 

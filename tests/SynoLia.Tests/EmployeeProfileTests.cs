@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -44,11 +45,11 @@ namespace SynoLia.Tests
             JObject rm = service.Sign_In_Employee("RM", 0, hq);
             JObject bm = service.Sign_In_Employee("BM", rm.Id(), hq);
 
-            // Profile with photo: the file lands under profile-photo, the read gives its address.
+            // Profile with photo: the file lands under profile-photo, the read gives its address, which serves it.
             Assert.Equal("success", (string)service.Call("Employee_Update_Profile_Via_App", bm, Profile("K", Convert.ToBase64String(new byte[] { 1, 2, 3 }), "asha." + bm.Code() + "@mail.example"))["Status"]);
             string photo = "Asha_Patil_" + bm.Id() + ".jpg";
-            Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(ServiceFixture.Root, "src/profile-photo", photo)));
             JToken profile = service.Call("Employee_Profile_Get_By_Id", bm)["responseData"][0];
+            Assert.Equal(new byte[] { 1, 2, 3 }, new WebClient().DownloadData((string)profile["ProfilePhoto"]));
             Assert.Equal("K", (string)profile["MiddleName"]);
             Assert.Equal("05/03/1990", (string)profile["DateOfBirth"]);
             Assert.Equal("SBI", (string)profile["BankName"]);

@@ -1,3 +1,4 @@
+using System.IO;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -60,6 +61,7 @@ namespace SynoLia.Tests
 
             JToken forgot = service.Call("Service1", "ForgotPassword_By_Employee_Send_Email", new { EmpCode = code, DeviceID = "D1" })[0];
             Assert.Equal("success", (string)forgot["Status"]);
+            Assert.Contains("9000000000\tGALDEMEX\tName" + code + " Test\tSecond@123\t", File.ReadAllText(Path.Combine(ServiceFixture.Root, "run/sms/messages.txt")));
         }
 
         [Fact]

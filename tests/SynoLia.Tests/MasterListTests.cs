@@ -54,6 +54,7 @@ namespace SynoLia.Tests
             long p500 = service.Insert("INSERT INTO ProductMaster (ProductName, ProductCode, CategoryId, SubCategoryId, BrandId, Pack, MRP, PTR, GST, SchemeName, Quantity, FreeQuantity, ValidDate) " +
                 "VALUES (CONCAT(@p0, 'Amoxa 500'), 'A500', @p1, @p2, @p3, '10x10', 120.50, 96.40, 12, 'Buy 10 get 1', 10, 1, '2099-12-31')", t, cat, sub, brand);
             service.Sql("INSERT INTO ProductMaster (ProductName, ProductCode, CategoryId, SubCategoryId, BrandId, MRP, PTR) VALUES (CONCAT(@p0, 'Amoxa 250'), 'A250', @p1, @p2, @p3, 80, 64);" +
+                "INSERT INTO ProductMaster (ProductName, CategoryId, SubCategoryId, BrandId, Status) VALUES (CONCAT(@p0, 'Amoxa 100'), @p1, @p2, @p3, 0);" +
                 "INSERT INTO ProductImage (ProductId, ProductImageName) VALUES (@p4, 'front.jpg'), (@p4, 'back.jpg'); INSERT INTO ProductCOA (ProductId, COAFileName) VALUES (@p4, 'coa.pdf')", t, cat, sub, brand, p500);
             Assert.Equal(new[] { "Capsules" }, Names(service.Call("Master_Category", bm), "CategoryName"));
             Assert.Equal(new[] { "Antibiotic", "Vitamin" }, Names(service.Call("Master_SubCategory_By_categoryId", bm, new { CategoryId = cat.ToString() }), "subCategoryName"));

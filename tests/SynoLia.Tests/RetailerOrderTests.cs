@@ -64,10 +64,11 @@ namespace SynoLia.Tests
             {
                 StockistId = s.Stockist1, TotalAmount = "0", Remark = "", ProductDetails = new[] { new { ProductId = s.Product2, Qty = 1, SchemeFlag = "false" } }
             }));
+            string[] Status() => new[] { "retailerapp", "Service1" }.Select(app => (string)Call(app, "BP_Order_Get_Via_APP", s, new { s.Now.Month, s.Now.Year })["Order"][0]["InvoiceStatus"]).ToArray();
             service.Sql("INSERT INTO OrderInvoiceClaim (OrderId, InvoiceNo, ClaimApproveByRM) VALUES (@p0, 'INV1', NOW())", order);
-            Assert.Equal("Pending", (string)Call("retailerapp", "BP_Order_Get_Via_APP", s, new { s.Now.Month, s.Now.Year })["Order"][0]["InvoiceStatus"]);
+            Assert.Equal(new[] { "Pending", "Pending" }, Status());
             service.Sql("UPDATE OrderInvoiceClaim SET ClaimApproveByZM = NOW() WHERE OrderId = @p0", order);
-            Assert.Equal("Success", (string)Call("retailerapp", "BP_Order_Get_Via_APP", s, new { s.Now.Month, s.Now.Year })["Order"][0]["InvoiceStatus"]);
+            Assert.Equal(new[] { "Success", "Success" }, Status());
         }
 
         [Theory]

@@ -21,7 +21,7 @@ namespace SynoLia.Tests
         {
             string tag = ServiceFixture.New_Code("");
             long type = service.Insert("INSERT INTO CustomerTypeMaster (CustomerTypeName) VALUES (@p0)", "Type " + tag);
-            long state = service.Insert("INSERT INTO StateMaster (StateName) VALUES (@p0)", "State " + tag);
+            long state = service.Insert("INSERT INTO StateMaster (StateName, Status) VALUES ('Gone', 0); INSERT INTO StateMaster (StateName) VALUES (@p0)", "State " + tag);
             long city = service.Insert("INSERT INTO CityMaster (StateId, CityName) VALUES (@p0, @p1)", state, "City " + tag);
             service.Insert("INSERT INTO CityAreaMaster (CityId, CityAreaName, PinCode) VALUES (@p0, @p1, '411001'), (@p0, @p2, '411002')", city, "Baner " + tag, "Aundh " + tag);
             long bm = Convert.ToInt64(service.Add_Employee(ServiceFixture.New_Code("BM"), "BM"));
@@ -30,7 +30,9 @@ namespace SynoLia.Tests
             foreach (string svc in new[] { "retailerapp", "Service1" })
             {
                 Assert.Contains("Type " + tag, service.Call(svc, "BP_Master_CustomerType", me)[0]["responseData"].Names("CustomerTypeName"));
-                Assert.Contains("State " + tag, service.Call(svc, "BP_Master_State", me)[0]["responseData"].Names("StateName"));
+                string[] states = service.Call(svc, "BP_Master_State", me)[0]["responseData"].Names("StateName");
+                Assert.Contains("State " + tag, states);
+                Assert.All(states, Assert.NotNull);
                 Assert.Equal(new[] { "City " + tag }, service.Call(svc, "BP_Master_City_By_StateId", me.With(new { StateId = state.ToString() }))[0]["responseData"].Names("CityName"));
                 Assert.Equal(new[] { "Aundh " + tag, "Baner " + tag }, service.Call(svc, "BP_Master_CityArea_By_CityId", me.With(new { CityId = city.ToString() }))[0]["responseData"].Names("AreaName").OrderBy(a => a));
             }

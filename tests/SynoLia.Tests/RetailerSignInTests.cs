@@ -56,6 +56,7 @@ namespace SynoLia.Tests
             Assert.Contains("Shop@123", sms);
             Assert.EndsWith("var2=****", (string)service.Sql("SELECT RequestURL FROM ForgotPassword_Request_Response WHERE BusinessPartnerId = @p0", id));
             Assert.Equal("success", (string)Call("Service1", "ForgotPassword_By_Retailer_Send_Email", new { Code = other })["Status"]);
+            Assert.Contains("\tShop " + other + "\tOther@123\t", File.ReadAllText(Path.Combine(ServiceFixture.Root, "run/sms/messages.txt")));
         }
 
         [Fact]

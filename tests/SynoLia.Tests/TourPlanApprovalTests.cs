@@ -39,6 +39,9 @@ namespace SynoLia.Tests
             return new DateTime(Month.Year, Month.Month, day).ToString("dd/MM/yyyy");
         }
 
+        /// <summary>The week of the month of the day, weeks starting on Sunday.</summary>
+        static int Week(int day) => (day + (int)new DateTime(Month.Year, Month.Month, 1).DayOfWeek - 1) / 7 + 1;
+
         static string[] Values(JToken answer, string field)
         {
             Assert.Equal("success", (string)answer["Status"]);
@@ -59,6 +62,7 @@ namespace SynoLia.Tests
 
             JToken month = service.Call("Employee_TourPlan_Monthly_Approval_Rejection_By_ParentEmployeeId_v2", rm, new { BMEmployeeId = Id(bm), TourPlanMonth = M, TourPlanYear = Y });
             Assert.Equal(new[] { "Day 3", "Day 4" }, Values(month, "TourPlanName"));
+            Assert.Equal(new[] { Day(3), Day(4) }, Values(month, "TourPlanDate"));
             Assert.Equal(new[] { "2", "2" }, Values(month, "BusinessPartnerCount"));
             string approved = (string)month["responseData"][0]["TourPlanId"], rejected = (string)month["responseData"][1]["TourPlanId"];
             JToken lines = service.Call("Employee_TourPlan_Detail_Get_For_Approval_Rejection_By_ParentEmployeeId_N_TourPlanId_v2", rm, new { TourPlanId = approved });
@@ -122,6 +126,14 @@ namespace SynoLia.Tests
             Assert.Equal(new[] { "0", Id(rm) }, Values(service.Call("Employee_TourPlan_Detail_Get_For_Approval_Rejection_By_ParentEmployeeId_N_TourPlanId", rm, new { TourPlanId = plan }), "RMEmployeeId"));
             service.Call("TourPlan_Delete_By_RM", rm, new { TourPlanId = plan });
             Assert.Equal("No Records Found.", (string)service.Call("TourPlan_Search_By_RM_By_TourDate_4_Edit", rm, new { TourPlanMonth = M, TourPlanYear = Y })["StatusMsg"]);
+
+            // The RM makes a new plan for the BM.
+            Assert.Equal("success", (string)service.Call("TourPlan_Approval_Save_By_RM", rm, new
+            {
+                TourPlanId = "0", TourPlanName = "Day 6", TourPlanDate = Day(6), Remark = "", CustomerTypeId = "1", StateId = "", CityId = "", CityAreaId = "", BMEmployeeId = Id(bm),
+                PlanDetails = new[] { new { BusinessPartnerId = asha } }
+            })["Status"]);
+            Assert.Equal(Week(6), Convert.ToInt32(service.Sql("SELECT WeekOfMonth FROM TourPlan WHERE EmployeeId = @p0 AND TourPlanName = 'Day 6'", Id(bm))));
         }
 
         [Fact]
@@ -143,6 +155,8 @@ namespace SynoLia.Tests
             Assert.Equal(new[] { "Joint", "Beat" }, Values(rmPlans, "TourPlanName"));
             Assert.Equal(new[] { Id(vacant), "" }, Values(rmPlans, "EmployeeId"));
             Assert.Equal(new[] { "1", "0" }, Values(rmPlans, "BPCount"));
+            Assert.Equal("8:" + Week(8) + ",9:" + Week(9), service.Sql("SELECT GROUP_CONCAT(DISTINCT DAY(TourPlanDate), ':', WeekOfMonth ORDER BY DAY(TourPlanDate)) FROM TourPlan " +
+                "WHERE TourPlanId IN (SELECT TourPlanId FROM TourPlanEmployee WHERE EmployeeId IN (@p0, @p1))", Id(rm), Id(vacant)));
         }
 
         [Fact]

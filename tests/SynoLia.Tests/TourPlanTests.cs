@@ -181,6 +181,8 @@ namespace SynoLia.Tests
             JToken moved = Ok("TourPlan_Get_List_By_EmployeeId_N_TourPlanDate_v2", bm, new { TourPlanDate = "05/05/2026" })["tourdetailData"].Single();
             Assert.Equal(s1, (long)moved["BusinessPartnerId"]);
             Assert.Equal(2, (int)moved["CustomerType"]);
+            // 5 May 2026 (the 1st is a Friday) is in week 2.
+            Assert.Equal(2, Convert.ToInt32(service.Sql("SELECT WeekOfMonth FROM TourPlan WHERE TourPlanDate = '2026-05-05' AND TourPlanId IN (SELECT TourPlanId FROM TourPlanEmployee WHERE EmployeeId = @p0)", bm.Id())));
 
             Ok("TourPlan_Save_From_FieldVisit_v2", bm, new { TourPlanId = v2, TourPlanName = "Day", TourPlanDate = "04/05/2026", PlanDetails = new[] { new { BusinessPartnerId = r2 } } });
             Ok("TourPlan_Save_Existing_BusinessPartner_List_From_FieldVisit_v2", bm, new { TourPlanId = v2, PlanDetails = new[] { new { BusinessPartnerId = r3, IsApproved = 1, CustomerTypeId = 1 } } });
@@ -211,9 +213,11 @@ namespace SynoLia.Tests
             Assert.Equal(new[] { monday, any, tuesday, other }, found("TourPlan_Search_BusinessPartner_By_Parent_HeadQuater", rm, new { CustomerTypeId = 0, DayOfWeek = "", AreaName = "" }));
             Assert.Equal(new[] { stockist }, found("TourPlan_Search_BusinessPartner_By_Parent", rm, new { CustomerTypeId = 2, DayOfWeek = "", AreaName = "" }));
 
-            JToken rmzm = Ok("TourPlan_Search_BusinessPartner_4_RMZM", rm, new { CustomerTypeId = 0, DayOfWeek = "", TourPlanType = 3, TerritoryMarketDetailId = 0,
-                BMEmployeeIds = bm.Id() + "," + bm2.Id(), TourPlanDate = "", AreaName = areaB })["responseData"];
+            Ok("TourPlan_Save_v2", bm, Plan_v2(0, "12/05/2026", tuesday, stockist));
+            JToken found4RMZM = Ok("TourPlan_Search_BusinessPartner_4_RMZM", rm, new { CustomerTypeId = 0, DayOfWeek = "", TourPlanType = 3, TerritoryMarketDetailId = 0,
+                BMEmployeeIds = bm.Id() + "," + bm2.Id(), TourPlanDate = "12/05/2026", AreaName = areaB }), rmzm = found4RMZM["responseData"];
             Assert.Equal(new[] { tuesday, other }, Ids(rmzm, "BusinessPartnerId"));
+            Assert.Equal("Lata", (string)found4RMZM["BusinessParterSavedList"].Single(x => (long)x["BusinessPartnerId"] == tuesday)["BusinessName"]);
             Assert.Equal(bm2.Id(), (long)rmzm.Single(x => (long)x["BusinessPartnerId"] == other)["EmployeeId"]);
             Assert.Equal(2, Ok("TourPlan_Search_BusinessPartner_4_RMZM", rm, new { CustomerTypeId = 2, DayOfWeek = "", TourPlanType = 0, TerritoryMarketDetailId = 0,
                 BMEmployeeIds = bm.Id() + "," + bm2.Id(), TourPlanDate = "" })["responseData"].Count(x => (long)x["BusinessPartnerId"] == stockist));
