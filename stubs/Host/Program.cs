@@ -92,17 +92,24 @@ namespace SynoLiaHost
             var listener = new HttpListener();
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
-            new Thread(() => { while (true) { var context = listener.GetContext(); ThreadPool.QueueUserWorkItem(_ => ServeFile(context)); } }) { IsBackground = true }.Start();
+            new Thread(() => {
+                while (true)
+                {
+                    HttpListenerContext context = listener.GetContext();
+                    try { ServeFile(context); }
+                    catch (Exception e) { Console.WriteLine("Files: " + e.Message); }
+                }
+            }) { IsBackground = true }.Start();
         }
 
         static void ServeFile(HttpListenerContext context)
         {
-            string site = HttpRuntime.AppDomainAppPath;
-            string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).Replace('\\', '/');
-            string file = Path.GetFullPath(Path.Combine(site, path.TrimStart('/')));
-            string type = MimeMapping.GetMimeMapping(file);
             using (HttpListenerResponse response = context.Response)
             {
+                string site = HttpRuntime.AppDomainAppPath;
+                string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).Replace('\\', '/');
+                string file = Path.GetFullPath(Path.Combine(site, path.TrimStart('/')));
+                string type = MimeMapping.GetMimeMapping(file);
                 if (!file.StartsWith(site) || !File.Exists(file) || type == "application/octet-stream" || path.Split('/').Contains("bin", StringComparer.OrdinalIgnoreCase))
                 {
                     response.StatusCode = 404;
