@@ -79,7 +79,7 @@ namespace SynoLia
 
                                 lstDic.Add(dicResult);
                                 finalResult = js.Serialize(lstDic);
-                                finalResult = finalResult.Replace(@"\", string.Empty);
+                                finalResult = finalResult.Replace(@"\u0026", "&");
                             }
                             else
                             {
