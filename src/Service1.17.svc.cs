@@ -85,7 +85,7 @@ namespace SynoLia
                                 parentRows.Add("responseData", rows); parentRows.Add("Status", "success");
                                 lstParentRows.Add(parentRows);
                                 responseData = jsSerializer.Serialize(lstParentRows);
-                                responseData = responseData.Replace(@"\", string.Empty);
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
                             else
                             {
