@@ -289,7 +289,7 @@ namespace SynoLia
                                 responsedata.Add("TotalRecords", totalRows.ToString());
                                 lstresponse.Add(responsedata);
                                 strMessage = js.Serialize(lstresponse);
-                                strMessage = strMessage.Replace(@"\", string.Empty);
+                                strMessage = strMessage.Replace(@"\u0026", "&");
 
                             }
                             else
