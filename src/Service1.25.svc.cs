@@ -133,12 +133,20 @@ namespace SynoLia
                                                     }
                                                 }
                                             }
-                                            childRow.Add("StatusMsg", "success");
-                                            parentRow.Add(childRow);
-                                            returnData = js.Serialize(parentRow);
                                         }
+                                        childRow.Add("StatusMsg", "success");
+                                        parentRow.Add(childRow);
+                                        returnData = js.Serialize(parentRow);
                                     }
                                 }
+                            }
+                            if (string.IsNullOrEmpty(returnData))
+                            {
+                                childRow = new Dictionary<string, object>();
+                                childRow.Add("Status", "success");
+                                childRow.Add("StatusMsg", "success");
+                                parentRow.Add(childRow);
+                                returnData = js.Serialize(parentRow);
                             }
                         }
                         else
