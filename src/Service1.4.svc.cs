@@ -149,6 +149,7 @@ namespace SynoLia
                                     orderStockistSave(OrderId, StockiestId, connString);
 
                                 }
+                                else throw new Exception("Order could not be saved.");
 
                                 dict1 = new Dictionary<string, object>();
                                 dict1.Add("Status", "success");
@@ -324,6 +325,7 @@ namespace SynoLia
                                     orderStockistSave(OrderId, StockiestId, connString);
 
                                 }
+                                else throw new Exception("Order could not be saved.");
 
                                 dict1 = new Dictionary<string, object>();
                                 dict1.Add("Status", "success");
@@ -534,6 +536,7 @@ namespace SynoLia
                                         catch (Exception) { }
                                     }
                                 }
+                                else throw new Exception("Retailer could not be saved.");
 
                                 dict1 = new Dictionary<string, object>();
                                 dict1.Add("Status", "success");
