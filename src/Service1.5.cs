@@ -342,17 +342,17 @@ namespace SynoLia
                                                 {
                                                     if (EmployeeList.Tables[0].Rows[0]["DesignationName"].ToString() == "Business Manager")
                                                     {
-                                                        ResponseData.Add("BusinessManagerName", EmployeeList.Tables[0].Rows[0]["FirstName"].ToString() + " " + EmployeeList.Tables[0].Rows[0]["LastName"].ToString());
-                                                        break;
+                                                        ResponseData["BusinessManagerName"] = EmployeeList.Tables[0].Rows[0]["FirstName"].ToString() + " " + EmployeeList.Tables[0].Rows[0]["LastName"].ToString();
+                                                        continue;
                                                     }
                                                     else if (EmployeeList.Tables[0].Rows[0]["DesignationName"].ToString() == "Region Manager")
                                                     {
-                                                        ResponseData.Add("RegionManagerName", EmployeeList.Tables[0].Rows[0]["FirstName"].ToString() + " " + EmployeeList.Tables[0].Rows[0]["LastName"].ToString());
+                                                        ResponseData["RegionManagerName"] = EmployeeList.Tables[0].Rows[0]["FirstName"].ToString() + " " + EmployeeList.Tables[0].Rows[0]["LastName"].ToString();
 
                                                     }
                                                     else if (EmployeeList.Tables[0].Rows[0]["DesignationName"].ToString() == "Zone Manager")
                                                     {
-                                                        ResponseData.Add("ZoneManagerName", EmployeeList.Tables[0].Rows[0]["FirstName"].ToString() + " " + EmployeeList.Tables[0].Rows[0]["LastName"].ToString());
+                                                        ResponseData["ZoneManagerName"] = EmployeeList.Tables[0].Rows[0]["FirstName"].ToString() + " " + EmployeeList.Tables[0].Rows[0]["LastName"].ToString();
                                                     }
                                                 }
                                               
