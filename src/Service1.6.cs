@@ -577,6 +577,19 @@ namespace SynoLia
                                             }
                                         }
 
+                                        // A date-specific leave lookup covers the later days of a
+                                        // leave that the StartDate scan above does not match.
+                                        if (!isLeave)
+                                        {
+                                            string checkDate = dr["iDay"].ToString() + "-" + dr["iMonth"].ToString() + "-" + dr["iYear"].ToString();
+                                            object checkLeave = SqlHelper.ExecuteScalar(connString, "EmployeeLeave_Details_Get_By_EmployeeId_V1", Convert.ToInt64(dr["EmployeeId"].ToString()), checkDate);
+                                            if (checkLeave != DBNull.Value && Convert.ToInt16(checkLeave) != 0)
+                                            {
+                                                dict.Add("Attendance", "L");
+                                                isLeave = true;
+                                            }
+                                        }
+
                                         // Attendance is looked up only when no leave row matched,
                                         // so each row gets one Attendance value.
                                         if (!isLeave)
