@@ -409,7 +409,7 @@ namespace SynoLia
                                         DataSet dsEmployeeLeaves = SqlHelper.ExecuteDataset(connString, "EmployeeLeave_Details_Get_By_EmployeeId", Convert.ToInt64(drRm["EmployeeId"].ToString()));
                                         DataRow[] drEmployeeLeaves = dsEmployeeLeaves.Tables[0].Select("StartDate='" + iYear1 + "'");
 
-                                        Object blnHoliday = SqlHelper.ExecuteScalar(connString, "Get_Holiday_Details_StateWise_By_EmployeeID_Date_Wise", Convert.ToInt64(sEmployeeId), iday1, imonth1, drRm["iYear"].ToString());
+                                        Object blnHoliday = SqlHelper.ExecuteScalar(connString, "Get_Holiday_Details_StateWise_By_EmployeeID_Date_Wise", Convert.ToInt64(drRm["EmployeeId"].ToString()), iday1, imonth1, drRm["iYear"].ToString());
                                         bool blnIsHoliday = ((blnHoliday == DBNull.Value) ? 0
                                     : ((Convert.ToInt32(blnHoliday) > 0) ? 1 : 0)) == 1;
 
