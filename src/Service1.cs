@@ -543,6 +543,10 @@ namespace SynoLia
                         //Validate Session
                         if (currentSession == strSessionId)
                         {
+                            if (!IsUnderEmployee(Convert.ToInt64(strEmployeeId), strRMEmployeeId))
+                            {
+                                throw new Exception("Invalid RMEmployeeId.");
+                            }
                             string[] parmValues = { "@ParentEmployeeId" };
                             object[] values = { strRMEmployeeId };
                             paramsList = new List<System.Data.SqlClient.SqlParameter>();
@@ -599,5 +603,18 @@ namespace SynoLia
             return responseData.Replace("u0026", "&");
         }
         #endregion
+
+        private bool IsUnderEmployee(long employeeId, long rmEmployeeId)
+        {
+            HashSet<long> visited = new HashSet<long>();
+            long current = rmEmployeeId;
+            while (current > 0 && visited.Add(current))
+            {
+                if (current == employeeId)
+                    return true;
+                current = Helper.getParentEmployeeId(current, connString);
+            }
+            return false;
+        }
     }
 }
