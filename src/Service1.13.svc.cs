@@ -346,6 +346,7 @@ namespace SynoLia
                                         }
                                     }
                                 }
+                                else throw new Exception("Order could not be saved.");
                                 row = new Dictionary<string, object>();
                                 row.Add("Status", "success");
                                 row.Add("StatusMsg", "Order has been successfully placed. Order No:" + sOrderNo);

@@ -357,6 +357,7 @@ namespace SynoLia
                                         catch (Exception) { }
                                     }
                                 }
+                                else throw new System.Exception("Retailer could not be saved.");
 
                                 objRecord = new Dictionary<string, object>();
                                 objRecord.Add("Status", "success");

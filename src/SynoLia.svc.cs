@@ -454,6 +454,7 @@ namespace SynoLia
 									}
 									orderStockistSave(orderId, stockistId, connString);
 								}
+								else throw new Exception("Order could not be saved.");
 								// on success
 								dr = new Dictionary<string, object>();
 								dr.Add("Status", "success");

@@ -1311,6 +1311,7 @@ namespace SynoLia
                                     }
 
                                 }
+                                else throw new Exception("Order could not be saved.");
                                 string getOrderHtml = "";
                                 getOrderHtml = Helper.Email_Template_Order_Detail_RetailerApp(orderid, connString);
                                 getOrderHtml = Helper.Email_Standard_Template_RetailerApp(getOrderHtml);
