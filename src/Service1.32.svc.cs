@@ -94,7 +94,7 @@ namespace SynoLia
                                     // is used, as a gate for the leave scan below.
                                     DataRow[] drLeaveRow = dsLeaveDetails.Tables[0].Select("StartDate='" + dtCur + "'");
 
-                                    object objHoliday = SqlHelper.ExecuteScalar(connString, "Get_Holiday_Details_StateWise_By_EmployeeID_Date_Wise", Convert.ToInt64(empId),
+                                    object objHoliday = SqlHelper.ExecuteScalar(connString, "Get_Holiday_Details_StateWise_By_EmployeeID_Date_Wise", Convert.ToInt64(row["EmployeeId"].ToString()),
                                                                             Day, Month, row["iYear"].ToString());
                                     // A DBNull result counts as no holiday. Otherwise any value
                                     // above zero marks the day as a holiday.

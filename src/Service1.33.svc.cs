@@ -379,13 +379,10 @@ namespace SynoLia
                                                     string d = (dr2["iDay"].ToString().Length == 1) ? "0" + dr2["iDay"].ToString() : dr2["iDay"].ToString();
                                                     string m = (dr2["iMonth"].ToString().Length == 1) ? "0" + dr2["iMonth"].ToString() : dr2["iMonth"].ToString();
                                                     string doa1 = d + "-" + m + "-" + dr2["iYear"].ToString();
-                                                    // Leave is checked for the team member. Holidays, on
-                                                    // the next lookup, still use the requesting
-                                                    // manager's EmployeeId, so every member gets the
-                                                    // manager's holiday calendar.
+                                                    // Leave and holidays are checked for the team member.
                                                     object leaveCount = SqlHelper.ExecuteScalar(connString, "EmployeeLeave_Details_Get_By_EmployeeId_V1", Convert.ToInt64(employeeID), doa1);
                                                     bool is_leave = (leaveCount == DBNull.Value) ? false : (Convert.ToInt16(leaveCount) == 0) ? false : true;
-                                                    object HolidayCount = SqlHelper.ExecuteScalar(connString, "Get_Holiday_Details_StateWise_By_EmployeeID_Date_Wise", Convert.ToInt64(EmployeeId), d, m, dr2["iYear"].ToString());
+                                                    object HolidayCount = SqlHelper.ExecuteScalar(connString, "Get_Holiday_Details_StateWise_By_EmployeeID_Date_Wise", Convert.ToInt64(employeeID), d, m, dr2["iYear"].ToString());
                                                     bool is_holiday = (HolidayCount == DBNull.Value) ? false : (Convert.ToInt32(HolidayCount) > 0) ? true : false;
                                                     // The precedence is the same as in the
                                                     // single-manager report: holiday, then leave, then
@@ -609,12 +606,11 @@ namespace SynoLia
                                                     string d = (dr2["iDay"].ToString().Length == 1) ? "0" + dr2["iDay"].ToString() : dr2["iDay"].ToString();
                                                     string m = (dr2["iMonth"].ToString().Length == 1) ? "0" + dr2["iMonth"].ToString() : dr2["iMonth"].ToString();
                                                     string doa1 = d + "-" + m + "-" + dr2["iYear"].ToString();
-                                                    // Leave and attendance are looked up by the
-                                                    // EmployeeId the visit procedure returned, while
-                                                    // holidays use the requesting employee's id.
+                                                    // Leave, holidays and attendance are looked up by the
+                                                    // EmployeeId the visit procedure returned.
                                                     object leaveCount = SqlHelper.ExecuteScalar(connString, "EmployeeLeave_Details_Get_By_EmployeeId_V1", Convert.ToInt64(dr2["EmployeeId"]), doa1);
                                                     bool is_leave = (leaveCount == DBNull.Value) ? false : (Convert.ToInt16(leaveCount) == 0) ? false : true;
-                                                    object HolidayCount = SqlHelper.ExecuteScalar(connString, "Get_Holiday_Details_StateWise_By_EmployeeID_Date_Wise", Convert.ToInt64(EmployeeId), d, m, dr2["iYear"].ToString());
+                                                    object HolidayCount = SqlHelper.ExecuteScalar(connString, "Get_Holiday_Details_StateWise_By_EmployeeID_Date_Wise", Convert.ToInt64(dr2["EmployeeId"]), d, m, dr2["iYear"].ToString());
                                                     bool is_holiday = (HolidayCount == DBNull.Value) ? false : (Convert.ToInt32(HolidayCount) > 0) ? true : false;
                                                     if (is_holiday)
                                                     {

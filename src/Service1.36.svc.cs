@@ -307,7 +307,7 @@ namespace SynoLia
                                     string date = dayString + "-" + monthString + "-" + dr["iYear"].ToString();
                                     DataSet dsEmpLeave = SqlHelper.ExecuteDataset(connString, "EmployeeLeave_Details_Get_By_EmployeeId", Convert.ToInt64(dr["EmployeeId"].ToString()));
                                     DataRow[] drc = dsEmpLeave.Tables[0].Select("StartDate='" + date + "'");
-                                    object objHolideyDay = SqlHelper.ExecuteScalar(connString, "Get_Holiday_Details_StateWise_By_EmployeeID_Date_Wise", Convert.ToInt64(EmployeeId), dayString, monthString, dr["iYear"].ToString());
+                                    object objHolideyDay = SqlHelper.ExecuteScalar(connString, "Get_Holiday_Details_StateWise_By_EmployeeID_Date_Wise", Convert.ToInt64(dr["EmployeeId"].ToString()), dayString, monthString, dr["iYear"].ToString());
                                     bool isHoliday = (objHolideyDay == DBNull.Value) ? false : Convert.ToInt32(objHolideyDay) > 0 ? true : false;
                                     if (isHoliday)
                                     {
@@ -498,7 +498,7 @@ namespace SynoLia
                                         date = dayString + "-" + monthString + "-" + xYear.ToString();
                                         DataSet dsEmpLeave = SqlHelper.ExecuteDataset(connString, "EmployeeLeave_Details_Get_By_EmployeeId", Convert.ToInt64(dr["EmployeeId"].ToString()));
                                         DataRow[] drc = dsEmpLeave.Tables[0].Select("StartDate='" + date + "'");
-                                        object objHolideyDay = SqlHelper.ExecuteScalar(connString, "Get_Holiday_Details_StateWise_By_EmployeeID_Date_Wise", Convert.ToInt64(EmployeeId), dayString, monthString, dr["iYear"].ToString());
+                                        object objHolideyDay = SqlHelper.ExecuteScalar(connString, "Get_Holiday_Details_StateWise_By_EmployeeID_Date_Wise", Convert.ToInt64(dr["EmployeeId"].ToString()), dayString, monthString, dr["iYear"].ToString());
                                         bool isHoliday = (objHolideyDay == DBNull.Value) ? false : Convert.ToInt32(objHolideyDay) > 0 ? true : false;
                                         if (isHoliday)
                                         {

@@ -361,10 +361,8 @@ namespace SynoLia
                                     object checkLeave = SqlHelper.ExecuteScalar(connString, "EmployeeLeave_Details_Get_By_EmployeeId_V1", Convert.ToInt64(dr["EmployeeId"]), checkDate);
                                     bool isLevReq = checkLeave == DBNull.Value ? false : Convert.ToInt16(checkLeave) == 0 ? false : true;
 
-                                    // The holiday lookup uses the caller's EmployeeId, not the
-                                    // row's employee, so every row on one request shares the same
-                                    // holiday result.
-                                    object checkHoliday = SqlHelper.ExecuteScalar(connString, "Get_Holiday_Details_StateWise_By_EmployeeID_Date_Wise", Convert.ToInt64(EmployeeId), DateTime.Today.Day, DateTime.Today.Month, DateTime.Today.Year);
+                                    // The holiday lookup uses the row's employee too.
+                                    object checkHoliday = SqlHelper.ExecuteScalar(connString, "Get_Holiday_Details_StateWise_By_EmployeeID_Date_Wise", Convert.ToInt64(dr["EmployeeId"]), DateTime.Today.Day, DateTime.Today.Month, DateTime.Today.Year);
                                     bool isHoliday = checkHoliday == DBNull.Value ? false : Convert.ToInt32(checkHoliday) > 0 ? true : false;
 
                                     if (isHoliday)
@@ -530,9 +528,8 @@ namespace SynoLia
                                     DataRow[] result = checkLeaves.Tables[0].Select("StartDate='" + getStandardDate + "'");
 
                                     // The padded day and month strings are passed here as they
-                                    // are, along with the caller's EmployeeId rather than the
-                                    // row's.
-                                    object getHoliStateWise = SqlHelper.ExecuteScalar(connString, "Get_Holiday_Details_StateWise_By_EmployeeID_Date_Wise", Convert.ToInt64(EmployeeId),
+                                    // are, along with the row's EmployeeId.
+                                    object getHoliStateWise = SqlHelper.ExecuteScalar(connString, "Get_Holiday_Details_StateWise_By_EmployeeID_Date_Wise", Convert.ToInt64(dr["EmployeeId"].ToString()),
                                         sDay, sMonth, dr["iYear"].ToString());
                                     bool isHoliday = getHoliStateWise == DBNull.Value ? false : Convert.ToInt32(getHoliStateWise) > 0 ? true : false;
                                    
