@@ -157,6 +157,11 @@ namespace SynoLia
 
                                         }
 
+                                        if (!IsAdded && Convert.ToInt16(SqlHelper.ExecuteScalar(connString, "EmployeeLeave_Details_Get_By_EmployeeId_V1", Convert.ToInt64(row["EmployeeId"].ToString()), dtCur)) != 0)
+                                        {
+                                            dic.Add("Attendance", "L");
+                                            IsAdded = true;
+                                        }
                                         // Reached only when the day is neither a holiday nor a
                                         // matched leave day.
                                         if (!IsAdded)

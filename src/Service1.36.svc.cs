@@ -343,6 +343,11 @@ namespace SynoLia
                                                 }
                                             }
                                         }
+                                        if (!isLeave && Convert.ToInt16(SqlHelper.ExecuteScalar(connString, "EmployeeLeave_Details_Get_By_EmployeeId_V1", Convert.ToInt64(dr["EmployeeId"].ToString()), date)) != 0)
+                                        {
+                                            dict.Add("Attendance", "L");
+                                            isLeave = true;
+                                        }
                                         if (!isLeave)
                                         {
                                             int xDay = Convert.ToInt32(dr["iDay"]);
@@ -533,6 +538,11 @@ namespace SynoLia
                                                     {
                                                     }
                                                 }
+                                            }
+                                            if (!isLeave && Convert.ToInt16(SqlHelper.ExecuteScalar(connString, "EmployeeLeave_Details_Get_By_EmployeeId_V1", Convert.ToInt64(dr["EmployeeId"].ToString()), date)) != 0)
+                                            {
+                                                dict.Add("Attendance", "L");
+                                                isLeave = true;
                                             }
                                             if (!isLeave)
                                             {

@@ -453,6 +453,11 @@ namespace SynoLia
 
                                                 }
                                             }
+                                            if (!blnOrdExist && Convert.ToInt16(SqlHelper.ExecuteScalar(connString, "EmployeeLeave_Details_Get_By_EmployeeId_V1", Convert.ToInt64(drRm["EmployeeId"].ToString()), iYear1)) != 0)
+                                            {
+                                                dictionary.Add("Attendance", "L");
+                                                blnOrdExist = true;
+                                            }
                                             if (!blnOrdExist)
                                             {
                                                 int iDay = Convert.ToInt32(drRm["iDay"]);
