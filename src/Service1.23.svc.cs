@@ -346,6 +346,10 @@ namespace SynoLia
 
                         if (sessionToken == sessionId)
                         {
+                            if (!IsUnderEmployee(Convert.ToInt64(employeeId), Convert.ToInt64(rmEmployeeId)))
+                            {
+                                throw new Exception("Invalid RMEmployeeId.");
+                            }
                             string[] paramName1 = { "@EmployeeId", "@TourPlanMonth", "@TourPlanYear", "@RMEmployeeId" };
                             object[] paramValue1 = { employeeId, tourPlanMonth, tourPlanYear, rmEmployeeId };
                             sqlList = new List<SqlParameter>();
@@ -470,6 +474,10 @@ namespace SynoLia
                         string sessionToken = Helper.Generate_N_Validate_Session(arrToken[0], arrToken[1]);
                         if (sessionToken == sessionId)
                         {
+                            if (!IsUnderEmployee(Convert.ToInt64(employeeId), Convert.ToInt64(rmEmployeeId)))
+                            {
+                                throw new Exception("Invalid RMEmployeeId.");
+                            }
                             DataSet ds1 = SqlHelper.ExecuteDataset(connString, "TourPlan_Detail_Get_By_TourPlanId_v2_RM_GET_ZM",
                                 Convert.ToInt64(tourPlanId), Convert.ToInt64(rmEmployeeId));
                             if (ds1.Tables.Count > 0 && ds1.Tables[0].Rows.Count > 0)

@@ -461,6 +461,10 @@ namespace SynoLia
                         var session_Id = Helper.Generate_N_Validate_Session(usernamePassword[0], usernamePassword[1]);
                         if (session_Id == SessionId)
                         {
+                            if (!IsUnderEmployee(Convert.ToInt64(EmployeeId), ZMEmployeeId))
+                            {
+                                throw new Exception("Invalid ZMEmployeeId.");
+                            }
                             List<DateTime> dateList = new List<DateTime>();
                             DateTime startDate = DateTime.Today.AddDays(-2);
                             DateTime currentDate = DateTime.Today;

@@ -380,6 +380,10 @@ namespace SynoLia
 
                         if (sValidSessionId == sSessionId)
                         {
+                            if (!IsUnderEmployee(Convert.ToInt64(sEmployeeId), iZMEmployeeId))
+                            {
+                                throw new Exception("Invalid ZMEmployeeId.");
+                            }
 
 
                             DataSet dRMListing = SqlHelper.ExecuteDataset(connString, "TourVisitEmployeeBusinessPartnerCount_1Days_By_ZM_4_RM", iZMEmployeeId, DateTime.Today.Day, DateTime.Today.Month, DateTime.Today.Year);
