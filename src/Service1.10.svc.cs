@@ -127,7 +127,7 @@ namespace SynoLia
 
                                 lstMainRowSet.Add(_mainDict);
                                 spName = serializer.Serialize(lstMainRowSet);
-                                spName = spName.Replace(@"\", "");
+                                spName = spName.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -254,7 +254,7 @@ namespace SynoLia
 
                                 lstMainRowSet.Add(_mainDict);
                                 spName = serializer.Serialize(lstMainRowSet);
-                                spName = spName.Replace(@"\", "");
+                                spName = spName.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -398,7 +398,7 @@ namespace SynoLia
 
                             lstMainRowSet.Add(_mainDict);
                             spName = serializer.Serialize(lstMainRowSet);
-                            spName = spName.Replace(@"\", "");
+                            spName = spName.Replace(@"\u0026", "&");
                         }
                         else
                         {
@@ -423,7 +423,7 @@ namespace SynoLia
                 lstdictionary.Add(row);
                 spName = serializer.Serialize(lstdictionary);
             }
-            return spName.Replace("u0026", "&").Replace("u0027", "'");
+            return spName.Replace("u0026", "&").Replace(@"\u0027", "'");
 
         }
 

@@ -129,7 +129,7 @@ namespace SynoLia
                                 rows2.Add("Status", "success");
                                 masterData.Add(rows2);
                                 responseData = serializer.Serialize(masterData);
-                                responseData = responseData.Replace("\\", "");
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -218,7 +218,7 @@ namespace SynoLia
                                 rows2.Add("Status", "success");
                                 masterData.Add(rows2);
                                 responseData = serializer.Serialize(masterData);
-                                responseData = responseData.Replace("\\", "");
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -311,7 +311,7 @@ namespace SynoLia
                                 rows2.Add("Status", "success");
                                 masterData.Add(rows2);
                                 responseData = serializer.Serialize(masterData);
-                                responseData = responseData.Replace("\\", "");
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -405,7 +405,7 @@ namespace SynoLia
                                 rows2.Add("Status", "success");
                                 masterData.Add(rows2);
                                 responseData = serializer.Serialize(masterData);
-                                responseData = responseData.Replace("\\", "");
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -496,7 +496,7 @@ namespace SynoLia
                                 rows2.Add("Status", "success");
                                 masterData.Add(rows2);
                                 responseData = serializer.Serialize(masterData);
-                                responseData = responseData.Replace("\\", "");
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
                             else
                             {

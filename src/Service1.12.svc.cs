@@ -320,8 +320,7 @@ namespace SynoLia
                 response = serializer.Serialize(objResult);
             }
 
-            // This undoes the '&' escape that the backslash removal above left behind. It also
-            // runs on the error path, where backslashes are not removed.
+            // This undoes the '&' escape. It also runs on the error path.
             return response.Replace(@"u0026", @"&"); ;
         }
 

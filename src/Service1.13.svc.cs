@@ -92,7 +92,7 @@ namespace SynoLia
                                     };
                                     strList.Add(jsonStr);
                                     sResult = js.Serialize(strList);
-                                    sResult = sResult.Replace("\\", "");
+                                    sResult = sResult.Replace(@"\u0026", "&");
                                 }
                                 else
                                 {
@@ -195,7 +195,7 @@ namespace SynoLia
 
                                 jsonList.Add(jsonStr);
                                 sResult = js.Serialize(jsonList);
-                                sResult = sResult.Replace("\\", "");
+                                sResult = sResult.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -458,7 +458,7 @@ namespace SynoLia
                                 };
                                 jsonList.Add(jsonStr);
                                 sResult = js.Serialize(jsonList);
-                                sResult = sResult.Replace("\\", "");
+                                sResult = sResult.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -562,7 +562,7 @@ namespace SynoLia
                                 };
                                 jsonList.Add(jsonStr);
                                 sResult = js.Serialize(jsonList);
-                                sResult = sResult.Replace("\\", "");
+                                sResult = sResult.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -673,7 +673,7 @@ namespace SynoLia
                                     };
                                 jsonList.Add(jsonStr);
                                 sResult = js.Serialize(jsonList);
-                                sResult = sResult.Replace("\\", "");
+                                sResult = sResult.Replace(@"\u0026", "&");
                             }
                             else
                             {

@@ -72,7 +72,7 @@ namespace SynoLia
                                 aRecord.Add("Status", "success");
                                 Data.Add(aRecord);
                                 strReturn = jSearializer.Serialize(Data);
-                                strReturn = strReturn.Replace("\\", "");
+                                strReturn = strReturn.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -184,7 +184,7 @@ namespace SynoLia
                             RootData.Add(aRecord);
                             strReturn = jSearializer.Serialize(RootData);
 
-                            strReturn = strReturn.Replace("\\", "");
+                            strReturn = strReturn.Replace(@"\u0026", "&");
 
                         }
                         else
@@ -478,7 +478,7 @@ namespace SynoLia
                                 aRecord.Add("TotalRecords", recordCount.ToString());
                                 RootData.Add(aRecord);
                                 strReturn = jSearializer.Serialize(RootData);
-                                strReturn = strReturn.Replace("\\", "");
+                                strReturn = strReturn.Replace(@"\u0026", "&");
                             }
                             else
                             {

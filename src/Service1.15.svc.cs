@@ -218,7 +218,7 @@ namespace SynoLia
                                 dicResult.Add("StatusMsg", "success");
                                 lstDic.Add(dicResult);
                                 finalResult = js.Serialize(lstDic);
-                                finalResult = finalResult.Replace(@"\", string.Empty);
+                                finalResult = finalResult.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -321,7 +321,7 @@ namespace SynoLia
 
                             lstResponce.Add(dicResponce);
                             finalResult = js.Serialize(lstResponce);
-                            finalResult = finalResult.Replace(@"\", string.Empty);
+                            finalResult = finalResult.Replace(@"\u0026", "&");
                         }
                         else
                         {
@@ -428,7 +428,7 @@ namespace SynoLia
                                 dicResult.Add("Status", "success");
                                 lstDic.Add(dicResult);
                                 finalResult = js.Serialize(lstDic);
-                                finalResult = finalResult.Replace(@"\", string.Empty);
+                                finalResult = finalResult.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -527,7 +527,7 @@ namespace SynoLia
                                 dicResult.Add("Status", "success");
                                 lstDic.Add(dicResult);
                                 finalResult = js.Serialize(lstDic);
-                                finalResult = finalResult.Replace(@"\", string.Empty);
+                                finalResult = finalResult.Replace(@"\u0026", "&");
                             }
                             else
                             {

@@ -203,7 +203,7 @@ namespace SynoLia
                                 newDr.Add("Status", "success");
                                 tem.Add(newDr);
                                 response = serializer.Serialize(tem);
-                                response = response.Replace(@"\", "");
+                                response = response.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -439,7 +439,7 @@ namespace SynoLia
                                 newDr.Add("Status", "success");
                                 tem1.Add(newDr);
                                 response = serializer.Serialize(tem1);
-                                response = response.Replace(@"\", "");
+                                response = response.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -624,7 +624,7 @@ namespace SynoLia
                             temp.Add("StatusMsg", "Tour Plan successfully deleted.");
                             tem.Add(temp);
                             response = serializer.Serialize(tem);
-                            response = response.Replace(@"\", "");
+                            response = response.Replace(@"\u0026", "&");
                         }
                         else
                         {

@@ -191,7 +191,7 @@ namespace SynoLia
                                 parentRows.Add("responseData", rows); parentRows.Add("Status", "success");
                                 lstParentRows.Add(parentRows);
                                 responseData = jsSerializer.Serialize(lstParentRows);
-                                responseData = responseData.Replace(@"\", string.Empty);
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -372,7 +372,7 @@ namespace SynoLia
                                 parentRows.Add("TotalApprovedAmount", TotalApprovedAmount);
                                 lstParentRows.Add(parentRows);
                                 responseData = jsSerializer.Serialize(lstParentRows);
-                                responseData = responseData.Replace(@"\", string.Empty);
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -558,7 +558,7 @@ namespace SynoLia
                                 parentRows.Add("responseData", rows); parentRows.Add("Status", "success");
                                 lstParentRows.Add(parentRows);
                                 responseData = jsSerializer.Serialize(lstParentRows);
-                                responseData = responseData.Replace(@"\", string.Empty);
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -659,7 +659,7 @@ namespace SynoLia
                                 parentRows.Add("responseData", rows); parentRows.Add("Status", "success");
                                 lstParentRows.Add(parentRows);
                                 responseData = jsSerializer.Serialize(lstParentRows);
-                                responseData = responseData.Replace(@"\", string.Empty);
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
                             else
                             {

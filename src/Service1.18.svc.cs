@@ -82,7 +82,7 @@ namespace SynoLia
                                 orow.Add("Status", "success");
                                 katarowList.Add(orow);
                                 result = oSerializer.Serialize(katarowList);
-                                result = result.Replace("\\", "");
+                                result = result.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -350,7 +350,7 @@ namespace SynoLia
                             orow.Add("Status", "success");
                             katarowList.Add(orow);
                             result = oSerializer.Serialize(katarowList);
-                            result = result.Replace("\\", "");
+                            result = result.Replace(@"\u0026", "&");
                         }
                         else
                         {
@@ -467,7 +467,7 @@ namespace SynoLia
                                     katarowList.Add(orow);
                                 }
                                 result = oSerializer.Serialize(katarowList);
-                                result = result.Replace("\\", "");
+                                result = result.Replace(@"\u0026", "&");
                             }
                             else
                             {

@@ -129,7 +129,7 @@ namespace SynoLia
                                             responsedata.Add("Status", "success");
                                             lstresponse.Add(responsedata);
                                             strMessage = js.Serialize(lstresponse);
-                                            strMessage = strMessage.Replace(@"\", string.Empty);
+                                            strMessage = strMessage.Replace(@"\u0026", "&");
                                         }
                                         else if (Month == 0 && Year > 0)
                                         {
@@ -162,7 +162,7 @@ namespace SynoLia
                                             responsedata.Add("Status", "success");
                                             lstresponse.Add(responsedata);
                                             strMessage = js.Serialize(lstresponse);
-                                            strMessage = strMessage.Replace(@"\", string.Empty);
+                                            strMessage = strMessage.Replace(@"\u0026", "&");
 
 
                                         }
@@ -408,7 +408,7 @@ namespace SynoLia
                                 responsedata.Add("TotalRecords", totalRows.ToString());
                                 lstresponse.Add(responsedata);
                                 strMessage = js.Serialize(lstresponse);
-                                strMessage = strMessage.Replace(@"\", string.Empty);
+                                strMessage = strMessage.Replace(@"\u0026", "&");
 
                             }
                             else

@@ -137,7 +137,7 @@ namespace SynoLia
                             FinalChildRow.Add("Status", "success");
                             parentFinalRow.Add(FinalChildRow);
                             json = js.Serialize(parentFinalRow);
-                            json = json.Replace("\\", "");
+                            json = json.Replace(@"\u0026", "&");
                         }
                         else
                         {
@@ -318,7 +318,7 @@ namespace SynoLia
                                     FinalChildRow.Add("Status", "success");
                                     parentFinalRow.Add(FinalChildRow);
                                     json = js.Serialize(parentFinalRow);
-                                    json = json.Replace("\\", "");
+                                    json = json.Replace(@"\u0026", "&");
                                 }
                                 else
                                 {
@@ -421,7 +421,7 @@ namespace SynoLia
                                     FinalChildRow.Add("Status", "success");
                                     parentFinalRow.Add(FinalChildRow);
                                     json = js.Serialize(parentFinalRow);
-                                    json = json.Replace("\\", "");
+                                    json = json.Replace(@"\u0026", "&");
                                 }
                                 else
                                 {
@@ -581,7 +581,7 @@ namespace SynoLia
 
                                                         parentFinalRow.Add(FinalChildRow);
                                                         json = js.Serialize(parentFinalRow);
-                                                        json = json.Replace("\\", "");
+                                                        json = json.Replace(@"\u0026", "&");
                                                     }
                                                     else
                                                     {

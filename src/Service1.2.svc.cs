@@ -106,7 +106,7 @@ namespace SynoLia
                                 responseData.Add(result);
 
                                 retValue = ser.Serialize(responseData);
-                                retValue = retValue.Replace(@"\", "");
+                                retValue = retValue.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -230,7 +230,7 @@ namespace SynoLia
                                 responseData.Add(result);
 
                                 retValue = ser.Serialize(responseData);
-                                retValue = retValue.Replace(@"\", "");
+                                retValue = retValue.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -377,9 +377,7 @@ namespace SynoLia
 
                                      result.Add("ProductCode", Convert.ToString(dr["ProductCode"]));
 
-                                    // Double quotes in the name become apostrophes. The later
-                                    // backslash strip would turn an escaped \" into a bare quote
-                                    // and end the JSON string early.
+                                    // Double quotes in the name become apostrophes.
                                     result.Add("ProductName", Convert.ToString(dr["ProductName"]).Replace("\"", "'"));
 
 
@@ -455,7 +453,7 @@ namespace SynoLia
                                 responseData.Add(result);
 
                                 retValue = ser.Serialize(responseData);
-                                retValue = retValue.Replace(@"\", "");
+                                retValue = retValue.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -486,9 +484,9 @@ namespace SynoLia
                 retValue = ser.Serialize(dataRows);
             }
 
-            // Besides restoring &, this turns the bare u0027 left by the backslash strip back into
+            // Besides restoring &, this turns the \u0027 escape back into
             // an apostrophe. It also drops "amp;", so a stored "&amp;" comes out as "&".
-            return retValue.Replace(@"u0026", @"&").Replace(@"u0027", @"'").Replace(@"amp;", "");
+            return retValue.Replace(@"u0026", @"&").Replace(@"\u0027", @"'").Replace(@"amp;", "");
         }
 
         /// <summary>
@@ -566,7 +564,7 @@ namespace SynoLia
                                 responseData.Add(result);
 
                                 retValue = ser.Serialize(responseData);
-                                retValue = retValue.Replace(@"\", "");
+                                retValue = retValue.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -672,7 +670,7 @@ namespace SynoLia
                                 responseData.Add(result);
 
                                 retValue = ser.Serialize(responseData);
-                                retValue = retValue.Replace(@"\", "");
+                                retValue = retValue.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -780,7 +778,7 @@ namespace SynoLia
                                 responseData.Add(result);
 
                                 retValue = ser.Serialize(responseData);
-                                retValue = retValue.Replace(@"\", "");
+                                retValue = retValue.Replace(@"\u0026", "&");
                             }
                             else
                             {

@@ -335,7 +335,7 @@ namespace SynoLia
                                 drResponse_Get_Category.Add("Status", "success");
                                 lstResponse.Add(drResponse_Get_Category);
                                 response = serializer.Serialize(lstResponse);
-                                response = response.Replace("\\", "");
+                                response = response.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -414,7 +414,7 @@ namespace SynoLia
                             childRow.Add("StatusMsg", "Tour Plan successfully deleted.");
                             lstResponse.Add(childRow);
                             response = serializer.Serialize(lstResponse);
-                            response = response.Replace("\\", "");
+                            response = response.Replace(@"\u0026", "&");
                         }
                         else
                         {
@@ -530,7 +530,7 @@ namespace SynoLia
                                 drResponse_Get_Category.Add("Status", "success");
                                 lstResponse.Add(drResponse_Get_Category);
                                 response = serializer.Serialize(lstResponse);
-                                response = response.Replace("\\", "");
+                                response = response.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -627,7 +627,7 @@ namespace SynoLia
                                 drResponse_Get_Category.Add("Status", "success");
                                 lstResponse.Add(drResponse_Get_Category);
                                 response = serializer.Serialize(lstResponse);
-                                response = response.Replace("\\", "");
+                                response = response.Replace(@"\u0026", "&");
                             }
                             else
                             {

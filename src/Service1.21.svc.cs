@@ -116,7 +116,7 @@ namespace SynoLia
                                 temp_dict.Add("Status", "success");
                                 container.Add(temp_dict);
                                 strOutput = serializer.Serialize(container);
-                                strOutput = strOutput.Replace("\\", "");
+                                strOutput = strOutput.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -227,7 +227,7 @@ namespace SynoLia
                                 temp_dict.Add("Status", "success");
                                 container.Add(temp_dict);
                                 strOutput = serializer.Serialize(container);
-                                strOutput = strOutput.Replace("\\", "");
+                                strOutput = strOutput.Replace(@"\u0026", "&");
                                 // SET OUTPUT
                             }
                             else
@@ -304,7 +304,7 @@ namespace SynoLia
                             row.Add("StatusMsg", "Tour Plan successfully deleted.");
                             response.Add(row);
                             strOutput = serializer.Serialize(response);
-                            strOutput = strOutput.Replace("\\", "");
+                            strOutput = strOutput.Replace(@"\u0026", "&");
                         }
                         else
                         {
@@ -398,7 +398,7 @@ namespace SynoLia
                                 temp_dict.Add("Status", "success");
                                 container.Add(temp_dict);
                                 strOutput = serializer.Serialize(container);
-                                strOutput = strOutput.Replace("\\", "");
+                                strOutput = strOutput.Replace(@"\u0026", "&");
                                 // SET OUTPUT
                             }
                             else

@@ -97,7 +97,7 @@ namespace SynoLia
                                 masterRow.Add("Status", "success");
                                 outerListStack.Add(masterRow);
                                 strReturn = ser.Serialize(outerListStack);
-                                strReturn = strReturn.Replace("\\", "");
+                                strReturn = strReturn.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -193,7 +193,7 @@ namespace SynoLia
                                 masterRow.Add("Status", "success");
                                 outerListStack.Add(masterRow);
                                 strReturn = ser.Serialize(outerListStack);
-                                strReturn = strReturn.Replace("\\", "");
+                                strReturn = strReturn.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -295,7 +295,7 @@ namespace SynoLia
                                 masterRow.Add("Status", "success");
                                 outerListStack.Add(masterRow);
                                 strReturn = ser.Serialize(outerListStack);
-                                strReturn = strReturn.Replace("\\", "");
+                                strReturn = strReturn.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -487,7 +487,7 @@ namespace SynoLia
                                 masterRow.Add("Status", "success");
                                 outerListStack.Add(masterRow);
                                 strReturn = ser.Serialize(outerListStack);
-                                strReturn = strReturn.Replace("\\", "");
+                                strReturn = strReturn.Replace(@"\u0026", "&");
                             }
                             else
                             {

@@ -253,7 +253,7 @@ namespace SynoLia
                                 serializedJson.Add("Status", "success");
                                 responseArray.Add(serializedJson);
                                 strResponse = jsSerializer.Serialize(responseArray);
-                                strResponse = strResponse.Replace(@"\", ""); // need to remove characte "\" from json result
+                                strResponse = strResponse.Replace(@"\u0026", "&");
 
 
                             }
@@ -388,7 +388,7 @@ namespace SynoLia
                                 serializedJson.Add("Status", "success");
                                 responseArray.Add(serializedJson);
                                 strResponse = jsSerializer.Serialize(responseArray);
-                                strResponse = strResponse.Replace(@"\", ""); // need to remove characte "\" from json result
+                                strResponse = strResponse.Replace(@"\u0026", "&");
 
 
                             }
@@ -506,7 +506,7 @@ namespace SynoLia
                                 serializedJson.Add("Status", "success");
                                 responseArray.Add(serializedJson);
                                 strResponse = jsSerializer.Serialize(responseArray);
-                                strResponse = strResponse.Replace(@"\", ""); // need to remove characte "\" from json result
+                                strResponse = strResponse.Replace(@"\u0026", "&");
 
 
                             }
@@ -620,7 +620,7 @@ namespace SynoLia
                                 serializedJson.Add("Status", "success");
                                 responseArray.Add(serializedJson);
                                 strResponse = jsSerializer.Serialize(responseArray);
-                                strResponse = strResponse.Replace(@"\", ""); // need to remove characte "\" from json result
+                                strResponse = strResponse.Replace(@"\u0026", "&");
 
 
                             }

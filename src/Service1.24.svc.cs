@@ -89,7 +89,7 @@ namespace SynoLia
                                 Row.Add("Status", "success");
                                 rowlist.Add(Row);
                                 oJson = jSearializer.Serialize(rowlist);
-                                oJson = oJson.Replace("\\", "");
+                                oJson = oJson.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -189,7 +189,7 @@ namespace SynoLia
                                 Row.Add("Status", "success");
                                 rowlist.Add(Row);
                                 oJson = jSearializer.Serialize(rowlist);
-                                oJson = oJson.Replace("\\", "");
+                                oJson = oJson.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -309,7 +309,7 @@ namespace SynoLia
                                 Row.Add("AllMeetingFinished", oMeetingPendingVisit == DBNull.Value ? "0" : Convert.ToString(oMeetingPendingVisit));
                                 rowlist.Add(Row);
                                 oJson = jSearializer.Serialize(rowlist);
-                                oJson = oJson.Replace("\\", "");
+                                oJson = oJson.Replace(@"\u0026", "&");
                             }
                             else
                             {

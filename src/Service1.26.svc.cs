@@ -132,7 +132,7 @@ namespace SynoLia
                                 TestResult.Add(_aObjResult);
 
                                 response_json_string = ser.Serialize(TestResult);
-                                response_json_string = response_json_string.Replace("\\", "");
+                                response_json_string = response_json_string.Replace(@"\u0026", "&");
 
                             }
                             else
@@ -425,7 +425,7 @@ namespace SynoLia
 
                                 TestResult.Add(_aObjResult);
                                 response_json_string = ser.Serialize(TestResult);
-                                response_json_string = response_json_string.Replace("\\", "");
+                                response_json_string = response_json_string.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -569,7 +569,7 @@ namespace SynoLia
                                     TestResult.Add(_aObjResult);
                                 }
                                 response_json_string = ser.Serialize(TestResult);
-                                response_json_string = response_json_string.Replace("\\", "");
+                                response_json_string = response_json_string.Replace(@"\u0026", "&");
 
                             }
                             else

@@ -181,7 +181,7 @@ namespace SynoLia
                                 aRootObject.Add(rootRow);
 
                                 serializedDRResult = jsSerializer.Serialize(aRootObject);
-                                serializedDRResult = serializedDRResult.Replace("\\", "");
+                                serializedDRResult = serializedDRResult.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -350,7 +350,7 @@ namespace SynoLia
                             rootRow.Add("Status", "success");
                             rootObject.Add(rootRow);
                             serializedDRResult = jsSerializer.Serialize(rootObject);
-                            serializedDRResult = serializedDRResult.Replace("\\", "");
+                            serializedDRResult = serializedDRResult.Replace(@"\u0026", "&");
                         }
                         else
                         {

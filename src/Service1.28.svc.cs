@@ -90,7 +90,7 @@ namespace SynoLia
 
                             Result.Add(Table);
                             myResults = js.Serialize(Result);
-                            myResults = myResults.Replace("\\", "");
+                            myResults = myResults.Replace(@"\u0026", "&");
                         }
                         else throw new Exception("Invalid SessionId or SessionId is not valid.");
                     }
@@ -190,7 +190,7 @@ namespace SynoLia
 
                             Result.Add(Table);
                             myResults = js.Serialize(Result);
-                            myResults = myResults.Replace("\\", "");
+                            myResults = myResults.Replace(@"\u0026", "&");
                         }
                         else throw new Exception("Invalid SessionId or SessionId is not valid.");
                     }
@@ -283,7 +283,7 @@ namespace SynoLia
 
                             Result.Add(Table);
                             myResults = js.Serialize(Result);
-                            myResults = myResults.Replace("\\", "");
+                            myResults = myResults.Replace(@"\u0026", "&");
                         }
                         else throw new Exception("Invalid SessionId or SessionId is not valid.");
                     }
@@ -377,7 +377,7 @@ namespace SynoLia
 
                             Result.Add(Table);
                             myResults = js.Serialize(Result);
-                            myResults = myResults.Replace("\\", "");
+                            myResults = myResults.Replace(@"\u0026", "&");
                         }
                         else throw new Exception("Invalid SessionId or SessionId is not valid.");
                     }
@@ -479,7 +479,7 @@ namespace SynoLia
 
                             Result.Add(Table);
                             myResults = js.Serialize(Result);
-                            myResults = myResults.Replace("\\", "");
+                            myResults = myResults.Replace(@"\u0026", "&");
                         }
                         else throw new Exception("Invalid SessionId or SessionId is not valid.");
                     }
@@ -578,7 +578,7 @@ namespace SynoLia
 
                             Result.Add(Table);
                             myResults = js.Serialize(Result);
-                            myResults = myResults.Replace("\\", "");
+                            myResults = myResults.Replace(@"\u0026", "&");
                         }
                         else throw new Exception("Invalid SessionId or SessionId is not valid.");
                     }

@@ -225,7 +225,7 @@ namespace SynoLia
                             childRow2.Add("Status", "success");
                             childRow1.Add(childRow2);
                             strResponse = TerritoryStandardFareChart_Get.Serialize(childRow1);
-                            strResponse = strResponse.Replace("\\", "").Replace("?", "↔");
+                            strResponse = strResponse.Replace(@"\u0026", "&").Replace("?", "↔");
                         }
                         else
                         {
@@ -330,7 +330,7 @@ namespace SynoLia
                             childRow2.Add("Status", "success");
                             childRow1.Add(childRow2);
                             strResponse = TerritoryStandardFareChart_Get.Serialize(childRow1);
-                            strResponse = strResponse.Replace("\\", "").Replace("?", "↔");
+                            strResponse = strResponse.Replace(@"\u0026", "&").Replace("?", "↔");
                         }
                         else
                         {
@@ -427,7 +427,7 @@ namespace SynoLia
                                 childRow.Add("StatusMsg", "Standard Fare Chart Submitted.");
                                 childRow1.Add(childRow);
                                 strResponse = TerritoryStandardFareChart_Save.Serialize(childRow1);
-                                strResponse = strResponse.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                strResponse = strResponse.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                             }
                         }
                         else
@@ -615,7 +615,7 @@ namespace SynoLia
                             childRow2.Add("Status", "success");
                             childRow1.Add(childRow2);
                             strResponse = MarketDetail_Get.Serialize(childRow1);
-                            strResponse = strResponse.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                            strResponse = strResponse.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
 
                         }
                         else

@@ -74,7 +74,7 @@ namespace SynoLia
                                 jResponse_final.Add(jRows);
 
                                 Response = j_serializer.Serialize(jResponse_final);
-                                Response = Response.Replace(@"\", "");
+                                Response = Response.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -83,7 +83,7 @@ namespace SynoLia
                                 jRows.Add("StatusMsg", "Area Break Up Not Approved Or Reject.");
                                 jResponse_final.Add(jRows);
                                 Response = j_serializer.Serialize(jResponse_final);
-                                Response = Response.Replace(@"\", "");
+                                Response = Response.Replace(@"\u0026", "&");
                             }
                         }
                         else
@@ -202,7 +202,7 @@ namespace SynoLia
                             jRows.Add("Status", "success");
                             jResponse_final.Add(jRows);
                             Response = j_serializer.Serialize(jResponse_final);
-                            Response = Response.Replace(@"\", "");
+                            Response = Response.Replace(@"\u0026", "&");
                         }
                         else
                         {
@@ -647,7 +647,7 @@ namespace SynoLia
                             jRows.Add("Status", "success");
                             jResponse_final.Add(jRows);
                             Response = j_serializer.Serialize(jResponse_final);
-                            Response = Response.Replace(@"\", "");
+                            Response = Response.Replace(@"\u0026", "&");
                         }
                         else
                         {

@@ -117,10 +117,9 @@ namespace SynoLia
                                 jsonResult.Add(jsonRow);
 
                                 responseData = serializer.Serialize(jsonResult);
-                                // Strips every backslash from the serialized JSON. That removes
-                                // the escapes JavaScriptSerializer adds, so a backslash inside the
-                                // data is dropped as well.
-                                responseData = responseData.Replace("\\", "");
+                                // Puts back the '&' that JavaScriptSerializer escapes; the other
+                                // escapes stay, so the JSON stays valid.
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -241,7 +240,7 @@ namespace SynoLia
                                 jsonResult.Add(jsonRow);
 
                                 responseData = serializer.Serialize(jsonResult);
-                                responseData = responseData.Replace("\\", "");
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -355,7 +354,7 @@ namespace SynoLia
                                 jsonResult.Add(jsonRow);
 
                                 responseData = serializer.Serialize(jsonResult);
-                                responseData = responseData.Replace("\\", "");
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -703,7 +702,7 @@ namespace SynoLia
                                 jsonResult.Add(jsonRow);
 
                                 responseData = serializer.Serialize(jsonResult);
-                                responseData = responseData.Replace("\\", "");
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
                             else
                             {

@@ -105,11 +105,8 @@ namespace SynoLia
                             root.Add("Status", "success");
                             rootResp.Add(root);
                             responseData = json_serializer.Serialize(rootResp);
-                            // Every backslash is stripped from the serialized text, including ones
-                            // inside data values. The replace of "u0026" at the return then undoes
-                            // the serializer's escaping of '&'. Both steps are needed for '&' to
-                            // come back as itself.
-                            responseData = responseData.Replace("\\", "");
+                            // The serializer's escaping of '&' is undone; the other escapes stay.
+                            responseData = responseData.Replace(@"\u0026", "&");
 
                             #endregion
 
@@ -228,7 +225,7 @@ namespace SynoLia
                             root.Add("Status", "success");
                             rootResp.Add(root);
                             responseData = json_serializer.Serialize(rootResp);
-                            responseData = responseData.Replace("\\", "");
+                            responseData = responseData.Replace(@"\u0026", "&");
 
                             #endregion
 
@@ -340,7 +337,7 @@ namespace SynoLia
                                 root.Add("Status", "success");
                                 rootResp.Add(root);
                                 responseData = json_serializer.Serialize(rootResp);
-                                responseData = responseData.Replace("\\", "");
+                                responseData = responseData.Replace(@"\u0026", "&");
 
 
                                 #endregion
@@ -517,7 +514,7 @@ namespace SynoLia
                                 root.Add("Status", "success");
                                 rootResp.Add(root);
                                 responseData = json_serializer.Serialize(rootResp);
-                                responseData = responseData.Replace("\\", "");
+                                responseData = responseData.Replace(@"\u0026", "&");
 
                                 #endregion
                             }
@@ -667,7 +664,7 @@ namespace SynoLia
                                     root.Add("Status", "success");
                                     rootResp.Add(root);
                                     responseData = json_serializer.Serialize(rootResp);
-                                    responseData = responseData.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                    responseData = responseData.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
 
                                     #endregion
                                 }
@@ -678,7 +675,7 @@ namespace SynoLia
                                     root.Add("StatusMsg", "No Recored Found.");
                                     rootResp.Add(root);
                                     responseData = json_serializer.Serialize(rootResp);
-                                    responseData = responseData.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                    responseData = responseData.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                                 }
                             }
                             else
@@ -836,7 +833,7 @@ namespace SynoLia
                                 root.Add("Status", "success");
                                 rootResp.Add(root);
                                 responseData = json_serializer.Serialize(rootResp);
-                                responseData = responseData.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                responseData = responseData.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
 
                                 #endregion
                             }

@@ -257,7 +257,7 @@ namespace SynoLia
                                 }
 
                                 strDataSetToJSON = serializer.Serialize(rows);
-                                strDataSetToJSON = strDataSetToJSON.Replace("\\", "");
+                                strDataSetToJSON = strDataSetToJSON.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -368,7 +368,7 @@ namespace SynoLia
                                 row.Add("Status", "success");
                                 rows.Add(row);
                                 strDataSetToJSON = serializer.Serialize(rows);
-                                strDataSetToJSON = strDataSetToJSON.Replace("\\", "");
+                                strDataSetToJSON = strDataSetToJSON.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -478,7 +478,7 @@ namespace SynoLia
                                 row.Add("Status", "success");
                                 rows.Add(row);
                                 strDataSetToJSON = serializer.Serialize(rows);
-                                strDataSetToJSON = strDataSetToJSON.Replace("\\", "");
+                                strDataSetToJSON = strDataSetToJSON.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -650,7 +650,7 @@ namespace SynoLia
                                 row.Add("Status", "success");
                                 rows.Add(row);
                                 strDataSetToJSON = serializer.Serialize(rows);
-                                strDataSetToJSON = strDataSetToJSON.Replace("\\", "");
+                                strDataSetToJSON = strDataSetToJSON.Replace(@"\u0026", "&");
                             }
                             else
                             {

@@ -202,7 +202,7 @@ namespace SynoLia
                                     RowsDic.Add("Status", "success");
                                     RowDic.Add(RowsDic);
                                     JSONString = serializer.Serialize(RowDic);
-                                    JSONString = JSONString.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                    JSONString = JSONString.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                                 }
                                 else
                                 {
@@ -211,7 +211,7 @@ namespace SynoLia
                                     RowsDic.Add("StatusMsg", "No Recored Found.");
                                     RowDic.Add(RowsDic);
                                     JSONString = serializer.Serialize(RowDic);
-                                    JSONString = JSONString.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                    JSONString = JSONString.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                                 }
 
                             }
@@ -356,9 +356,9 @@ namespace SynoLia
                                 RowsDic.Add("TotalRecords", TotalRecords.ToString());
                                 RowDic.Add(RowsDic);
                                 JSONString = serializer.Serialize(RowDic);
-                                // Only backslashes are stripped here. Unlike the visit report,
-                                // "u003c" and "u003e" are left as they are.
-                                JSONString = JSONString.Replace("\\", "");
+                                // Only '&' is put back here. Unlike the visit report,
+                                // "\u003c" and "\u003e" are left as they are.
+                                JSONString = JSONString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -485,7 +485,7 @@ namespace SynoLia
                                 dic.Add("StatusMsg", "success");
                                 RowDic.Add(dic);
                                 JSONString = serializer.Serialize(RowDic);
-                                JSONString = JSONString.Replace("\\", "");
+                                JSONString = JSONString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -609,7 +609,7 @@ namespace SynoLia
                                 dic.Add("StatusMsg", "success");
                                 RowDic.Add(dic);
                                 JSONString = serializer.Serialize(RowDic);
-                                JSONString = JSONString.Replace("\\", "");
+                                JSONString = JSONString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -746,7 +746,7 @@ namespace SynoLia
                                 dic.Add("Status", "success");
                                 RowDic.Add(dic);
                                 JSONString = serializer.Serialize(RowDic);
-                                JSONString = JSONString.Replace("\\", "");
+                                JSONString = JSONString.Replace(@"\u0026", "&");
                             }
                             else
                             {

@@ -235,7 +235,7 @@ namespace SynoLia
                                 // These replacements run only on the success and "no record"
                                 // paths. Error messages serialized in the catch block keep their
                                 // escapes except for the ampersand.
-                                returnString = returnString.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                returnString = returnString.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                             }
                             else
                             {
@@ -244,7 +244,7 @@ namespace SynoLia
                                 rows.Add("StatusMsg", "No Recored Found.");
                                 rows1.Add(rows);
                                 returnString = js.Serialize(rows1);
-                                returnString = returnString.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                returnString = returnString.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                             }
                         }
                         else
@@ -473,7 +473,7 @@ namespace SynoLia
                                 rows.Add("Status", "success");
                                 errClosingList.Add(rows);
                                 returnString = js.Serialize(errClosingList);
-                                returnString = returnString.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                returnString = returnString.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                             }
                             else
                             {
@@ -482,7 +482,7 @@ namespace SynoLia
                                 rows.Add("StatusMsg", "No Recored Found.");
                                 errClosingList.Add(rows);
                                 returnString = js.Serialize(errClosingList);
-                                returnString = returnString.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                returnString = returnString.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                             }
                         }
                         else
@@ -689,7 +689,7 @@ namespace SynoLia
                                 rows.Add("Status", "success");
                                 errClosingList.Add(rows);
                                 returnString = js.Serialize(errClosingList);
-                                returnString = returnString.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                returnString = returnString.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                             }
                             else
                             {
@@ -698,7 +698,7 @@ namespace SynoLia
                                 rows.Add("StatusMsg", "No Recored Found.");
                                 errClosingList.Add(rows);
                                 returnString = js.Serialize(errClosingList);
-                                returnString = returnString.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                returnString = returnString.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                             }
                         }
                         else

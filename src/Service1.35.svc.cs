@@ -107,7 +107,7 @@ namespace SynoLia
 
                                 ResultItem.Add(itemResult);
                                 jsonData = jsonSerializer.Serialize(ResultItem);
-                                jsonData = jsonData.Replace("\\", "");
+                                jsonData = jsonData.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -313,7 +313,7 @@ namespace SynoLia
                             itemResult.Add("Status", "success");
                             ResultItem.Add(itemResult);
                             jsonData = jsonSerializer.Serialize(ResultItem);
-                            jsonData = jsonData.Replace("\\", "");
+                            jsonData = jsonData.Replace(@"\u0026", "&");
                         }
                         else
                         {
@@ -405,7 +405,7 @@ namespace SynoLia
                             itemResult.Add("Status", "success");
                             ResultItem.Add(itemResult);
                             jsonData = jsonSerializer.Serialize(ResultItem);
-                            jsonData = jsonData.Replace("\\", "");
+                            jsonData = jsonData.Replace(@"\u0026", "&");
                         }
                         else
                         {

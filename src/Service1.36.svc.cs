@@ -121,7 +121,7 @@ namespace SynoLia
                                 dict.Add("Status", "success");
                                 finalResponseLogin.Add(dict);
                                 response = jsonSerialiser.Serialize(finalResponseLogin);
-                                response = response.Replace("\\", "");
+                                response = response.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -215,7 +215,7 @@ namespace SynoLia
                                 dict.Add("Status", "success");
                                 finalResponseLogin.Add(dict);
                                 response = jsonSerialiser.Serialize(finalResponseLogin);
-                                response = response.Replace("\\", "");
+                                response = response.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -376,7 +376,7 @@ namespace SynoLia
                                     dict.Add("Status", "success");
                                     finalResponseLogin.Add(dict);
                                     response = jsonSerialiser.Serialize(finalResponseLogin);
-                                    response = response.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                    response = response.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                                 }
                                 else
                                 {
@@ -385,7 +385,7 @@ namespace SynoLia
                                     dict.Add("StatusMsg", "No Recored Found.");
                                     finalResponseLogin.Add(dict);
                                     response = jsonSerialiser.Serialize(finalResponseLogin);
-                                    response = response.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                    response = response.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                                 }
                             }
                             else
@@ -574,7 +574,7 @@ namespace SynoLia
                                 dict.Add("Status", "success");
                                 finalResponseLogin.Add(dict);
                                 response = jsonSerialiser.Serialize(finalResponseLogin);
-                                response = response.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                response = response.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                             }
                             else
                             {
@@ -583,7 +583,7 @@ namespace SynoLia
                                 dict.Add("StatusMsg", "No Recored Found.");
                                 finalResponseLogin.Add(dict);
                                 response = jsonSerialiser.Serialize(finalResponseLogin);
-                                response = response.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                response = response.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                             }
                         }
                         else

@@ -80,7 +80,7 @@ namespace SynoLia
                             jsonObjectList1Summary.Add("Status", "success");
                             jsonOutPut.Add(jsonObjectList1Summary);
                             jsonGeneratedResult = oSerializer.Serialize(jsonOutPut);
-                            jsonGeneratedResult = jsonGeneratedResult.Replace("\\", "");
+                            jsonGeneratedResult = jsonGeneratedResult.Replace(@"\u0026", "&");
                         }
                         else
                         {
@@ -258,7 +258,7 @@ namespace SynoLia
                             jsonObjectList1Summary.Add("Status", "success");
                             jsonOutPut.Add(jsonObjectList1Summary);
                             jsonGeneratedResult = oSerializer.Serialize(jsonOutPut);
-                            jsonGeneratedResult = jsonGeneratedResult.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                            jsonGeneratedResult = jsonGeneratedResult.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                         }
                         else
                         {
@@ -351,7 +351,7 @@ namespace SynoLia
                                     jsonObjectList1Summary.Add("Status", "success");
                                     jsonOutPut.Add(jsonObjectList1Summary);
                                     jsonGeneratedResult = oSerializer.Serialize(jsonOutPut);
-                                    jsonGeneratedResult = jsonGeneratedResult.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                    jsonGeneratedResult = jsonGeneratedResult.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                                 }
                                 else
                                 {
@@ -360,7 +360,7 @@ namespace SynoLia
                                     jsonObjectList1Summary.Add("StatusMsg", "No Recored Found.");
                                     jsonOutPut.Add(jsonObjectList1Summary);
                                     jsonGeneratedResult = oSerializer.Serialize(jsonOutPut);
-                                    jsonGeneratedResult = jsonGeneratedResult.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                    jsonGeneratedResult = jsonGeneratedResult.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                                 }
 
                             }
@@ -465,7 +465,7 @@ namespace SynoLia
                                     jsonObjectList1Summary.Add("Status", "success");
                                     jsonOutPut.Add(jsonObjectList1Summary);
                                     jsonGeneratedResult = oSerializer.Serialize(jsonOutPut);
-                                    jsonGeneratedResult = jsonGeneratedResult.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                    jsonGeneratedResult = jsonGeneratedResult.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                                 }
                                 else
                                 {
@@ -474,7 +474,7 @@ namespace SynoLia
                                     jsonObjectList1Summary.Add("StatusMsg", "No Recored Found.");
                                     jsonOutPut.Add(jsonObjectList1Summary);
                                     jsonGeneratedResult = oSerializer.Serialize(jsonOutPut);
-                                    jsonGeneratedResult = jsonGeneratedResult.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                    jsonGeneratedResult = jsonGeneratedResult.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                                 }
                             }
                             else

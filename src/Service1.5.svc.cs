@@ -112,7 +112,7 @@ namespace SynoLia
                                 rowRecords.Add("TotalRecords", Convert.ToString(ToatlCount));
                                 message.Add(rowRecords);
                                 result = serializer.Serialize(message);
-                                result = result.Replace(@"\", "");
+                                result = result.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -222,7 +222,7 @@ namespace SynoLia
                                 rowRecords.Add("TotalRecords", Convert.ToString(ToatlCount));
                                 message.Add(rowRecords);
                                 result = serializer.Serialize(message);
-                                result = result.Replace(@"\", "");
+                                result = result.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -320,7 +320,7 @@ namespace SynoLia
                                 rowRecords.Add("Status", "success");
                                 message.Add(rowRecords);
                                 result = serializer.Serialize(message);
-                                result = result.Replace(@"\", "");
+                                result = result.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -420,7 +420,7 @@ namespace SynoLia
                                 rowRecords.Add("Status", "success");
                                 message.Add(rowRecords);
                                 result = serializer.Serialize(message);
-                                result = result.Replace(@"\", "");
+                                result = result.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -516,7 +516,7 @@ namespace SynoLia
                             rowRecords.Add("StatusMsg", "Business Partner deleted request send to admin");
                             response_Record.Add(rowRecords);
                             result = serializer.Serialize(response_Record);
-                            result = result.Replace(@"\", "");
+                            result = result.Replace(@"\u0026", "&");
                         }
                         else
                         {
@@ -600,7 +600,7 @@ namespace SynoLia
                             rowRecords.Add("StatusMsg", CustId);
                             response_Record.Add(rowRecords);
                             result = serializer.Serialize(response_Record);
-                            result = result.Replace(@"\", "");
+                            result = result.Replace(@"\u0026", "&");
                         }
                         else
                         {

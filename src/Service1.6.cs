@@ -254,7 +254,7 @@ namespace SynoLia
                                 dictmain.Add("Status", "success");
                                 lstRowmain.Add(dictmain);
                                 returnStatement = js.Serialize(lstRowmain);
-                                returnStatement = returnStatement.Replace(@"\", string.Empty).Replace("u003c", "<").Replace("u003e", ">");
+                                returnStatement = returnStatement.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                             }
                             else
                             {
@@ -263,7 +263,7 @@ namespace SynoLia
                                 dictmain.Add("StatusMsg", "No Recored Found.");
                                 lstRowmain.Add(dictmain);
                                 returnStatement = js.Serialize(lstRowmain);
-                                returnStatement = returnStatement.Replace(@"\", string.Empty).Replace("u003c", "<").Replace("u003e", ">");
+                                returnStatement = returnStatement.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                             }
                         }
                         else
@@ -294,8 +294,7 @@ namespace SynoLia
                 lstRow.Add(dict);
                 returnStatement = js.Serialize(lstRow);
             }
-            // Runs on both the success and error paths, turning the u0026 left behind by the
-            // backslash removal back into &.
+            // Runs on both the success and error paths, turning u0026 back into &.
             return returnStatement.Replace("u0026", "&");
         }
 
@@ -419,7 +418,7 @@ namespace SynoLia
                                     dictmain.Add("Status", "success");
                                     lstRowmain.Add(dictmain);
                                     returnStatement = js.Serialize(lstRowmain);
-                                    returnStatement = returnStatement.Replace(@"\", string.Empty).Replace("u003c", "<").Replace("u003e", ">");
+                                    returnStatement = returnStatement.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                                 }
                                 else
                                 {
@@ -428,7 +427,7 @@ namespace SynoLia
                                     dictmain.Add("StatusMsg", "No Recored Found.");
                                     lstRowmain.Add(dictmain);
                                     returnStatement = js.Serialize(lstRowmain);
-                                    returnStatement = returnStatement.Replace(@"\", string.Empty).Replace("u003c", "<").Replace("u003e", ">");
+                                    returnStatement = returnStatement.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                                 }
                             }
                             else
@@ -622,7 +621,7 @@ namespace SynoLia
                                     dictmain.Add("Status", "success");
                                     lstRowmain.Add(dictmain);
                                     returnStatement = js.Serialize(lstRowmain);
-                                    returnStatement = returnStatement.Replace(@"\", string.Empty).Replace("u003c", "<").Replace("u003e", ">");
+                                    returnStatement = returnStatement.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                                 }
                                 else
                                 {
@@ -631,7 +630,7 @@ namespace SynoLia
                                     dictmain.Add("StatusMsg", "No Recored Found.");
                                     lstRowmain.Add(dictmain);
                                     returnStatement = js.Serialize(lstRowmain);
-                                    returnStatement = returnStatement.Replace(@"\", string.Empty).Replace("u003c", "<").Replace("u003e", ">");
+                                    returnStatement = returnStatement.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                                 }
                             }
                             else

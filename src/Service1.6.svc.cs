@@ -82,7 +82,7 @@ namespace SynoLia
                                 row.Add("Status", "success");
                                 param.Add(row);
                                 ReturnString = Serializer.Serialize(param);
-                                ReturnString = ReturnString.Replace("\\", "");
+                                ReturnString = ReturnString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -293,7 +293,7 @@ namespace SynoLia
                                 row.Add("Status", "success");
                                 param.Add(row);
                                 ReturnString = Serializer.Serialize(param);
-                                ReturnString = ReturnString.Replace("\\", "");
+                                ReturnString = ReturnString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -329,7 +329,7 @@ namespace SynoLia
                                     row.Add("Status", "success");
                                     param.Add(row);
                                     ReturnString = Serializer.Serialize(param);
-                                    ReturnString = ReturnString.Replace("\\", "");
+                                    ReturnString = ReturnString.Replace(@"\u0026", "&");
                                 }
                             }
 
@@ -468,7 +468,7 @@ namespace SynoLia
                                 row.Add("Status", "success");
                                 param.Add(row);
                                 ReturnString = Serializer.Serialize(param);
-                                ReturnString = ReturnString.Replace("\\", "");
+                                ReturnString = ReturnString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -657,7 +657,7 @@ namespace SynoLia
                                     throw new Exception("No Record Found.");
                                 }
                                 ReturnString = Serializer.Serialize(param);
-                                ReturnString = ReturnString.Replace("\\", "");
+                                ReturnString = ReturnString.Replace(@"\u0026", "&");
                             }
                             else
                             {

@@ -296,7 +296,7 @@ namespace SynoLia
 
                                 responseData.Add(dict);
                                 Response_status = serializerv.Serialize(responseData);
-                                Response_status = Response_status.Replace(@"\", string.Empty).Replace("u003c", "<").Replace("u003e", ">");
+                                Response_status = Response_status.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                             }
                             else
                             {
@@ -305,7 +305,7 @@ namespace SynoLia
                                 dict.Add("StatusMsg", "No Recored Found.");
                                 responseData.Add(dict);
                                 Response_status = serializerv.Serialize(responseData);
-                                Response_status = Response_status.Replace(@"\", string.Empty).Replace("u003c", "<").Replace("u003e", ">");
+                                Response_status = Response_status.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                             }
                         }
                         else
@@ -498,7 +498,7 @@ namespace SynoLia
                                         dict.Add("Status", "success");
                                         responseData.Add(dict);
                                         Response_status = serializerv.Serialize(responseData);
-                                        Response_status = Response_status.Replace(@"\", string.Empty).Replace("u003c", "<").Replace("u003e", ">");
+                                        Response_status = Response_status.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                                     }
                                     else
                                     {
@@ -507,7 +507,7 @@ namespace SynoLia
                                         dict.Add("StatusMsg", "No Recored Found.");
                                         responseData.Add(dict);
                                         Response_status = serializerv.Serialize(responseData);
-                                        Response_status = Response_status.Replace(@"\", string.Empty).Replace("u003c", "<").Replace("u003e", ">");
+                                        Response_status = Response_status.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                                     }
                                 }
                                 else
@@ -648,7 +648,7 @@ namespace SynoLia
                                         dict.Add("PlacedByNetPrice", Convert.ToBoolean(dROrder.Tables[1].Rows[0]["PlaceByNetPrice"]));
                                         responseData.Add(dict);
                                         Response_status = serializerv.Serialize(responseData);
-                                        Response_status = Response_status.Replace(@"\", string.Empty);
+                                        Response_status = Response_status.Replace(@"\u0026", "&");
                                     }
                                     else
                                     {
@@ -689,7 +689,7 @@ namespace SynoLia
                 dataList.Add(dict);
                 Response_status = serializerv.Serialize(dataList);
             }
-            return Response_status.Replace(@"u0026", "&").Replace(@"u0027", "'").Replace(@"amp;", "");
+            return Response_status.Replace(@"u0026", "&").Replace(@"\u0027", "'").Replace(@"amp;", "");
         }
 
 

@@ -359,7 +359,7 @@ namespace SynoLia
                                 mainRecord.Add(objResult2);
 
                                 result = jsSerializer.Serialize(mainRecord);
-                                result = result.Replace(@"\", "");
+                                result = result.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -484,7 +484,7 @@ namespace SynoLia
                                 mainRecord.Add(objIssueResult);
 
                                 result = jsSerializer.Serialize(mainRecord);
-                                result = result.Replace(@"\", "");
+                                result = result.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -576,7 +576,7 @@ namespace SynoLia
 
                             mainRecord.Add(objAlert);
                             result = jsSerializer.Serialize(mainRecord);
-                            result = result.Replace(@"\", "");
+                            result = result.Replace(@"\u0026", "&");
                         }
                         else
                         {

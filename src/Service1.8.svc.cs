@@ -119,7 +119,7 @@ namespace SynoLia
                                 finalResult.Add(finalDict);
 
                                 response = js.Serialize(finalResult);
-                                response = response.Replace(@"\", "");
+                                response = response.Replace(@"\u0026", "&");
                             }
                             else
                             {

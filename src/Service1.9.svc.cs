@@ -83,7 +83,7 @@ namespace SynoLia
                                 parentRow.Add(lstobj1);
 
                                 jsonResult = jss.Serialize(parentRow);
-                                jsonResult = jsonResult.Replace("\\", "");
+                                jsonResult = jsonResult.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -335,7 +335,7 @@ namespace SynoLia
                                 parentRow.Add(lstobj1);
 
                                 jsonResult = jss.Serialize(parentRow);
-                                jsonResult = jsonResult.Replace("\\", "");
+                                jsonResult = jsonResult.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -480,7 +480,7 @@ namespace SynoLia
                                 final_lstobj.Add(lstobj1);
 
                                 jsonResult = jss.Serialize(final_lstobj);
-                                jsonResult = jsonResult.Replace("\\", "");
+                                jsonResult = jsonResult.Replace(@"\u0026", "&");
 
                             }
                             else
@@ -580,7 +580,7 @@ namespace SynoLia
                                 lstobj.Add(childRow);
 
                                 jsonResult = jss.Serialize(lstobj);
-                                jsonResult = jsonResult.Replace("\\", "");
+                                jsonResult = jsonResult.Replace(@"\u0026", "&");
                             }
                             else
                             {

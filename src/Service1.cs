@@ -210,7 +210,7 @@ namespace SynoLia
                                 finalResDict.Add("PolicyAgreement", pa.ToString());
                                 lstFinalResDict.Add(finalResDict);
                                 responseData = jss.Serialize(lstFinalResDict);
-                                responseData = responseData.Replace("\\", "");
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
 
                             
@@ -468,7 +468,7 @@ namespace SynoLia
                                 finalResDict.Add("Status", "success");
                                 lstFinalResDict.Add(finalResDict);
                                 responseData = jss.Serialize(lstFinalResDict);
-                                responseData = responseData.Replace("\\", "");
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -570,7 +570,7 @@ namespace SynoLia
                                 finalResDict.Add("Status", "success");
                                 lstFinalResDict.Add(finalResDict);
                                 responseData = jss.Serialize(lstFinalResDict);
-                                responseData = responseData.Replace("\\", "");
+                                responseData = responseData.Replace(@"\u0026", "&");
                             }
                             else
                             {

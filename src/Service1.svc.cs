@@ -525,7 +525,7 @@ namespace SynoLia
                                 clsRoot.Add("Status", "success");
                                 router.Add(clsRoot);
                                 sReturn = js.Serialize(router);
-                                sReturn = sReturn.Replace("\\", "");  // remove the '\' chrater from value. 
+                                sReturn = sReturn.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -620,7 +620,7 @@ namespace SynoLia
                                 clsRoot.Add("Status", "success");
                                 router.Add(clsRoot);
                                 sReturn = js.Serialize(router);
-                                sReturn = sReturn.Replace("\\", "");  // remove the '\' chrater from value. 
+                                sReturn = sReturn.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -722,7 +722,7 @@ namespace SynoLia
                                 clsRoot.Add("Status", "success");
                                 router.Add(clsRoot);
                                 sReturn = js.Serialize(router);
-                                sReturn = sReturn.Replace("\\", "");  // remove the '\' chrater from value. 
+                                sReturn = sReturn.Replace(@"\u0026", "&");
                             }
                             else
                             {

@@ -160,7 +160,7 @@ namespace SynoLia
                                 Status.Add("TotalOtherExpense", dOtherExpense.ToString());
                                 res.Add(Status);
                                 jsonstring = js.Serialize(res);
-                                jsonstring = jsonstring.Replace(@"\","");
+                                jsonstring = jsonstring.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -260,7 +260,7 @@ namespace SynoLia
                                 Status.Add("Status", "success");
                                 res.Add(Status);
                                 jsonstring = js.Serialize(res);
-                                jsonstring = jsonstring.Replace(@"\", "");
+                                jsonstring = jsonstring.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -367,7 +367,7 @@ namespace SynoLia
                             Status.Add("Status", "success");
                             res.Add(Status);
                             jsonstring = js.Serialize(res);
-                            jsonstring = jsonstring.Replace(@"\", "");
+                            jsonstring = jsonstring.Replace(@"\u0026", "&");
                         }
                         else
                         {
@@ -462,7 +462,7 @@ namespace SynoLia
                                 throw new Exception("Parent Employee is not valid.");
                             }
                             jsonstring = js.Serialize(res);
-                            jsonstring = jsonstring.Replace(@"\", "");
+                            jsonstring = jsonstring.Replace(@"\u0026", "&");
                         }
                         else
                         {
@@ -596,7 +596,7 @@ namespace SynoLia
                                             tempRes.Add("Status", "success");
                                             res.Add(tempRes);
                                             jsonstring = serilaizer.Serialize(res);
-                                            jsonstring = jsonstring.Replace(@"\", "");
+                                            jsonstring = jsonstring.Replace(@"\u0026", "&");
                                         }
                                         else
                                         {

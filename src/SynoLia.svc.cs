@@ -209,7 +209,7 @@ namespace SynoLia
 								msg.Add("StatusMsg", "Select below available scratch cards.");
 								msgLst.Add(msg);
 								sch_dtls = ser.Serialize(msgLst);
-								sch_dtls = sch_dtls.Replace("\\", "");
+								sch_dtls = sch_dtls.Replace(@"\u0026", "&");
 							}
 							else { throw new Exception("No Record Found"); } // return Error on No Record Found.
 						}
@@ -329,7 +329,7 @@ namespace SynoLia
 								msg.Add("StatusMsg", "Select below available scratch cards.");
 								msgLst.Add(msg);
 								sch_dtls = ser.Serialize(msgLst);
-								sch_dtls = sch_dtls.Replace("\\", "");
+								sch_dtls = sch_dtls.Replace(@"\u0026", "&");
 							}
 							else { throw new Exception("No Records Found."); } // return Error on No Record Found.
 						}

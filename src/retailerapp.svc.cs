@@ -332,7 +332,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -425,7 +425,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -519,7 +519,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -608,7 +608,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -638,7 +638,7 @@ namespace SynoLia
                 lstResultRow.Add(oChildrow);
                 sReturnJsonString = oJavaScriptSerializer.Serialize(lstResultRow);
             }
-            return sReturnJsonString.Replace(@"u0026", "&").Replace(@"u0027", "'");
+            return sReturnJsonString.Replace(@"u0026", "&").Replace(@"\u0027", "'");
         }
         #endregion
 
@@ -695,7 +695,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -874,7 +874,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -973,7 +973,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -1125,7 +1125,7 @@ namespace SynoLia
                                                     ResultRow.Add(ResultMaster);
                                                     sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                                    sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                                    sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                                                 }
                                                 else
                                                 {
@@ -1420,7 +1420,7 @@ namespace SynoLia
                                 ResultRow.Add(oChildrow);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -1526,7 +1526,7 @@ namespace SynoLia
                                     ResultRow.Add(ResultMaster);
                                     sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                    sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                    sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                                 }
                                 else
                                 {
@@ -1646,7 +1646,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -1741,7 +1741,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -1834,7 +1834,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -1928,7 +1928,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -2020,7 +2020,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -2114,7 +2114,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -2209,7 +2209,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -2542,7 +2542,7 @@ namespace SynoLia
                             ResultRow.Add(ResultMaster);
                             sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                            sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                            sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                         }
 
                         else
@@ -2568,7 +2568,7 @@ namespace SynoLia
                 lstResultRow.Add(oChildrow);
                 sReturnJsonString = oJavaScriptSerializer.Serialize(lstResultRow);
             }
-            sReturnJsonString = sReturnJsonString.Replace(@"u0026", "&").Replace(@"u0027", "");
+            sReturnJsonString = sReturnJsonString.Replace(@"u0026", "&").Replace(@"\u0027", "");
 
             return sReturnJsonString;
         }
@@ -2725,7 +2725,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -2987,7 +2987,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -3165,7 +3165,7 @@ namespace SynoLia
                                 ResultRow.Add(ResultMaster);
                                 sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -3271,7 +3271,7 @@ namespace SynoLia
                             ResultRow.Add(ResultMaster);
                             sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                            sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                            sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                         }
                         else
                         {
@@ -3368,7 +3368,7 @@ namespace SynoLia
                                     ResultRow.Add(ResultMaster);
                                     sReturnJsonString = oJavaScriptSerializer.Serialize(ResultRow);
 
-                                    sReturnJsonString = sReturnJsonString.Replace("\\", "");
+                                    sReturnJsonString = sReturnJsonString.Replace(@"\u0026", "&");
                                 }
                                 else
                                 {

@@ -437,7 +437,7 @@ namespace SynoLia
                                 objData.Add("Status", "success");
                                 lstItems.Add(objData);
                                 output = js.Serialize(lstItems);
-                                output = output.Replace("\\", "");
+                                output = output.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -686,7 +686,7 @@ namespace SynoLia
                                 objData.Add("Status", "success");
                                 lstItems.Add(objData);
                                 output = js.Serialize(lstItems);
-                                output = output.Replace("\\", "");
+                                output = output.Replace(@"\u0026", "&");
                             }
                             else
                             {
@@ -833,7 +833,7 @@ namespace SynoLia
                                     objData.Add("Status", "success");
                                     lstItems.Add(objData);
                                     output = js.Serialize(lstItems);
-                                    output = output.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                    output = output.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
 
 
                                 }
@@ -844,7 +844,7 @@ namespace SynoLia
                                     objData.Add("StatusMsg", "No Recored Found.");
                                     lstItems.Add(objData);
                                     output = js.Serialize(lstItems);
-                                    output = output.Replace("\\", "").Replace("u003c", "<").Replace("u003e", ">");
+                                    output = output.Replace(@"\u0026", "&").Replace(@"\u003c", "<").Replace(@"\u003e", ">");
                                 }
                             }
                             else
