@@ -111,7 +111,7 @@ namespace SynoLia
                                                 {
                                                     if (dsEmpdetails.Tables[0].Rows[0]["DesignationName"].ToString() == "Business Manager")
                                                     {
-                                                        childRow.Add("BusinessManagerName", dsEmpdetails.Tables[0].Rows[0]["FirstName"].ToString() + " " + dsEmpdetails.Tables[0].Rows[0]["LastName"].ToString());
+                                                        childRow["BusinessManagerName"] = dsEmpdetails.Tables[0].Rows[0]["FirstName"].ToString() + " " + dsEmpdetails.Tables[0].Rows[0]["LastName"].ToString();
                                                     }
                                                     if (dsEmpdetails.Tables[0].Rows[0]["DesignationName"].ToString() == "Region Manager")
                                                     {
