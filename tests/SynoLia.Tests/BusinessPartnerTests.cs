@@ -34,6 +34,19 @@ namespace SynoLia.Tests
         }
 
         [Fact]
+        public void A_retailer_name_with_quotes_and_an_apostrophe_is_listed_as_saved()
+        {
+            string tag = ServiceFixture.New_Code("");
+            JObject bm = service.Sign_In_Employee("BM");
+            string name = "Sai's \"Corner\" " + tag;
+            Assert.Equal("success", (string)service.Call("BusinessPartner_Save_Via_App", bm.With(Partners.Registration("Q" + tag, name, "9800000003",
+                "State " + tag, "City " + tag, "Area " + tag)))["Status"]);
+            JObject filter = JObject.FromObject(new { BusinessPartnerId = "0", PageIndex = "1", CustomerTypeId = "0", IsApprovedStatus = "0", PreferedDay = "" });
+            Assert.Equal(new[] { name }, service.Call("BusinessPartner_Get_List_Filter_v2", bm.With(filter))["responseData"].Names("BusinessName"));
+            Assert.Equal(new[] { name }, service.Call("BusinessPartner_Get_List", bm.With(new { BusinessPartnerId = "0", SearchText = "", PageIndex = "1" }))["responseData"].Names("BusinessName"));
+        }
+
+        [Fact]
         public void A_BM_and_his_RM_register_retailers_that_are_listed_approved_targeted_and_deleted()
         {
             string tag = ServiceFixture.New_Code("");

@@ -136,12 +136,20 @@ namespace SynoLia.Tests
             Assert.Equal("No Tour Plan Exists for selected Scan.",
                 (string)service.Call("Visit_Tour_Save_Join_FieldWork", bm, new { TourPlanDetailId = line, PEmployeeId = otherQR })["StatusMsg"]);
 
+            // A second RM on the visit: the view still answers, with the names of the visit's managers.
+            service.Sql("INSERT INTO TourPlanDetailEmployee (TourPlanDetailId, TourPlanId, EmployeeId, IsApproved) " +
+                        "SELECT TourPlanDetailId, TourPlanId, @p0, 1 FROM TourPlanDetail WHERE TourPlanDetailId = @p1", other.Id(), line);
             var day = new { TourPlanDate = DateTime.Today.ToString("yyyy-MM-dd") };
-            JToken view = service.Call("Get_Visit_Information_By_Parent", rm, day);
-            Assert.Equal("Apex Shah", (string)view["responseData"].Single()["BusinessPartnerName"]);
+            JToken view = service.Call("Get_Visit_Information_By_Parent", rm, day)["responseData"].Single();
+            Assert.Equal(new[] { "Apex Shah", "Name" + bm.Code() + " Test", "Name" + zm.Code() + " Test" },
+                new[] { "BusinessPartnerName", "BusinessManagerName", "ZoneManagerName" }.Select(k => (string)view[k]));
             Step_v2(bm, line, 1, Pune, PuneLng, "", rm.Id() + "-x," + zm.Id() + "-x");
             Step_v2(bm, line, 4, Pune, PuneLng, "1", rm.Id() + "-x," + zm.Id() + "-x");
             Assert.Empty(service.Call("Get_Visit_Information_By_Parent", rm, day)["responseData"]);
+            // A scan after the meeting finished still answers.
+            string again = rm.Id() + "-" + ServiceFixture.New_Code("Q");
+            service.Sql("INSERT INTO EmployeeQRCode (EmployeeId, QRCode) VALUES (@p0, @p1)", rm.Id(), again);
+            Assert.Equal("success", (string)service.Call("Visit_Tour_Save_Join_FieldWork", bm, new { TourPlanDetailId = line, PEmployeeId = again })["Status"]);
         }
 
         [Fact]

@@ -106,6 +106,29 @@ namespace SynoLia.Tests
             Assert.Equal(sunday ? "3/2/1/1500.00/WO" : "3/2/1/1500.00/P", Figures(bmDays[9]));
         }
 
+        [Fact]
+        public void Team_views_take_each_members_own_holidays_and_every_day_of_a_leave()
+        {
+            Team();
+            JObject rm2 = Sign_In("RM", Zm.Id());
+            long away = service.Insert("INSERT INTO StateMaster (StateName) VALUES ('Stat other state')");
+            service.Sql("UPDATE EmployeeMaster SET StateId = @p0 WHERE EmployeeId IN (@p1, @p2)", away, Bm1.Id(), rm2.Id());
+            service.Sql("INSERT INTO HolidayMaster (HolidayName, HolidayDate, StateId) VALUES ('Stat other holiday', CURDATE(), @p0)", away);
+            service.Sql("INSERT INTO EmployeeLeave (EmployeeId, StartDate, EndDate) VALUES (@p0, CURDATE() - INTERVAL 1 DAY, CURDATE() + INTERVAL 1 DAY), " +
+                        "(@p1, CURDATE() - INTERVAL 1 DAY, CURDATE() + INTERVAL 1 DAY)", Bm2.Id(), Rm.Id());
+            string holiday = DateTime.Today.DayOfWeek == DayOfWeek.Sunday ? "WO" : "H";
+
+            foreach (var (operation, by, onHoliday, onLeave) in new[] { ("Get_1_Days_TourVisit_Statistics_4_RM", Rm, Bm1, Bm2),
+                ("Get_1_Days_TourVisit_Statistics_By_ZM_4_BM", Zm, Bm1, Bm2), ("Get_1_Days_TourVisit_Statistics_By_NSM_4_BM", Nsm, Bm1, Bm2),
+                ("Get_1_Days_TourVisit_Statistics_By_ZM_4_RM", Zm, rm2, Rm) })
+            {
+                JToken answer = service.Call(operation, by);
+                Assert.Equal(holiday + " L", Row(answer, onHoliday)["Attendance"] + " " + Row(answer, onLeave)["Attendance"]);
+            }
+            JToken rms = service.Call("Get_1_Days_TourVisit_Statistics_By_NSM_4_ZM_Wise_RM", Nsm, new { ZMEmployeeId = Zm.Id() });
+            Assert.Equal(holiday + " L", Row(rms, rm2)["Attendance"] + " " + Row(rms, Rm)["Attendance"]);
+        }
+
         /// <summary>June 2025: Sundays 1, 8, 15, 22, 29. BM1 visits on the 3rd with the RM (2 lines, 1 visited, an
         /// order of 700); BM1 and the RM are on leave on the 4th; the 5th is a holiday of their state.</summary>
         void June()
