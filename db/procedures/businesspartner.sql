@@ -1,5 +1,5 @@
--- Business partners (retailers) kept by employees (job J05), the retailer's profile read and save
--- (J18) and the lookups of places by name that Helper uses.
+-- Business partners (retailers) kept by employees, the retailer's profile read and save
+-- and the lookups of places by name that Helper uses.
 DELIMITER $$
 
 -- The id of the state of that name; a state not yet known is added (created by the employee).

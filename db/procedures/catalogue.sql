@@ -1,4 +1,4 @@
--- Product catalogue of the retailer app and of Service1 (job J19): divisions, brands, products, tags.
+-- Product catalogue of the retailer app and of Service1: divisions, brands, products, tags.
 DELIMITER $$
 
 -- p_DivisionId 0: every division. The callers skip the rows whose Status is false.

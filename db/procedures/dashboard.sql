@@ -1,4 +1,4 @@
--- The retailer app's dashboard (job J23): figures and monthly order amounts of a business partner.
+-- The retailer app's dashboard: figures and monthly order amounts of a business partner.
 DELIMITER $$
 
 -- Three result sets: wished products, amount of the orders, number of the orders.

@@ -1,4 +1,4 @@
--- Employee sign-in, password, hierarchy and headquarters (jobs J01, J02, J04).
+-- Employee sign-in, password, hierarchy and headquarters.
 DELIMITER $$
 
 CREATE OR REPLACE PROCEDURE Login_Authenticate_Employee_By_EmployeeCode(IN p_EmployeeCode VARCHAR(50))
@@ -86,7 +86,7 @@ BEGIN
     ORDER BY m.MessageId;
 END$$
 
--- ---- J02: profile, headquarters, asset policy; J04: team hierarchy ----
+-- ---- profile, headquarters, asset policy; team hierarchy ----
 
 -- One employee with the profile, designation, department, parent and headquarters.
 CREATE OR REPLACE PROCEDURE EmployeeMaster_Get(IN p_EmployeeId BIGINT)

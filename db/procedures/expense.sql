@@ -1,4 +1,4 @@
--- Travel expense claims and their approval (jobs J12, J13): the tours of a month to claim, the
+-- Travel expense claims and their approval: the tours of a month to claim, the
 -- execution detail of a tour (its travel, allowance and fares), other expenses with their receipt,
 -- the claim, and its approval by the parent. A claim's status as the code gives it: "Upcoming"
 -- until the meetings are finished, then "UnClaimed", "Claimed", "Claimed & Approved".

@@ -1,4 +1,4 @@
--- Invoice claims of orders, listed for and approved or rejected by the RM and the ZM (job J11).
+-- Invoice claims of orders, listed for and approved or rejected by the RM and the ZM.
 DELIMITER $$
 
 -- The invoice claims made in a month on the orders of a BM, one row per invoice with the ids and

@@ -1,4 +1,4 @@
--- The master lists of the employee app: places, customer types, products, stockists and options (job J03).
+-- The master lists of the employee app: places, customer types, products, stockists and options.
 -- A list procedure takes the id of one row, or 0 for all rows; the callers filter on Status where they mean to.
 DELIMITER $$
 

@@ -1,4 +1,4 @@
--- Notifications, pop-up messages and feedback (job J16). Notifications are sent with
+-- Notifications, pop-up messages and feedback. Notifications are sent with
 -- Notification_Details_Save (employee.sql); the pop-up messages that an employee has marked are no
 -- longer shown at sign-in (Popup_Message_Show_By_EmployeeId).
 DELIMITER $$

@@ -1,5 +1,5 @@
 -- Orders taken by employees and placed by retailers: saving, order history, order products and the
--- stockists a retailer orders from (jobs J09, J20).
+-- stockists a retailer orders from.
 DELIMITER $$
 
 CREATE OR REPLACE PROCEDURE Order_Get_New_OrderNo()

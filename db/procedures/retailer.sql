@@ -1,4 +1,4 @@
--- Retailer (business partner) sign-in, password, OTP session and forgotten password (job J17).
+-- Retailer (business partner) sign-in, password, OTP session and forgotten password.
 DELIMITER $$
 
 -- The retailer's sign-in row by code. Login.IsFirstTimeLogin is 1 while no password has been created

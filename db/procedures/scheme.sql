@@ -1,4 +1,4 @@
--- Schemes for retailers and employees (jobs J10, J21): slabs, special schemes, scheme products and
+-- Schemes for retailers and employees: slabs, special schemes, scheme products and
 -- vouchers, scheme lists; and the further stockists of an order (Order_Stockist_Save).
 DELIMITER $$
 

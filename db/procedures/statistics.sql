@@ -1,4 +1,4 @@
--- Visit statistics and reports (job J15): the figures of an employee's day (plans, visits, orders),
+-- Visit statistics and reports: the figures of an employee's day (plans, visits, orders),
 -- attendance, leave and holidays, for the employee or the team under a manager.
 -- The lines of a day that an employee is on: the lines of the employee's own plans (v1, TourPlan.
 -- EmployeeId) and the lines the employee is linked to and not rejected (v2 and joint field work,

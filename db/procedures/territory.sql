@@ -1,4 +1,4 @@
--- Territory set-up (job J14): territory types, breakups, markets with their retailers, standard
+-- Territory set-up: territory types, breakups, markets with their retailers, standard
 -- fare chart. An id of 0 in a "Get" means all rows of the employee.
 DELIMITER $$
 

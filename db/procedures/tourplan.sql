@@ -1,4 +1,4 @@
--- Tour plans of a BM (job J06): save, duplicate checks, lists, deletes, deviations, plans made during
+-- Tour plans of a BM: save, duplicate checks, lists, deletes, deviations, plans made during
 -- a field visit, and the search of retailers and stockists to plan. See db/schema/tourplan.sql: the
 -- employee of a v1 plan is TourPlan.EmployeeId, the employees of a v2 plan are in TourPlanEmployee;
 -- "the employee's plans" below are both (TourPlan_Of_Employee). A line is a stockist (StockistMaster) when

@@ -1,4 +1,4 @@
--- Tour plan approval, and the tour plans of RM and ZM with their joint field work (job J07).
+-- Tour plan approval, and the tour plans of RM and ZM with their joint field work.
 -- A plan is one day (TourPlan) with its lines (TourPlanDetail). The first app (v1) keeps the BM in
 -- TourPlan.EmployeeId, the status in TourPlan.IsApproved / TourPlanDetail.IsApproved and the RM who
 -- joins in RMEmployeeId. The v2 app links each employee of a plan in TourPlanEmployee (the status,

@@ -1,4 +1,4 @@
--- Field visits (job J08): visits to retailers on the lines of a tour plan, their trail of places,
+-- Field visits: visits to retailers on the lines of a tour plan, their trail of places,
 -- joint field work by QR scan, and the photos, showcase and meeting-with of a visit.
 DELIMITER $$
 

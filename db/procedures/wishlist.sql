@@ -1,4 +1,4 @@
--- Products wished by a business partner (job J22; the visit app's wishlist calls them too).
+-- Products wished by a business partner (the visit app's wishlist calls them too).
 DELIMITER $$
 
 -- Keeps the product once per business partner.

@@ -1,4 +1,4 @@
--- Travel expenses of tour plans (jobs J12, J13): the other expenses of a plan with their receipt
+-- Travel expenses of tour plans: the other expenses of a plan with their receipt
 -- image, an employee's claim of a plan's expense and its approval by the parent, and the expense
 -- rates by designation and place of work.
 

@@ -1,4 +1,4 @@
--- What the visit statistics read besides the tour plans, visits and orders (jobs J15, J16): the
+-- What the visit statistics read besides the tour plans, visits and orders: the
 -- holidays of each state, the leave of employees, and the feedback that employees send from the app.
 -- An employee is present on a day with a visit (statistics procedures); no table keeps attendance.
 

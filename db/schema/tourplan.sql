@@ -44,7 +44,7 @@ CREATE TABLE TourPlanDetail (
     ZMEmployeeId BIGINT NULL,
     -- the line of a BM's plan that this line of an RM's or ZM's plan joins (joint field work)
     JointTourPlanDetailId BIGINT NULL,
-    -- The visit of the line (field visits, J08): status 1 started, 2 reached, 3 meeting started,
+    -- The visit of the line (field visits): status 1 started, 2 reached, 3 meeting started,
     -- 4 meeting finished, 5/6 ended otherwise; its times, meeting option and who it met.
     VisitId BIGINT NULL,
     VisitStatus INT NOT NULL DEFAULT 0,
@@ -81,7 +81,7 @@ CREATE TABLE TourPlanDetailEmployee (
     TourPlanId BIGINT NOT NULL,
     EmployeeId BIGINT NOT NULL,
     IsApproved INT NOT NULL DEFAULT 0,
-    -- field visits (J08): an RM or ZM who joins the visit in the field (QR scan, travel with the
+    -- field visits: an RM or ZM who joins the visit in the field (QR scan, travel with the
     -- parent) is linked here approved; the employee's meeting on the visit is finished
     IsMeetingFinished TINYINT(1) NOT NULL DEFAULT 0,
     UNIQUE KEY (TourPlanDetailId, EmployeeId),

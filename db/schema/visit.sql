@@ -1,4 +1,4 @@
--- Field visits (job J08). A visit to a retailer is a tour-plan day line (TourPlanDetail, in
+-- Field visits. A visit to a retailer is a tour-plan day line (TourPlanDetail, in
 -- tourplan.sql), which keeps the visit's status, times, meeting option and who it met; the RM or
 -- ZM who joins the visit is an employee of the line (TourPlanDetailEmployee). The tables here keep
 -- what a line has many of, and the day's outing.

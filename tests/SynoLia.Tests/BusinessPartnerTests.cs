@@ -22,7 +22,7 @@ namespace SynoLia.Tests
         }
     }
 
-    /// <summary>J05: business partners (retailers) kept by employees.</summary>
+    /// <summary>Business partners (retailers) kept by employees.</summary>
     [Collection("service")]
     public class BusinessPartnerTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J23: the retailer's dashboard figures, banners and monthly order amounts.</summary>
+    /// <summary>The retailer's dashboard figures, banners and monthly order amounts.</summary>
     [Collection("service")]
     public class DashboardTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J02: employee profile, headquarters location and asset policy.</summary>
+    /// <summary>Employee profile, headquarters location and asset policy.</summary>
     [Collection("service")]
     public class EmployeeProfileTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J01: employee sign-in and password.</summary>
+    /// <summary>Employee sign-in and password.</summary>
     [Collection("service")]
     public class EmployeeSignInTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J13: the RM lists a BM's claimed tours, reads their detail and other expenses, and approves the claim.</summary>
+    /// <summary>The RM lists a BM's claimed tours, reads their detail and other expenses, and approves the claim.</summary>
     [Collection("service")]
     public class ExpenseApprovalTests
     {

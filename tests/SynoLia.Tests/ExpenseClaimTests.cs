@@ -74,7 +74,7 @@ namespace SynoLia.Tests
         public JToken Month_v2() => Call("Employee_TourPlan_Search_by_MonthYear_4_ExpenseClaim_v2", AsBm(new { TourPlanMonth = 3, TourPlanYear = 2024 }));
     }
 
-    /// <summary>J12: a BM lists the month's tours, reads a tour's execution, keeps other expenses and claims the expense.</summary>
+    /// <summary>A BM lists the month's tours, reads a tour's execution, keeps other expenses and claims the expense.</summary>
     [Collection("service")]
     public class ExpenseClaimTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J08: field visits to retailers on a planned day, joint field work, and what a visit records.</summary>
+    /// <summary>Field visits to retailers on a planned day, joint field work, and what a visit records.</summary>
     [Collection("service")]
     public class FieldVisitTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J11: invoice claims of orders, listed for and approved or rejected by the RM and the ZM.</summary>
+    /// <summary>Invoice claims of orders, listed for and approved or rejected by the RM and the ZM.</summary>
     [Collection("service")]
     public class InvoiceClaimTests
     {

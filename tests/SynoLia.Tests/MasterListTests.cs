@@ -4,7 +4,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J03: the master lists of the employee app.</summary>
+    /// <summary>The master lists of the employee app.</summary>
     [Collection("service")]
     public class MasterListTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J16: notifications, pop-up messages and feedback.</summary>
+    /// <summary>Notifications, pop-up messages and feedback.</summary>
     [Collection("service")]
     public class NotificationTests
     {

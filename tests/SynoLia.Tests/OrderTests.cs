@@ -8,7 +8,7 @@ using Xunit;
 namespace SynoLia.Tests
 {
     /// <summary>
-    /// Rows of the order tests (J09, J11, J20): a BM under an RM and a ZM, three products (the third a
+    /// Rows of the order tests: a BM under an RM and a ZM, three products (the third a
     /// gift), two stockists of the BM's headquarters and a retailer of the BM with a tour plan detail.
     /// </summary>
     class OrderSeed
@@ -72,7 +72,7 @@ namespace SynoLia.Tests
         }
     }
 
-    /// <summary>J09: orders taken by employees, their history and products.</summary>
+    /// <summary>Orders taken by employees, their history and products.</summary>
     [Collection("service")]
     public class OrderTests
     {

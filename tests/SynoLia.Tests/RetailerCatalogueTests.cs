@@ -17,7 +17,7 @@ namespace SynoLia.Tests
         }
     }
 
-    /// <summary>J19: the retailer browses categories, subcategories, brands, divisions and products, and filters them.</summary>
+    /// <summary>The retailer browses categories, subcategories, brands, divisions and products, and filters them.</summary>
     [Collection("service")]
     public class RetailerCatalogueTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J20: a retailer picks a stockist, places orders (order mail) and lists them with their products.</summary>
+    /// <summary>A retailer picks a stockist, places orders (order mail) and lists them with their products.</summary>
     [Collection("service")]
     public class RetailerOrderTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J18: the retailer's profile with the customer type, state, city and area lists.</summary>
+    /// <summary>The retailer's profile with the customer type, state, city and area lists.</summary>
     [Collection("service")]
     public class RetailerProfileTests
     {

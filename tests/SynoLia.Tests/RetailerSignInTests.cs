@@ -6,7 +6,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J17: retailer sign-in and password, in retailerapp and in Service1.</summary>
+    /// <summary>Retailer sign-in and password, in retailerapp and in Service1.</summary>
     [Collection("service")]
     public class RetailerSignInTests
     {

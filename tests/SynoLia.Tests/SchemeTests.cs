@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J21 and J10: schemes for the retailer and for employees.</summary>
+    /// <summary>Schemes for the retailer and for employees.</summary>
     [Collection("service")]
     public class SchemeTests
     {

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J04: a manager lists the team, by parent and headquarters-wise.</summary>
+    /// <summary>A manager lists the team, by parent and headquarters-wise.</summary>
     [Collection("service")]
     public class TeamHierarchyTests
     {

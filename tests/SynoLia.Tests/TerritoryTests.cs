@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J14: territory breakups, markets with their retailers and the standard fare chart.</summary>
+    /// <summary>Territory breakups, markets with their retailers and the standard fare chart.</summary>
     [Collection("service")]
     public class TerritoryTests
     {

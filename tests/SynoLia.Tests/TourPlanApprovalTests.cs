@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J07: the parent approves or rejects the team's tour plans; RM and ZM plans and joint field work.</summary>
+    /// <summary>The parent approves or rejects the team's tour plans; RM and ZM plans and joint field work.</summary>
     [Collection("service")]
     public class TourPlanApprovalTests
     {

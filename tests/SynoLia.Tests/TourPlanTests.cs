@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J06: tour plans of a BM (v1 and v2), deviations, plans made during a field visit, and
+    /// <summary>Tour plans of a BM (v1 and v2), deviations, plans made during a field visit, and
     /// the search of retailers and stockists to plan.</summary>
     [Collection("service")]
     public class TourPlanTests

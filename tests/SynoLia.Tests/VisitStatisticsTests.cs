@@ -5,7 +5,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J15: the day, five-day, ten-day and month statistics of a team, the BM statistics and calls.</summary>
+    /// <summary>The day, five-day, ten-day and month statistics of a team, the BM statistics and calls.</summary>
     [Collection("service")]
     public class VisitStatisticsTests
     {

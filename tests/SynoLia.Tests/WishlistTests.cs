@@ -4,7 +4,7 @@ using Xunit;
 
 namespace SynoLia.Tests
 {
-    /// <summary>J22: the retailer saves, lists and deletes wished products.</summary>
+    /// <summary>The retailer saves, lists and deletes wished products.</summary>
     [Collection("service")]
     public class WishlistTests
     {
