@@ -604,10 +604,10 @@ namespace SynoLia
         }
         #endregion
 
-        private bool IsUnderEmployee(long employeeId, long rmEmployeeId)
+        private bool IsUnderEmployee(long employeeId, long managerEmployeeId)
         {
             HashSet<long> visited = new HashSet<long>();
-            long current = rmEmployeeId;
+            long current = managerEmployeeId;
             while (current > 0 && visited.Add(current))
             {
                 if (current == employeeId)
