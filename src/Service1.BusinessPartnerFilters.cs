@@ -372,6 +372,7 @@ namespace SynoLia
                             int intCustomerTypeId = Convert.ToInt32(payloadDS.Rows[0]["CustomerTypeId"]);
 
                             long bmEmployeeId = Convert.ToInt64(payloadDS.Rows[0]["BMEmployeeId"]);
+                            if (!IsUnderEmployee(Convert.ToInt64(strEmployeeId), bmEmployeeId)) throw new Exception("Invalid BMEmployeeId.");
 
                             DataSet listds = SqlHelper.ExecuteDataset(connString, "BusinessPartnerMaster_Get_List_4_App_By_EmployeeId_Filter_New_RM", Convert.ToInt64(strBusinessPatnerId), Convert.ToInt64(bmEmployeeId), intPageIndex, intRowPerPage, strBusinessPartnerName, strPreferedDay, intApproveStatus, intCustomerTypeId);
                             if (listds.Tables.Count > 0 && listds.Tables[0].Rows.Count > 0)

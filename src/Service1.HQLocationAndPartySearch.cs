@@ -52,6 +52,8 @@ namespace SynoLia
                         string Session = Helper.Generate_N_Validate_Session(strSesAndLastLogin[0], strSesAndLastLogin[1]);
                         if (Session == SessionId)
                         {
+                            if (!IsUnderEmployee(Convert.ToInt64(EmployeeId), Convert.ToInt64(MRBMEmployeeId)))
+                                throw new Exception("Invalid BMEmployeeId.");
                             DataSet dsEmployee = SqlHelper.ExecuteDataset(connString, "BusinessPartnerMaster_Get_Pending_List_4_App_By_EmployeeId", Convert.ToInt64(MRBMEmployeeId));
                             if (dsEmployee.Tables.Count > 0 && dsEmployee.Tables[0].Rows.Count > 0)
                             {

@@ -54,6 +54,10 @@ namespace SynoLia
                         string GeneratedSession = Helper.Generate_N_Validate_Session(GetData[0], GetData[1]);
                         if (GeneratedSession == SessionId)
                         {
+                            if (!IsUnderEmployee(Convert.ToInt64(EmployeeId), Convert.ToInt64(BMEmployeeId)))
+                            {
+                                throw new Exception("Invalid BMEmployeeId.");
+                            }
                             DataSet dsUser = SqlHelper.ExecuteDataset(connString, "BusinessPartnerMaster_Get_All_List_4_App_By_EmployeeId", Convert.ToInt64(BMEmployeeId));
 
                             if (dsUser.Tables.Count > 0 && dsUser.Tables[0].Rows.Count > 0)
@@ -292,6 +296,11 @@ namespace SynoLia
                         string GeneratedSession = Helper.Generate_N_Validate_Session(GetData[0], GetData[1]);
                         if (GeneratedSession == SessionId)
                         {
+                            long EmpId = Convert.ToInt64(SqlHelper.ExecuteScalar(connString, "BusinessPartner_EmployeeId_Get_By_BusinessPartnerId", BusinessPartnerId));
+                            if (EmpId == Convert.ToInt64(EmployeeId) || !IsUnderEmployee(Convert.ToInt64(EmployeeId), EmpId))
+                            {
+                                throw new Exception("Invalid BusinessPartnerId.");
+                            }
                             int iApprovalStatus = (ApprovalStatus == "1") ? 1 : 2;
 
                             string[] spName = new string[] { "@BusinessPartnerId", "@IsApproved", "@Remark" };
@@ -300,8 +309,6 @@ namespace SynoLia
                             listSqlParameter = SqlHelper.Set_SQL_Parameters(spName, objUser);
 
                             SqlHelper.ExecuteNonQuery(connString, CommandType.StoredProcedure, "BusinessPartnerMaster_Update_ApprovalStatus_By_ParentEmployeeId", listSqlParameter.ToArray());
-
-                            long EmpId = Convert.ToInt64(SqlHelper.ExecuteScalar(connString, "BusinessPartner_EmployeeId_Get_By_BusinessPartnerId", BusinessPartnerId));
 
                             string strBMName = string.Empty;
                             if (iApprovalStatus == 1)

@@ -444,6 +444,7 @@ namespace SynoLia
                             int PageIndex = Convert.ToInt16(Convert.ToString(dt.Rows[0]["PageIndex"]));
                             int PageSize = 25;
                             string SearchText = Convert.ToString(dt.Rows[0]["SearchText"]);
+                            if (!IsUnderEmployee(Convert.ToInt64(EmployeeId), Convert.ToInt64(BMEmployeeId))) { throw new System.Exception("Invalid BMEmployeeId."); }
 
                             DataSet dsCart = SqlHelper.ExecuteDataset(connString, "BusinessPartnerMaster_Get_List_4_App_By_EmployeeId", Convert.ToInt64(BusinessPartnerId), Convert.ToInt64(BMEmployeeId), PageIndex, PageSize, SearchText);
                             if (dsCart.Tables.Count > 0 && dsCart.Tables[0].Rows.Count > 0)
