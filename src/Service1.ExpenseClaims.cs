@@ -634,7 +634,7 @@ namespace SynoLia
                             {
                                 throw new Exception("Invalid Tour Plan Other Expense Id");
                             }
-                            DataSet Data = SqlHelper.ExecuteDataset(connString, "TourPlan_OtherExpense_Get", TourPlanOtherExpenseId);
+                            DataSet Data = SqlHelper.ExecuteDataset(connString, "TourPlan_OtherExpense_Get", TourPlanOtherExpenseId, EmployeeId);
                             if (Data.Tables.Count > 0 && Data.Tables[0].Rows.Count > 0)
                             {
                                 foreach (DataRow dataRow in Data.Tables[0].Rows)

@@ -113,15 +113,17 @@ BEGIN
 END$$
 
 -- ---------------------------------------------------------------- other expenses
--- The other expenses of a plan, and one other expense, with their names (TourPlanOtherExpenseWithNames).
+-- The other expenses of a plan, and one other expense of the employee or of one below them, with
+-- their names (TourPlanOtherExpenseWithNames).
 CREATE OR REPLACE PROCEDURE TourPlan_OtherExpense_Get_By_TourPlanId(IN p_TourPlanId BIGINT)
 BEGIN
     SELECT * FROM TourPlanOtherExpenseWithNames WHERE TourPlanId = p_TourPlanId ORDER BY TourPlanOtherExpenseId;
 END$$
 
-CREATE OR REPLACE PROCEDURE TourPlan_OtherExpense_Get(IN p_TourPlanOtherExpenseId BIGINT)
+CREATE OR REPLACE PROCEDURE TourPlan_OtherExpense_Get(IN p_TourPlanOtherExpenseId BIGINT, IN p_EmployeeId BIGINT)
 BEGIN
-    SELECT * FROM TourPlanOtherExpenseWithNames WHERE TourPlanOtherExpenseId = p_TourPlanOtherExpenseId;
+    SELECT * FROM TourPlanOtherExpenseWithNames WHERE TourPlanOtherExpenseId = p_TourPlanOtherExpenseId
+        AND TourPlanId IN (SELECT tp.TourPlanId FROM TourPlan tp JOIN EmployeeTeam t ON t.EmployeeId = tp.EmployeeId WHERE t.ManagerId = p_EmployeeId);
 END$$
 
 -- Saves an other expense (new when the id is 0); a save without a new receipt image keeps the
