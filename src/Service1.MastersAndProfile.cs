@@ -410,7 +410,7 @@ namespace SynoLia
             {
                 // Each call overwrites the same file with the latest raw request, so it only ever
                 // holds the most recent profile request.
-                File.WriteAllText(HttpContext.Current.Server.MapPath("imagestring\\profile_request.txt"), requestData);
+                File.WriteAllText(HttpContext.Current.Server.MapPath("App_Data\\profile_request.txt"), requestData);
                 var dtResult = Helper.convertJsonStringToDataSet(requestData);
                 if (dtResult.Tables[0].Rows.Count > 0)
                 {

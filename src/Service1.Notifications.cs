@@ -485,7 +485,7 @@ namespace SynoLia
 
             try
             {
-                System.IO.File.WriteAllText(System.Web.HttpContext.Current.Server.MapPath(@"imagestring\Feedback_request.txt"), requestData);
+                System.IO.File.WriteAllText(System.Web.HttpContext.Current.Server.MapPath(@"App_Data\Feedback_request.txt"), requestData);
                 DataSet ds = Helper.convertJsonStringToDataSet(requestData);
                 if (ds.Tables[0].Rows.Count > 0)
                 {

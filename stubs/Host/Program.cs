@@ -38,7 +38,7 @@ namespace SynoLiaHost
             int smsPort = args.Length > 3 ? int.Parse(args[3]) : 8091;
             string run = Path.GetFullPath(Path.Combine(site, "..", "run"));
 
-            foreach (string folder in new[] { "profile-photo", "feedback-image", "pobPhotos", "expense-type", "imagestring" })
+            foreach (string folder in new[] { "profile-photo", "feedback-image", "pobPhotos", "expense-type", "App_Data" })
                 Directory.CreateDirectory(Path.Combine(site, folder));
 
             SmtpStandIn.Start(smtpPort, Environment.GetEnvironmentVariable("MAIL_DIR") ?? Path.Combine(run, "mail"));
@@ -86,7 +86,7 @@ namespace SynoLiaHost
         }
 
         // IIS's static files: a GET of any other address answers the file at that path under the site
-        // folder (a double slash as one), when its type is known and it is not in bin/, else 404.
+        // folder (a double slash as one), when its type is known and it is not in bin/ or App_Data/, else 404.
         static void ServeFiles(int port)
         {
             var listener = new HttpListener();
@@ -110,7 +110,7 @@ namespace SynoLiaHost
                 string path = Uri.UnescapeDataString(context.Request.Url.AbsolutePath).Replace('\\', '/');
                 string file = Path.GetFullPath(Path.Combine(site, path.TrimStart('/')));
                 string type = MimeMapping.GetMimeMapping(file);
-                if (!file.StartsWith(site) || !File.Exists(file) || type == "application/octet-stream" || path.Split('/').Contains("bin", StringComparer.OrdinalIgnoreCase))
+                if (!file.StartsWith(site) || !File.Exists(file) || type == "application/octet-stream" || path.Split('/').Intersect(new[] { "bin", "App_Data" }, StringComparer.OrdinalIgnoreCase).Any())
                 {
                     response.StatusCode = 404;
                     return;
